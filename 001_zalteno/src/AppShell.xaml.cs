@@ -1,0 +1,62 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using zalteno.ViewModels;
+using zalteno.Views;
+using zalteno.Views.Common;
+using zalteno.Views.Pos;
+using zalteno.Views.Settings;
+using zalteno.Views.Utilitare;
+
+namespace zalteno
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class AppShell : Xamarin.Forms.Shell
+	{
+		public AppShell()
+		{
+			InitializeComponent();
+
+            // Settings and common routes are registered whenever a shell is built, so they resolve
+            // as soon as the shell exists.
+            RegisterRoutes();
+        }
+
+        void RegisterRoutes()
+        {
+            //settings
+            Routing.RegisterRoute("settings", typeof(SettingsPage));
+            // Navigation callers must spell these route strings exactly as registered.
+            Routing.RegisterRoute("SetariModalComun", typeof(SetariModalComun));
+
+            Routing.RegisterRoute("SetariSocietate", typeof(SetariSocietate));
+            Routing.RegisterRoute("SetariUtilizator", typeof(SetariUtilizator));
+            Routing.RegisterRoute("SetariEchipamente", typeof(SetariEchipamente));
+            Routing.RegisterRoute("SetariContCont", typeof(SetariContCont));
+            Routing.RegisterRoute("SetariServer", typeof(SetariServer));
+            Routing.RegisterRoute("SetariTerminal", typeof(SetariTerminal));
+
+            //common
+            Routing.RegisterRoute("ModalComun", typeof(ModalComun));
+        }
+        /// <summary>
+        /// Static and not called from the constructor, so the sale, search and editing routes
+        /// resolve only after some other code has run this method.
+        /// </summary>
+        public static void RegisterPos()
+        {
+            //main
+            Routing.RegisterRoute("PosFastFood", typeof(PosFastFood));
+            Routing.RegisterRoute("PosBon", typeof(PosBon));
+            Routing.RegisterRoute("PosParcare", typeof(PosParcare));
+
+            Routing.RegisterRoute("PageCautare", typeof(PageCautare));
+
+            //utilitare
+            Routing.RegisterRoute("ArticolEdit", typeof(ArticolEdit));
+            Routing.RegisterRoute("ArticolImport", typeof(ArticolImport));
+            Routing.RegisterRoute("ClientEdit", typeof(ClientEdit));
+        }
+
+    }
+}

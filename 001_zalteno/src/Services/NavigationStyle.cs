@@ -1,0 +1,11 @@
+namespace zalteno.Services
+{
+    /// <summary>
+    /// Chooses between a flyout menu and tab navigation for the app shell.
+    /// </summary>
+    public enum NavigationStyle
+    {
+        Flyout,
+        Tabs
+    }
+}

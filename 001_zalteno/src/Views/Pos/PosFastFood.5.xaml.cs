@@ -1,0 +1,27 @@
+using zalteno.Keyboard;
+using zalteno.Modules.ModNewUser;
+using zalteno.Modules.ModPos;
+using zalteno.Printer.BillPrint;
+using zalteno.ViewModels;
+using zalteno.Views.ModNewUser;
+using zalteno.Views.Pos;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace zalteno.Views.Pos
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PosFastFood : ContentPage
+    {
+        /// <summary>
+        /// Page for the fast-food counter; its item list and selection styling are declared
+        /// entirely in PosFastFood.xaml.
+        /// </summary>
+        public PosFastFood()
+        {
+            // Builds the XAML-declared tree; the page has no controls until this runs.
+            InitializeComponent ();
+        }
+    }
+}

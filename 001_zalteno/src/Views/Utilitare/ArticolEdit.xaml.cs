@@ -1,0 +1,101 @@
+using zalteno.Resources;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace zalteno.Views.Utilitare
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ArticolEdit : ContentPage
+    {
+        private ArticolEditModel _vm;
+        private uint _duration = 100;
+        /// <summary>
+        /// Resting offset of the open panel; iOS gets 60 so the bottom edge clears the home
+        /// indicator area.
+        /// </summary>
+        private double OpenY = Device.RuntimePlatform == Device.Android ? (20):(60);
+        private double lastPanY;
+        private Boolean isBackdropTapEnabled = false;
+
+        public ArticolEdit()
+        {
+            InitializeComponent();
+            this.BindingContext = _vm = new ArticolEditModel();
+        }
+
+        private async void PanGestureRecognizer_PanUpdated(object sender, PanUpdatedEventArgs e)
+        {
+            switch (e.StatusType)
+            {
+                case GestureStatus.Running:
+                    {
+                        lastPanY = e.TotalY;
+                        // Only downward drags move the panel, offset from the open position, so
+                        // dragging up never lifts it above OpenY.
+                        if (e.TotalY > 0)
+                        {
+                            BottomToolbar.TranslationY = OpenY + e.TotalY;
+                        }
+
+                        break;
+                    }
+                case GestureStatus.Completed:
+                    {
+                        // Any release with a total drag under 110 closes the panel, including
+                        // upward drags; a longer downward drag leaves it where the finger stopped.
+                        if (lastPanY < 110)
+                        {
+                            await CloseDrawer();
+                        }
+
+                        break;
+                    }
+            }
+        }
+
+        private async Task OpenDrawer()
+        {
+            isBackdropTapEnabled = true;
+
+            await Task.WhenAll(
+                BottomToolbar.TranslateTo(0, OpenY, _duration, Easing.SinIn));
+        }
+
+        private async Task CloseDrawer()
+        {
+            isBackdropTapEnabled = false;
+
+            // 210 matches the XAML TranslationY, ten more than the 200 frame height, so the panel
+            // sits fully below the screen.
+            await Task.WhenAll(
+                BottomToolbar.TranslateTo(0, 210, _duration, Easing.SinIn));
+        }
+
+        private async void ShowOptiuniImagine(object sender, EventArgs e)
+        {
+            // Tapping the image while the panel is already open does nothing.
+            if (!isBackdropTapEnabled)
+            {
+                await OpenDrawer();
+            }
+        }
+
+        private async void ImageFromCamera(object sender, EventArgs e)
+        {
+            // The panel is closed before the picker starts so it is not left open over the
+            // returned page.
+            await CloseDrawer();
+
+            _vm.ShowOptImg(true);
+        }
+
+        private async void ImageFromPick(object sender, EventArgs e)
+        {
+            await CloseDrawer();
+
+            _vm.ShowOptImg(false);
+        }
+    }
+}
