@@ -1,4 +1,3 @@
-using zalteno.SQLite.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

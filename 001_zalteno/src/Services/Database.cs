@@ -481,6 +481,30 @@ namespace zalteno.Services
             return false;
         }
 
+        /// <summary>
+        /// Runs a statement whose values come as parameters ($name -> value).
+        /// </summary>
+        public bool UpdateDb(string quer, Dictionary<string, string> pars)
+        {
+            using (var connection = new SqliteConnection(dbloc))
+            {
+                connection.Open();
+                try
+                {
+                    SqliteCommand cmd = new SqliteCommand(quer, connection);
+                    foreach (var p in pars)
+                        cmd.Parameters.AddWithValue(p.Key, p.Value);
+                    cmd.ExecuteNonQuery();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    WriteLogFile(ex.ToString(), "EROARE DB INSERT");
+                }
+            }
+            return false;
+        }
+
         public int InsertToDb(string quer)
         {
             int r_id = 0;
@@ -740,7 +764,7 @@ namespace zalteno.Services
             string fls = DateTime.Now.ToString("dd-MM-yy");
             try
             { 
-                string absPath = DependencyService.Get<IAccessFile>().GetAbsPath("log-" + fls + ".txt","loguri");
+                string absPath = DependencyService.Get<IAccessFile>().GetAbsPath("loguri", "log-" + fls + ".txt");
                 if (!File.Exists(absPath))
                 {
                     DependencyService.Get<IAccessFile>().CreateTxt("log-" + fls + ".txt", "loguri", "LOG " + fls + "\r\n");

@@ -1,5 +1,7 @@
 using zalteno.Models;
 using zalteno.Views;
+using zalteno.Views.Common;
+using zalteno.Views.Utilitare;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.WindowsSpecific;
 using Xamarin.Forms.Xaml;
-using zalteno.Views.StyleResources;
 
 namespace zalteno.Views.Common
 {

@@ -1,5 +1,3 @@
-using zalteno.Models.Invoices;
-using zalteno.Models.Members;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

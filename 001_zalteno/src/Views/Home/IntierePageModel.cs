@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using zalteno.Interfaces;
 using zalteno.Models;
 using zalteno.Views;
 using System.Data;

@@ -1,13 +1,11 @@
 using System;
 using Xamarin.Forms;
 using Microsoft.Data.Sqlite;
-using zalteno.Data;
 using Xamarin.Essentials;
 using System.Net.Http;
 using Newtonsoft.Json;
 using zalteno.Services;
 using Xamarin.Forms.Xaml;
-using zalteno.Helpers;
 
 namespace zalteno.Views.Home
 {

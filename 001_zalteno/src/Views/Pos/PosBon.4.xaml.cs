@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using zalteno.Models;
-using zalteno.Views.Robna;
-using zalteno.Extensions;
 using System.Runtime.CompilerServices;
 
 namespace zalteno.Views.Pos

@@ -1,5 +1,4 @@
 using zalteno.Models;
-using zalteno.ViewModels.Pos;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

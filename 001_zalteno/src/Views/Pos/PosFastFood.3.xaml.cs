@@ -1,21 +1,12 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
-using zalteno.Model;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using zalteno.Views.Popup;
 using System.Net.NetworkInformation;
-using zalteno.Views.Circuit;
-using zalteno.Views.Clients;
-using zalteno.Flink.Models;
 using zalteno.Models;
 using zalteno.Services;
-using zalteno.Flink.Selectori;
-using zalteno.Selectors;
 
 namespace zalteno.Views.Pos
 {

@@ -1,6 +1,4 @@
-using zalteno.Choise;
 using zalteno.Models;
-using zalteno.Print;
 using zalteno.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,9 +1,4 @@
-using zalteno.Keyboard;
-using zalteno.Modules.ModNewUser;
-using zalteno.Modules.ModPos;
-using zalteno.Printer.BillPrint;
 using zalteno.ViewModels;
-using zalteno.Views.ModNewUser;
 using zalteno.Views.Pos;
 using Xamarin.Essentials;
 using Xamarin.Forms;

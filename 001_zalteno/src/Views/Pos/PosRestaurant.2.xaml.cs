@@ -1,17 +1,5 @@
-using zalteno.Framework;
 using zalteno.Models;
-using zalteno.Services.Abstract;
-using zalteno.Views.CashFlow;
-using zalteno.Views.Clienti;
-using zalteno.Views.Furnizori;
-using zalteno.Views.Overlays.Page;
-using zalteno.Views.RapoarteCanal;
-using zalteno.Views.RapoarteCanal.NEW;
 using zalteno.Views.Settings;
-using zalteno.Views.Stocuri;
-using zalteno.Views.Stocuri.MiscareInCont;
-using zalteno.Views.Stocuri.MiscareInCont.NEW;
-using zalteno.Widgets;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PancakeView;

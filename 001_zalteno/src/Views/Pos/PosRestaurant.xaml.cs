@@ -1,4 +1,3 @@
-using zalteno.Models.Pos;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

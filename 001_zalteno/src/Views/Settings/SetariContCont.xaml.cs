@@ -1,4 +1,3 @@
-using zalteno.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

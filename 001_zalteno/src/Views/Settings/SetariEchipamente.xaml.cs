@@ -1,4 +1,3 @@
-using zalteno.ViewModels.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

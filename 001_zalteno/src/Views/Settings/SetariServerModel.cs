@@ -171,7 +171,7 @@ namespace zalteno.Views.Settings
         async Task SincServer()
         {
             // CheckClient is called without awaiting anything, so the command finishes right away.
-            App.CON.CheckClient();
+            App.CON.CheckClient("SINCRONIZEAZA", string.Empty, true);
             await Task.FromResult(true);
         }
         #endregion 

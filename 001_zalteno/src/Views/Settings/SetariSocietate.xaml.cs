@@ -3,7 +3,6 @@ using zalteno.Resources;
 
 using Newtonsoft.Json;
 
-using Plugin.Media;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

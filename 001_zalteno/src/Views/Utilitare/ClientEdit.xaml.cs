@@ -1,4 +1,3 @@
-using zalteno.Code.ViewModels.Utilitare;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -5,7 +5,6 @@ using zalteno.Views.Utilitare;
 using Xamarin.Essentials;
 using zalteno.Models;
 using System.Data;
-using Plugin.Media; 
 using Xamarin.Forms.PancakeView;
 using zalteno.ViewModels;
 

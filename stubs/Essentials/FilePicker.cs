@@ -1,0 +1,66 @@
+// Stand-in for Xamarin.Essentials' FilePicker and MediaPicker: the platform part (the phone's own
+// picker) is the function that the host sets in PlatformPick; it answers with a file path, or null
+// when the user cancels.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public class DevicePlatform
+    {
+        readonly string name;
+        DevicePlatform(string name) { this.name = name; }
+        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
+        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
+        public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
+        public static DevicePlatform macOS { get; } = new DevicePlatform("macOS");
+        public override string ToString() => name;
+    }
+
+    public class FilePickerFileType
+    {
+        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes) { FileTypes = fileTypes; }
+        public IDictionary<DevicePlatform, IEnumerable<string>> FileTypes { get; }
+    }
+
+    public class PickOptions
+    {
+        public string PickerTitle { get; set; }
+        public FilePickerFileType FileTypes { get; set; }
+    }
+
+    public class MediaPickerOptions
+    {
+        public string Title { get; set; }
+    }
+
+    public class FileResult
+    {
+        public FileResult(string fullPath) { FullPath = fullPath; FileName = Path.GetFileName(fullPath); }
+        public string FullPath { get; }
+        public string FileName { get; set; }
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+    }
+
+    public static class FilePicker
+    {
+        /// <summary>The phone's picker: gets the picker's title and answers with a path or null.</summary>
+        public static Func<string, Task<string>> PlatformPick { get; set; } = title => Task.FromResult<string>(null);
+
+        internal static async Task<FileResult> Pick(string title)
+        {
+            string path = await PlatformPick(title);
+            return string.IsNullOrEmpty(path) ? null : new FileResult(path);
+        }
+
+        public static Task<FileResult> PickAsync(PickOptions options = null) => Pick(options?.PickerTitle ?? "Selectati un fisier");
+    }
+
+    public static class MediaPicker
+    {
+        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => FilePicker.Pick(options?.Title ?? "Selectati o poza");
+        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => FilePicker.Pick(options?.Title ?? "Fotografiati");
+    }
+}
