@@ -1,0 +1,96 @@
+// Starts the real app on the stand-in phone (stubs/Host) on a fresh profile, and walks the
+// first-run setup and the login the way a user does, for the tests of each area.
+using System;
+using System.Data;
+using System.IO;
+using Host;
+using Microsoft.Data.Sqlite;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace zalteno.Tests
+{
+    public static class TestApp
+    {
+        public const string AdminPass = "parola1";
+
+        /// <summary>The one profile folder of the test process (the database path is fixed at first use).</summary>
+        public static readonly string Profile = Directory.CreateTempSubdirectory("zalteno-tests").FullName;
+
+        static TestApp()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Profile);
+        }
+
+        /// <summary>A new install: empties the profile folder and starts the app.</summary>
+        public static Phone Start(bool tablet = false)
+        {
+            foreach (var f in Directory.GetFiles(Profile)) File.Delete(f);
+            foreach (var d in Directory.GetDirectories(Profile)) Directory.Delete(d, true);
+            return Phone.Start(() => new zalteno.App(), tablet);
+        }
+
+        /// <summary>A new install that has gone through the first-run setup: the user list shows.</summary>
+        public static Phone Setup(bool tablet = false)
+        {
+            var phone = Start(tablet);
+            phone.Type("CIF", "RO123456");
+            phone.Tap("Continua");
+            phone.Type("Denumire Societate", "Magazin Test SRL");
+            phone.Type("NR.Reg.Com", "J40/1/2020");
+            phone.Type("Judet", "Ilfov");
+            phone.Type("Localitate", "Otopeni");
+            phone.Type("Adresa", "Str. Mare 1");
+            phone.Type("Telefon", "0722000000");
+            phone.Type("Email", "test@magazin.ro");
+            phone.Tap("Continua");
+            phone.Type("Nume", "Pop");
+            phone.Type("Prenume", "Ion");
+            phone.Type("Parola", AdminPass);
+            phone.Type("Verificare parola", AdminPass);
+            phone.Tap("Finalizeaza");
+            return phone;
+        }
+
+        /// <summary>Setup, then the administrator logs in: the shell shows.</summary>
+        public static Phone Login(bool tablet = false)
+        {
+            var phone = Setup(tablet);
+            phone.Pick("LvUtilizatori", Row(phone, "Pop Ion"));
+            phone.Type("Parola", AdminPass);
+            phone.Tap("INTRA");
+            return phone;
+        }
+
+        /// <summary>Index of the user list's row that shows the text.</summary>
+        public static int Row(Phone phone, string text)
+        {
+            foreach (var n in phone.Nodes())
+                if (n.List != null && n.List.StyleId == "LvUtilizatori" && n.Text != null && n.Text.Contains(text))
+                    return n.Row;
+            throw new PhoneException("no row " + text);
+        }
+
+        public static string DbPath => Path.Combine(Profile, "dlsposmobile.db");
+
+        /// <summary>Reads the app's database.</summary>
+        public static DataTable Query(string sql)
+        {
+            using var con = new SqliteConnection("Data Source=" + DbPath);
+            con.Open();
+            using var cmd = new SqliteCommand(sql, con);
+            var dt = new DataTable();
+            dt.Load(cmd.ExecuteReader());
+            return dt;
+        }
+
+        /// <summary>Changes the app's database (data a test puts in beforehand).</summary>
+        public static void Exec(string sql)
+        {
+            using var con = new SqliteConnection("Data Source=" + DbPath);
+            con.Open();
+            using var cmd = new SqliteCommand(sql, con);
+            cmd.ExecuteNonQuery();
+        }
+    }
+}
