@@ -17,9 +17,10 @@ namespace zalteno
 		{
 			InitializeComponent();
 
-            // Settings and common routes are registered whenever a shell is built, so they resolve
-            // as soon as the shell exists.
+            // Settings, common, sale, search and editing routes are registered whenever a shell is
+            // built, so they resolve as soon as the shell exists.
             RegisterRoutes();
+            RegisterPos();
         }
 
         void RegisterRoutes()
@@ -40,8 +41,7 @@ namespace zalteno
             Routing.RegisterRoute("ModalComun", typeof(ModalComun));
         }
         /// <summary>
-        /// Static and not called from the constructor, so the sale, search and editing routes
-        /// resolve only after some other code has run this method.
+        /// The sale, search and editing routes (also run by MainRouteModel after device setup).
         /// </summary>
         public static void RegisterPos()
         {

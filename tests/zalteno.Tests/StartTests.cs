@@ -1,15 +1,150 @@
+using System;
+using System.Linq;
+using Host;
+using Microsoft.Data.Sqlite;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using zalteno.Models;
+using zalteno.Services;
 using Xunit;
 
 namespace zalteno.Tests
 {
     public class StartTests
     {
+        public StartTests()
+        {
+            // Pooled connections keep the deleted database of the test before open (for the lead:
+            // belongs in TestApp.Start, before the profile is emptied).
+            SqliteConnection.ClearAllPools();
+        }
+
         [Fact]
         public void NewInstallShowsFirstRunSetup()
         {
             using var phone = TestApp.Start();
             Assert.StartsWith("== IntierePage", phone.Screen());
             Assert.Contains("[entry CIF]", phone.Screen());
+        }
+
+        [Fact]
+        public void SetupSavesAndShowsUserList()
+        {
+            using var phone = TestApp.Setup();
+            Assert.Contains("Pop Ion | Admin", phone.Screen());
+            Assert.Equal("Magazin Test SRL", TestApp.Query("SELECT denumire FROM adm_societate WHERE id=1").Rows[0][0]);
+            Assert.Equal(5, TestApp.Query("SELECT id FROM adm_nomenc WHERE id BETWEEN 201 AND 205 AND tip='COTE TVA'").Rows.Count);
+            Assert.Equal("Pop", TestApp.Query("SELECT nume FROM adm_utilizatori WHERE id=3").Rows[0][0]);
+            Assert.False(Preferences.Get("isFirst", true));
+        }
+
+        [Fact]
+        public void SetupChecksShowTheirAlerts()
+        {
+            using var phone = TestApp.Start();
+            phone.Tap("Continua");
+            phone.Type("Email", "test@magazin");
+            phone.Tap("Continua");
+            Assert.Contains("Completati Numele Societatii !", phone.Screen());
+            Assert.Contains("Adresa de email incorecta !", phone.Screen());
+            phone.Answer("OK");
+            // Step 2 stays, with its own button label.
+            Assert.Contains("[label] Continua", phone.Screen());
+            Assert.Contains("[entry Email] test@magazin", phone.Screen());
+        }
+
+        [Fact]
+        public void PasswordMismatchIsRefused()
+        {
+            using var phone = TestApp.Start();
+            phone.Type("CIF", "RO123456");
+            phone.Tap("Continua");
+            phone.Type("Denumire Societate", "Magazin Test SRL");
+            phone.Type("NR.Reg.Com", "J40/1/2020");
+            phone.Type("Judet", "Ilfov");
+            phone.Type("Localitate", "Otopeni");
+            phone.Type("Adresa", "Str. Mare 1");
+            phone.Type("Telefon", "0722000000");
+            phone.Type("Email", "test@magazin.ro");
+            phone.Tap("Continua");
+            phone.Type("Nume", "Pop");
+            phone.Type("Prenume", "Ion");
+            phone.Type("Parola", "parola1");
+            phone.Type("Verificare parola", "parola2");
+            phone.Tap("Finalizeaza");
+            Assert.Contains("Parola nu se potriveste cu confirmarea !", phone.Screen());
+            Assert.Equal("Admin", TestApp.Query("SELECT nume FROM adm_utilizatori WHERE id=3").Rows[0][0]);
+        }
+
+        [Fact]
+        public void RightPasswordStartsTheProgram()
+        {
+            using var phone = TestApp.Login();
+            Assert.IsType<AppShell>(phone.OnLoop(() => phone.App.MainPage));
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefused()
+        {
+            using var phone = TestApp.Setup();
+            phone.Pick("LvUtilizatori", TestApp.Row(phone, "Pop Ion"));
+            phone.Type("Parola", "gresit");
+            phone.Tap("INTRA");
+            Assert.Contains("Parola Incorecta !", phone.Screen());
+            Assert.IsNotType<AppShell>(phone.OnLoop(() => phone.App.MainPage));
+        }
+
+        [Fact]
+        public void GateClosesAfterTrialDate()
+        {
+            TestApp.Setup().Dispose();
+            Preferences.Set("DataLicenta", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
+            using var phone = Phone.Start(() => new zalteno.App());
+            Assert.Contains("Licenta a expirat", phone.Screen());
+            Assert.DoesNotContain("[list LvUtilizatori]", phone.Screen());
+            // No key is made: a typed key is refused.
+            phone.Type("Cheie Licenta", "ABCD-1234");
+            phone.Tap("ACTIVEAZA LOCAL");
+            Assert.Contains("Cheie licenta invalida !", phone.Screen());
+        }
+
+        [Fact]
+        public void PasswordHashUsesTheUserSalts()
+        {
+            using var phone = TestApp.Setup();
+            var ds = DependencyService.Get<IDataStore>();
+            var row = TestApp.Query("SELECT password,salt1,salt2 FROM adm_utilizatori WHERE id=3").Rows[0];
+            string[] pass = ds.CreatePass(TestApp.AdminPass, 3).Result;
+            Assert.Equal(new[] { row["password"], row["salt1"], row["salt2"] }, pass);
+            // A new user gets new salts, so the same password hashes differently.
+            string[] other = ds.CreatePass(TestApp.AdminPass, 0, "admin").Result;
+            Assert.NotEqual(pass[0], other[0]);
+            var user = new Item { Id = 3, RightText = pass[0] };
+            Assert.True(ds.GetLogin(TestApp.AdminPass, user).Result);
+            Assert.False(ds.GetLogin("parola2", user).Result);
+        }
+
+        [Fact]
+        public void FormatsNumbersAndDates()
+        {
+            using var phone = TestApp.Start();
+            Assert.Equal("19.00", App.HELP.FormatDouble("19"));
+            Assert.Equal("1234.500", App.HELP.FormatDouble("1234,5", 3));
+            Assert.Equal("18/12/2026", App.HELP.FormatData("2026-12-18 10:30:00", "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy"));
+            Assert.Equal("", App.HELP.FormatData("", "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy"));
+        }
+
+        [Fact]
+        public void TrialTellsDaysLeft()
+        {
+            using var phone = TestApp.Start();
+            Assert.True(App.HELP.TimeLicenta());
+            Assert.Equal("mai aveti 30 de zile pana la expirarea licentei", App.HELP.ExpLic);
+            Preferences.Set("DataLicenta", DateTime.Today.ToString("yyyy-MM-dd"));
+            Assert.True(App.HELP.IsLicenta);
+            Assert.Equal("mai aveti 0 de zile pana la expirarea licentei", App.HELP.ExpLic);
+            Preferences.Set("DataLicenta", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
+            Assert.False(App.HELP.IsLicenta);
         }
     }
 }

@@ -556,7 +556,7 @@ namespace zalteno.Fiscal
 
         /// <summary>
         /// Needs at least 9 fields, one per payment type. Each name is upper-cased and written to
-        /// the adm_nom row tp0 to tp8 with the same index.
+        /// the adm_nomenc row tp0 to tp8 with the same index.
         /// </summary>
         private void GetFormePlata()
         {
@@ -568,7 +568,7 @@ namespace zalteno.Fiscal
                 {
                     var td = RS[i].Trim().ToUpper();
                     FormeList.Add(new TvaList { Uid = i, Den = td, Enabled = true });
-                    CNX.DB.UpdateDb("UPDATE adm_nom SET valoare='" + EscSql(td) + "',disabled=0 WHERE tip='TIPPLATIPOS' AND denumire='tp" + i.ToString() + "'");
+                    CNX.DB.UpdateDb("UPDATE adm_nomenc SET valoare='" + EscSql(td) + "',disabled=0 WHERE tip='TIPPLATIPOS' AND denumire='tp" + i.ToString() + "'");
                 }
             }
         }
@@ -588,7 +588,7 @@ namespace zalteno.Fiscal
                 for (int i = 0; i < (int)TVT.MAXTVT; i++)
                 {
                     var td = ToDouble(ReplaceNumb(RS[i], true));
-                    CNX.DB.UpdateDb("UPDATE adm_nom SET valoare='" + td.ToString() + "',disabled=0 WHERE tip='COTE TVA' AND denumire='" + cotetva[i] + "'");
+                    CNX.DB.UpdateDb("UPDATE adm_nomenc SET valoare='" + FormatDouble(td, 2) + "',disabled=0 WHERE tip='COTE TVA' AND denumire='" + cotetva[i] + "'");
                     ListTva.Add(new TvaList { Uid = i + 1, Indice = cotetva[i], Val = td, Enabled = true });
                 }
             }
@@ -638,7 +638,7 @@ namespace zalteno.Fiscal
         private void FileRaport()
         {
             var nrz = ToInt(NRZ);
-            var p = "nrz='" + nrz.ToString() + "',idop='"+ CNX.USR["id"] + "',idfirma='" + CNX.USR["id"] + "',";
+            var p = "nrz='" + nrz.ToString() + "',idop='"+ CNX.USR["id"] + "',idfirma='" + CNX.SOC["id"] + "',";
             var tVal = 0.00;
             var tPlataV = 0.00;
             var tPlataC = 0;

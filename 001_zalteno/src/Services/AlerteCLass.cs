@@ -121,7 +121,7 @@ namespace zalteno.Services
 
             try
             {
-                if (ListaAlerte != null || ListaAlerte.Count > 0)
+                if (ListaAlerte != null && ListaAlerte.Count > 0)
                 {
                     var aAlrertaDejaCreata = ListaAlerte.Where(arg => arg.UseAlerta.Equals(what)).FirstOrDefault();
 
@@ -207,7 +207,7 @@ namespace zalteno.Services
             // does nothing.
             Device.StartTimer(TimeSpan.FromSeconds(sec), () =>
             {
-                if (ListaAlerte != null || ListaAlerte.Count > 0)
+                if (ListaAlerte != null && ListaAlerte.Count > 0)
                     ListaAlerte.Remove(alerta);
                 return false;
             });

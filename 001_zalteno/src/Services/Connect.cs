@@ -193,10 +193,10 @@ namespace zalteno.Services
             {
                 return false;
             }
-            // Dictionary.Add throws on a duplicate key, so "cmd" and "data" must not already be in
-            // post. This method does not reset post or choose a target URL.
-            post.Add("cmd", cmd);
-            post.Add("data", da);
+            // "cmd" and "data" are set over those of an earlier call. This method does not reset
+            // post or choose a target URL: it goes where the last CheckBase went.
+            post["cmd"] = cmd;
+            post["data"] = da;
             this.alert = al;
             string response = this.SendData();
             if (response != null)

@@ -17,7 +17,6 @@ namespace zalteno.Services
     {
         public Database DB { get; } = new Database();
         public AlerteCLass ALERT => DependencyService.Get<AlerteCLass>();
-        public AdmPeriferic ECH { get; set; } = new AdmPeriferic();
         public Dictionary<string, string> USR { get; private set; } = new Dictionary<string, string>();
         public Dictionary<string, string> SET { get; private set; } = new Dictionary<string, string>();
         public Dictionary<string, string> SOC { get; private set; } = new Dictionary<string, string>();
@@ -109,28 +108,6 @@ namespace zalteno.Services
         #endregion
 
         #region Device and receipt (written by their own issues)
-        public Task StopAll() => throw new NotImplementedException();
-        public Task<bool> OpenConexion() => throw new NotImplementedException();
-        public Task SetConexion() => throw new NotImplementedException();
-        public Task CheckBonDeschis() => throw new NotImplementedException();
-        public Task CreateTastatura() => throw new NotImplementedException();
-        public int GetNrZ() => throw new NotImplementedException();
-        public Task<bool> AddComandModal(string ce, string val, bool disc = true) => throw new NotImplementedException();
-        public Task<Dictionary<string, string>> GetInfoBon() => throw new NotImplementedException();
-        public Task<ObservableCollection<Bon>> GetBonuri() => throw new NotImplementedException();
-        public Task<Bon> GetBonDeschis() => throw new NotImplementedException();
-        public Task<bool> InchideBon(int st) => throw new NotImplementedException();
-        public Task<bool> AddCLientBon(int cl, string cif) => throw new NotImplementedException();
-        public Task<bool> AddLivratorBon(int id, string lv) => throw new NotImplementedException();
-        public Task<bool> AddArticolBon(int idart) => throw new NotImplementedException();
-        public Task<bool> VoidArticolBon(int idart) => throw new NotImplementedException();
-        public Task<bool> CantArticolBon(int idart, double ca) => throw new NotImplementedException();
-        public Task<bool> OptiuniParcre(int bon, int st) => throw new NotImplementedException();
-        public Task<ObservableCollection<ArticoleBon>> GetArticole() => throw new NotImplementedException();
-        public Task<bool> AnuleazaPlatiBon() => throw new NotImplementedException();
-        public Task<ObservableCollection<Tastatura>> GetTastatura() => throw new NotImplementedException();
-        public Task<bool> SumeSerar(int tp, string val) => throw new NotImplementedException();
-        public Task<bool> ExecRaport(string tp, string st = null, string en = null, bool fu = false) => throw new NotImplementedException();
         #endregion
     }
 }

@@ -505,6 +505,54 @@ namespace zalteno.Services
             return false;
         }
 
+        /// <summary>
+        /// Inserts with its values as parameters ($name -> value); returns the new row's id, 0 when
+        /// nothing was inserted.
+        /// </summary>
+        public int InsertToDb(string quer, Dictionary<string, string> pars)
+        {
+            using (var connection = new SqliteConnection(dbloc))
+            {
+                connection.Open();
+                try
+                {
+                    SqliteCommand cmd = new SqliteCommand(quer.TrimEnd(';') + ";SELECT last_insert_rowid();", connection);
+                    foreach (var p in pars)
+                        cmd.Parameters.AddWithValue(p.Key, p.Value);
+                    return Convert.ToInt32(cmd.ExecuteScalar());
+                }
+                catch (Exception ex)
+                {
+                    WriteLogFile(ex.ToString(), "EROARE DB INSERT");
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Reads with its values as parameters ($name -> value).
+        /// </summary>
+        public DataTable GetDataDb(string quer, Dictionary<string, string> pars)
+        {
+            DataTable dataTable = new DataTable();
+            using (var connection = new SqliteConnection(dbloc))
+            {
+                connection.Open();
+                try
+                {
+                    SqliteCommand cmd = new SqliteCommand(quer, connection);
+                    foreach (var p in pars)
+                        cmd.Parameters.AddWithValue(p.Key, p.Value);
+                    dataTable.Load(cmd.ExecuteReader());
+                }
+                catch (Exception ex)
+                {
+                    WriteLogFile(ex.ToString(), "EROARE DB GET");
+                }
+            }
+            return dataTable;
+        }
+
         public int InsertToDb(string quer)
         {
             int r_id = 0;

@@ -61,6 +61,7 @@ namespace zalteno.ViewModels
             if (cmd.Equals("ADD")) { OnItemSelected(0); }
             else if (cmd.Equals("IST")) { }
             else if (cmd.Equals("CAUT")) { Cauta(); }
+            else if (cmd.Equals("MORE")) { if (!IsBusy) { SetData(); } }
         }
 
         private void SetData()
@@ -134,7 +135,7 @@ namespace zalteno.ViewModels
                 try
                 {
                     if (FirstBatch == 0) { Items.Clear(); }
-                    DataTable reader = await DS.GetDataDbAsync("SELECT id,denumire,dataact,tipact,issec,nract,inffact,status FROM reg_miscari " +
+                    DataTable reader = await DS.GetDataDbAsync("SELECT id,denumire,dataact,tipact,issec,nract,inffact,status,valtot FROM reg_miscari " +
                         "WHERE tipop=1 AND status!=0 LIMIT " + FirstBatch + ",20");
                     int count = reader.Rows.Count;
                     if (count > 0)
@@ -144,7 +145,7 @@ namespace zalteno.ViewModels
                         {
                             int status = int.Parse(rs["status"].ToString());//status
                             int isSec;
-                            int.TryParse(rs["tipact"].ToString(), out isSec);
+                            int.TryParse(rs["issec"].ToString(), out isSec);
                             string LocLucru = "SEDIU CENTRAL";
                             string Adresa = "";
                             if (isSec > 0) { LocLucru = "PUNCT LUCRU"; }
@@ -176,7 +177,7 @@ namespace zalteno.ViewModels
                 try
                 {
                     if (FirstBatch == 0) { Items.Clear(); }
-                    DataTable reader = await DS.GetDataDbAsync("SELECT id,denumire,dataact,tipact,issec,nract,inffact,status FROM reg_miscari " +
+                    DataTable reader = await DS.GetDataDbAsync("SELECT id,denumire,dataact,tipact,issec,nract,inffact,status,valtot FROM reg_miscari " +
                         "WHERE tipop=1 AND status!=0 LIMIT " + FirstBatch + ",20");
                     int count = reader.Rows.Count;
                     if (count > 0)
@@ -186,7 +187,7 @@ namespace zalteno.ViewModels
                         {
                             int status = int.Parse(rs["status"].ToString());//status
                             int isSec;
-                            int.TryParse(rs["tipact"].ToString(), out isSec);
+                            int.TryParse(rs["issec"].ToString(), out isSec);
                             string LocLucru = "SEDIU CENTRAL";
                             string Adresa = "";
                             if (isSec > 0) { LocLucru = "PUNCT LUCRU"; }
@@ -218,7 +219,7 @@ namespace zalteno.ViewModels
                 try
                 {
                     if (FirstBatch == 0) { Items.Clear(); }
-                    DataTable reader = await DS.GetDataDbAsync("SELECT id,dataDesc,dataInch,tip,inffact,stare FROM " +
+                    DataTable reader = await DS.GetDataDbAsync("SELECT id,dataDesc,dataInch,tip,stare FROM " +
                         "inv_inventar ORDER BY stare ASC,dataInch ASC LIMIT " + FirstBatch + ",20");
                     int count = reader.Rows.Count;
                     if (count > 0)
@@ -236,7 +237,7 @@ namespace zalteno.ViewModels
                             {
                                 data = "INCHIS LA DATA : " + App.HELP.FormatData(rs["dataInch"].ToString(), "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy");
                             }
-                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = rs["nume"].ToString(), Description = data });
+                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = Descriere, Description = data });
                         }
                     }
                 }

@@ -110,7 +110,7 @@ namespace zalteno.ViewModels {
                         string ret = App.CON.GetCifInfo(txt);
                         if (ret != null) {
                             try {
-                                CLIENT = JsonConvert.DeserializeObject<CifClient>(ret);
+                                CLIENT = JsonConvert.DeserializeObject<RaspunsCif>(ret).data;
                                 DenSoc = CLIENT.denumire;
                             }
                             catch (Exception) { }

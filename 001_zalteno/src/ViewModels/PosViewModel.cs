@@ -91,6 +91,7 @@ namespace zalteno.ViewModels
                 if (CurentVoid > 0)
                 {
                     ConfVoid(CurentVoid, ok);
+                    CurentVoid = 0;
                 }
                 if(CurentVoid == -2)
                 {

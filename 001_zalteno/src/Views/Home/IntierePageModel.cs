@@ -280,9 +280,10 @@ namespace zalteno.Views.Home
                 {
                     Step2 = true;
                     Step3 = false;
-                    // Undo the increment so the next "next" validates page 3 again; NextBtn stays
-                    // "Continua" because page was 2 when incremented.
+                    // Undo the increment so the next "next" validates page 3 again; step 2 shows
+                    // "Continua" again.
                     page--;
+                    NextBtn = "Continua";
                     App.Alert("EROARE", Err, "OK");
                     return;
                 }

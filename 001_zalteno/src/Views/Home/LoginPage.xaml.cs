@@ -1,28 +1,17 @@
 namespace zalteno.Views.Home
 {
-    using Xamarin.Forms.Internals;
-    using Xamarin.Forms.Xaml;
-    using System.Runtime.CompilerServices;
-    using System.CodeDom.Compiler;
+    using System;
     using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\Home\\LoginPage.xaml")]
     public partial class LoginPage : ContentPage
     {
         LoginPageModel _vm;
 
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private CollectionView PhotosCV;
-
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Image BtnBack;
-
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Resources.OutlinedEntryControl txtLice;
-
         public LoginPage()
         {
+            // Builds the XAML card; its bindings resolve only once BindingContext is set.
             InitializeComponent();
         }
 
@@ -33,6 +22,14 @@ namespace zalteno.Views.Home
             {
                 BindingContext = _vm = new LoginPageModel();
             }
+        }
+
+        async void login(object sender, EventArgs e)
+        {
+            HomePage hpage = new HomePage();
+            // Each press pushes a new HomePage onto the stack, so repeated presses stack several
+            // copies.
+            await Navigation.PushAsync(hpage, true);
         }
     }
 }

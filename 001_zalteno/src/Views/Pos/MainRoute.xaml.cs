@@ -13,5 +13,13 @@ namespace zalteno.Views.Pos
         {
             InitializeComponent();
         }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Each time the sale item shows (first start, back from the sale screen) the model
+            // sets the device up, or skips it once done, and opens the sale screen.
+            ((MainRouteModel)BindingContext).StartDevice();
+        }
     }
 }

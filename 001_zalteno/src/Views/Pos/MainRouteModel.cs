@@ -21,11 +21,6 @@ namespace zalteno.Views.Pos
             set { SetProperty(ref _isInitiere, value); }
         }
 
-        public MainRouteModel()
-        {
-            StartDevice();
-        }
-
         public void StartDevice()
         {
             Title = "Loading .....";
@@ -79,11 +74,11 @@ namespace zalteno.Views.Pos
             // Phones get the PosBon layout; every other idiom gets PosFastFood.
             if (Device.Idiom == TargetIdiom.Phone)
             {
-                await Shell.Current.GoToAsync("\\PosBon");
+                await Shell.Current.GoToAsync("PosBon");
             }
             else
             {
-                await Shell.Current.GoToAsync("\\PosFastFood");
+                await Shell.Current.GoToAsync("PosFastFood");
             }
         }
     }

@@ -254,9 +254,27 @@ namespace zalteno.Views.Settings
             var dt = await DS.GetDataDbAsync("SELECT * FROM adm_echipamente WHERE isfisc=1 LIMIT 1");
             if (dt.Rows.Count == 1)
             {
-                DataRow dr = dt.Rows[0];
+                LoadRow(dt.Rows[0]);
+            }
+            else
+            {
+                // With no fiscal row yet, these defaults are DATECS over WIFI on port 3999 at
+                // 115200 baud.
+                SelEch = 0;
+                PortFisc = "3999";
+                SelCnx = 0;
+                SelVit = VitSer.IndexOf("115200");
+                SelPrtFisc = 0;
+            }
+        }
+        /// <summary>
+        /// Shows a stored adm_echipamente row (fiscal or peripheral) in the form.
+        /// </summary>
+        private void LoadRow(DataRow dr)
+        {
+            {
                 string port = dr["port"].ToString();
-                string port2 = dr["modlucru"].ToString();
+                string port2 = dr["portblue"].ToString();
                 string baud = dr["viteza"].ToString();
                 string access = dr["conex"].ToString();
                 // IndexOf returns -1 for a stored name that is not in the list. SelEch then holds
@@ -292,16 +310,6 @@ namespace zalteno.Views.Settings
                 else if (access.Equals("BLUETHOOT")) IsBlue = true;
                 else IsSerial = true;
             }
-            else
-            {
-                // With no fiscal row yet, these defaults are DATECS over WIFI on port 3999 at
-                // 115200 baud.
-                SelEch = 0;
-                PortFisc = "3999";
-                SelCnx = 0;
-                SelVit = VitSer.IndexOf("115200");
-                SelPrtFisc = 0;
-            }
         }
         private async void SetPerif()
         {
@@ -314,9 +322,7 @@ namespace zalteno.Views.Settings
                 foreach (DataRow da in dx.Rows)
                     Depart.Add(da["id"].ToString(), da["nume"].ToString());
             }
-            // Departments are still loaded for a new peripheral (ID below 1) before returning, so
-            // the form keeps its field initialisers.
-            if (ID < 1) return;
+            // A new peripheral (ID below 1) finds no row and gets the defaults.
             var dt = await DS.GetDataDbAsync("SELECT * FROM adm_echipamente WHERE isfisc=0 AND id=" + ID.ToString());
             if (dt.Rows.Count <= 0)
             {
@@ -325,6 +331,10 @@ namespace zalteno.Views.Settings
                 SelCnx = 0;
                 SelVit = VitSer.IndexOf("115200");
                 SelPrtFisc = 0;
+            }
+            else
+            {
+                LoadRow(dt.Rows[0]);
             }
         }
         /// <summary>
@@ -351,7 +361,7 @@ namespace zalteno.Views.Settings
                 {
                     err += "Eroare Adresa ip";
                 }
-                if(string.IsNullOrEmpty(IpFisc))
+                if(string.IsNullOrEmpty(PortFisc))
                 {
                     err += "Introduceti un port comunicatie";
                 }

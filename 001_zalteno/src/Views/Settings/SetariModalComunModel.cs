@@ -469,7 +469,7 @@ namespace zalteno.Views.Settings
                             {
                                 // Name and value are stored in upper case. The same applies to
                                 // adm_terti and art_dep names.
-                                int id = await DS.InsertToDbAsync("INSERT INTO adm_nomenc (denumire,valoare,disabled,is_opt,id_firma) VALUES ('" + Esc(DenNom.ToUpper()) + "','" + Esc(ValNom.ToUpper()) + "'," + (!IsNomAct ? 1 : 0) +"," + (IsActPos ? 1 : 0) + "," + idscoc + ");");
+                                int id = await DS.InsertToDbAsync("INSERT INTO adm_nomenc (denumire,valoare,disabled,is_opt,id_firma,tip) VALUES ('" + Esc(DenNom.ToUpper()) + "','" + Esc(ValNom.ToUpper()) + "'," + (!IsNomAct ? 1 : 0) +"," + (IsActPos ? 1 : 0) + "," + idscoc + ",'" + (Commanda.Equals("NomCont") ? "CONTURI" : "UM") + "');");
                                 ID = id;
                             }
                             else
@@ -537,7 +537,7 @@ namespace zalteno.Views.Settings
                     {
                         await DS.UpdateDbAsync("UPDATE adm_serii SET serie='" + Esc(sol.ToUpper()) +
                             "',startserie='" + Esc(ValNom) + "',endserie='" + Esc(SerEnd) + "',curentserie='" + Esc(SerCur) + "' " +
-                            "WHERE id=" + ID);
+                            "WHERE idserie=" + ID);
                     }
                 }
 

@@ -54,8 +54,8 @@ namespace zalteno.Views.Settings
             }
             set
             {
-                SetProperty(ref _http, value);
-                SetPort();
+                if (SetProperty(ref _http, value))
+                    SetPort();
             }
         }
         public bool BtnCon
@@ -115,6 +115,8 @@ namespace zalteno.Views.Settings
             Server = Preferences.Get("UrlConnect", string.Empty);
             Port = Preferences.Get("PortConect", 80);
             SetPort();
+            // SetPort puts the protocol's default port on screen; the saved port is shown.
+            Port = Preferences.Get("PortConect", 80);
 
             AddComand = new Command(SaveSet);
             SincComand = new Command(async () => await SincServer());
@@ -123,8 +125,8 @@ namespace zalteno.Views.Settings
         void SetPort()
         {
             
-            // SetPort runs on every Http or BtnCon change, including from the constructor, so an
-            // empty Server becomes just the scheme prefix and is not saved.
+            // SetPort runs when Http changes, on every BtnCon change and from the constructor, so
+            // an empty Server becomes just the scheme prefix and is not saved.
             if (string.IsNullOrEmpty(Server)) Server = "http://";
             else
                 SaveSet();

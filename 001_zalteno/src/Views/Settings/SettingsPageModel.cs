@@ -325,11 +325,11 @@ namespace zalteno.Views.Settings
                     if (Depart == null)
                     {
                         Depart = new Dictionary<string, string>();
-                        DataTable d = await DS.GetDataDbAsync("SELECT id,nume FROM art_dep WHERE isfisc=0");
+                        DataTable d = await DS.GetDataDbAsync("SELECT id,nume FROM art_dep");
                         foreach (DataRow dr in d.Rows)
                             Depart.Add(dr["id"].ToString(), dr["nume"].ToString());
                     }
-                    DataTable dt = await DS.GetDataDbAsync("SELECT id,tip,model FROM adm_echipamente WHERE isfisc=0");
+                    DataTable dt = await DS.GetDataDbAsync("SELECT id,tip,model,modlucru FROM adm_echipamente WHERE isfisc=0");
                     foreach (DataRow dr in dt.Rows)
                     {
                         string nr = "";

@@ -9,6 +9,7 @@ using zalteno.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using zalteno.ViewModels;
+using zalteno.Services;
 
 namespace zalteno.Views.Utilitare
 {
@@ -311,8 +312,6 @@ namespace zalteno.Views.Utilitare
                 err += "Selectati o unitate de masura \n";
             if (SelCont < 0)
                 err += "Selectati un cont contabil \n";
-            if (SelCont < 0)
-                err += "Selectati un cont contabil \n";
             if (newpret <= 0)
                 err += "Pret articol incorect \n";
 
@@ -355,6 +354,11 @@ namespace zalteno.Views.Utilitare
                 {
                     // A new row gets iddls set to its own id.
                     await DS.UpdateDbAsync($"UPDATE art_catalog SET iddls={ID} WHERE id={ID}");
+                    // The picture chosen before the insert is copied to the new id's file name.
+                    if (_nameImg.Equals("temp.png") && ImgArt != "noimage.png")
+                    {
+                        DependencyService.Get<IAccessFile>().CreateFile(ID + ".png", "articole", ImgArt);
+                    }
                     if (!CodBare.Equals(string.Empty))
                     {
                         string cod = "INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + ID + ",'EXTERN','" + Esc(CodBare) + "'," + idfirma + "," + ID + ");";
@@ -403,11 +407,10 @@ namespace zalteno.Views.Utilitare
         }
 
         /// <summary>
-        /// Started without being awaited from ReadData, so the first import may check rows against
-        /// dictionaries that are still empty. Calling it again would throw on duplicate keys; the
-        /// DEP.Count check guards this only while departments exist.
+        /// Awaited by ReadData before the rows are checked. Calling it again would throw on duplicate
+        /// keys; the DEP.Count check guards this only while departments exist.
         /// </summary>
-        async void GetNomen()
+        async Task GetNomen()
         {
             int nrum = 1, nrvt = 1;
             DataTable departs = await DS.GetDataDbAsync("SELECT id,nume FROM art_dep WHERE master=0");
@@ -462,7 +465,7 @@ namespace zalteno.Views.Utilitare
         /// </summary>
         void ReadData(string file)
         {
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 IsBusy = true;
                 int line = 0;
@@ -479,7 +482,7 @@ namespace zalteno.Views.Utilitare
                     {
                         IsBusy = true;
                         if (DEP.Count == 0)
-                            GetNomen();
+                            await GetNomen();
                         while (!reader.EndOfStream)
                         {
                             string[] b = reader.ReadLine().Split(';');

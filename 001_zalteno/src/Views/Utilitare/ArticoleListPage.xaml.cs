@@ -102,6 +102,17 @@ namespace zalteno.Views.Utilitare
 
                         }
                     }
+                    // The first department is selected once the list is loaded; its setter loads
+                    // the articles, else the selected one's articles are loaded again.
+                    if (Depart.Count > 0)
+                    {
+                        if (SelectedDep == null)
+                        {
+                            SelectedDep = Depart[0];
+                        }
+                        else
+                            GetArticole();
+                    }
                 }
                 catch (Exception)
                 {
@@ -111,16 +122,6 @@ namespace zalteno.Views.Utilitare
                     IsBusy = false;
                 }
             });
-            // This runs before the background load has finished, so on a first appearance Depart
-            // is usually still empty and no department is selected yet.
-            if (Depart.Count > 0)
-            {
-                if (SelectedDep == null)
-                {
-                    SelectedDep = Depart[0];
-                }
-                GetArticole();
-            }
         }
 
         void OnArtSelected(Item item)

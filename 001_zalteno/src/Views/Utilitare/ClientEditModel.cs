@@ -36,8 +36,10 @@ namespace zalteno.Views.Utilitare
                 SetItem();
             }
         }
+        public string Nume { get => _nume; set => SetProperty(ref _nume, value); }
         string _itemId;
         string _commanda;
+        string _nume;
         string idfirma = "1";
         string Tbl = "cli_catalog";
 
@@ -65,6 +67,7 @@ namespace zalteno.Views.Utilitare
                         if (dt.Rows.Count == 1)
                         {
                             DataRow dr = dt.Rows[0];
+                            Nume = dr["nume"].ToString();
                         }
                     }
                 }

@@ -1,0 +1,135 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Xamarin.Forms;
+using Xunit;
+using zalteno.Services;
+
+namespace zalteno.Tests
+{
+    public class FiscalTests
+    {
+        static DataStore DS => (DataStore)DependencyService.Get<IDataStore>();
+        static AlerteCLass ALERT => DependencyService.Get<AlerteCLass>();
+
+        [Fact]
+        public void SettingsPointTheAppAtTheDevice()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            using var phone = TestApp.Login();
+            phone.Tap("MENIU");
+            phone.Tap("Setari");
+            phone.Pick("tblSetari", 0);
+            phone.Choose("Tip Echipament", 1);
+            phone.Type("Ip Echipament", "127.0.0.1");
+            phone.Type("Port Echip", dev.Port.ToString());
+            phone.Type("Parola Echipament", FiscalPrinter.Device.DefaultPassword);
+            phone.Tap("Salveaza");
+            var r = TestApp.Query("SELECT tip,conex,ipcasa,portconex,parola FROM adm_echipamente WHERE isfisc=1").Rows[0];
+            Assert.Equal("TREMOL|WIFI|127.0.0.1|" + dev.Port + "|0000", string.Join("|", r.ItemArray));
+            Assert.Equal("TREMOL", DS.ECH.tip);
+            Assert.Equal(dev.Port, DS.ECH.portconex);
+        }
+
+        [Fact]
+        public void DeviceOpensAndPaymentKeysExist()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            Assert.StartsWith("== PosBon", phone.Screen());
+            Assert.NotNull(DS.PRINTER);
+            Assert.Equal("4000100001", DS.PRINTER.SerieFiscala);
+            // The device's payment names become the keys (the seed's tp7 is "AVANS IN NUMERAR").
+            var keys = DS.GetTastatura().Result;
+            Assert.Equal("AVANS", keys.Single(k => k.Uid == 7).Den);
+            Assert.Equal("DISCOUNT", keys.Single(k => k.Uid == 9).Den);
+            Assert.Equal("19.00", TestApp.Query("SELECT valoare FROM adm_nomenc WHERE tip='COTE TVA' AND denumire='A'").Rows[0][0]);
+        }
+
+        [Fact]
+        public void FramesCarryLengthSequenceAndChecksum()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            // Command 96 with sequence 33: LEN 0x23, CS 0x23^0x21^0x60 = 0x62 sent as '6' '2'.
+            Assert.Equal(new byte[] { 0x02, 0x23, 0x21, 0x60, 0x36, 0x32, 0x0A }, dev.Frames[0]);
+            Assert.All(dev.Frames, f => Assert.True(FiscalPrinter.Device.FrameOk(f)));
+            Assert.Equal(0, dev.BadFrames);
+            // A nibble above 9 goes out as ':'..'?', never as a hex letter.
+            Assert.Contains(dev.Frames, f => f[f.Length - 3] > '9' || f[f.Length - 2] > '9');
+        }
+
+        [Fact]
+        public void XAndZReportsReachTheDeviceAndZIsRecorded()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            phone.Menu("Operatiuni Fiscale");
+            phone.Tap("RAPORT X");
+            phone.Tap("RAPORT Z");
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT X"));
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT Z NR. 1"));
+            Assert.Equal(1, dev.LastZ);
+            var z = TestApp.Query("SELECT nrz,idop,idfirma FROM pos_inchideri").Rows;
+            Assert.Equal(1, z.Count);
+            Assert.Equal("1|3|1", string.Join("|", z[0].ItemArray));
+            Assert.Equal(2, DS.GetNrZ());
+        }
+
+        [Fact]
+        public void CashInGoesInTheDrawer()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            phone.Menu("Operatiuni Fiscale");
+            phone.Tap("SUME IN");
+            phone.Tap("5");
+            phone.Tap("0");
+            phone.Tap("OK");
+            Assert.Equal(50, dev.Drawer);
+            Assert.Contains(dev.Printed, p => p.Contains("INTRODUCERE NUMERAR") && p.Contains("SUMA 50.00"));
+        }
+
+        [Fact]
+        public void DrawerOpensWithoutZReport()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            phone.Tap("USER");
+            phone.Tap("SERTAR");
+            Assert.True(dev.DrawerOpened);
+            Assert.Equal(0, dev.LastZ);
+            Assert.Equal(0, TestApp.Query("SELECT * FROM pos_inchideri").Rows.Count);
+        }
+
+        [Fact]
+        public void PaperOutAndZRequiredCodesRaiseTheirAlerts()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            dev.PaperOut = true;
+            Assert.False(phone.OnLoop(() => DS.ExecRaport("RAPX").Result));
+            Assert.True(ALERT.SetHartieFinis);
+            dev.PaperOut = false;
+            dev.ZRequired = true;
+            Assert.False(phone.OnLoop(() => DS.SumeSerar(0, "10").Result));
+            Assert.True(ALERT.SetZTime);
+            Assert.Contains(ALERT.ListaAlerte, a => a.MesajAlerta.StartsWith("Mai mult de 24 de ore"));
+            Assert.Equal(0, dev.Drawer);
+        }
+
+        [Fact]
+        public void RefusedConnectionStillOpensTheSaleScreen()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            using var phone = FiscalFixture.Login(port);
+            Assert.StartsWith("== PosBon", phone.Screen());
+            Assert.Null(DS.PRINTER);
+            Assert.Contains("Nu se poate conecta la 127.0.0.1:" + port, phone.Screen());
+        }
+    }
+}
