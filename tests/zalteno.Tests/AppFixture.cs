@@ -25,6 +25,8 @@ namespace zalteno.Tests
         /// <summary>A new install: empties the profile folder and starts the app.</summary>
         public static Phone Start(bool tablet = false)
         {
+            // The previous app's pooled connections would keep the deleted database open.
+            SqliteConnection.ClearAllPools();
             foreach (var f in Directory.GetFiles(Profile)) File.Delete(f);
             foreach (var d in Directory.GetDirectories(Profile)) Directory.Delete(d, true);
             return Phone.Start(() => new zalteno.App(), tablet);

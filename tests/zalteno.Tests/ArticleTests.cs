@@ -41,7 +41,8 @@ namespace zalteno.Tests
 
         static string Csv(params string[] lines)
         {
-            string f = Path.Combine(TestApp.Profile, "articole.csv");
+            // Outside the profile, which a new install empties.
+            string f = Path.Combine(Path.GetTempPath(), "zalteno-articole.csv");
             File.WriteAllLines(f, lines);
             return f;
         }
@@ -71,6 +72,9 @@ namespace zalteno.Tests
             Assert.Contains("0: Paine | Stoc : 2.000 BUC | Pret : 3.50", phone.Screen());
             Assert.DoesNotContain("Apa", phone.Screen());
             Assert.Equal(ArticolePath("1.png"), Rows(phone).First(r => r.Denmire == "Paine").Imagine);
+            phone.Pick("list", 0);
+            phone.Tap("Inapoi");
+            Assert.Single(Rows(phone), r => r.Denmire == "Paine");
 
             phone.Tap("BAUTURI");
             Assert.Contains("0: Apa | Stoc : 6.000 L | Pret : 4.00", phone.Screen());
@@ -184,7 +188,6 @@ namespace zalteno.Tests
         public void ImportSavesRowsAsArticlesWithCodes()
         {
             using var phone = Import(Csv(Header, "101;Paine;2;20;1;;3.5;;;;;594001;594002;"));
-            File.WriteAllText("/tmp/scr5.txt", phone.Screen() + string.Join("\n", phone.Errors));
             Assert.Contains("0: on | Paine | Pret: | 3.50 | Tva: | 9.00", phone.Screen());
             phone.Tap("Salveaza");
 

@@ -33,6 +33,28 @@ namespace zalteno.Tests
         }
 
         [Fact]
+        public void PeripheralIsAddedAndEdited()
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            using var phone = TestApp.Login();
+            phone.Tap("MENIU");
+            phone.Tap("Setari");
+            phone.Pick("tblSetari", 6);
+            phone.Tap("Adauga");
+            phone.Type("Ip Echipament", "127.0.0.1");
+            phone.Tap("Salveaza");
+            phone.Pick("tblSetari", 6);
+            phone.Pick("tblSetari", 0);
+            // The editor shows the stored row.
+            Assert.Contains("[entry Ip Echipament] 127.0.0.1", phone.Screen());
+            phone.Type("Port Echip", "9105");
+            phone.Tap("Salveaza");
+            var r = TestApp.Query("SELECT tip,ipcasa,portconex FROM adm_echipamente WHERE isfisc=0").Rows;
+            Assert.Equal(1, r.Count);
+            Assert.Equal("DATECS|127.0.0.1|9105", string.Join("|", r[0].ItemArray));
+        }
+
+        [Fact]
         public void DeviceOpensAndPaymentKeysExist()
         {
             using var dev = FiscalFixture.StartDevice();

@@ -10,16 +10,9 @@ namespace zalteno.Tests
     /// <summary>Comun (Clienti, Furnizori, Facturi, Receptii, Inventar), ClientEdit and ModalComun.</summary>
     public class ListsTests
     {
-        /// <summary>Login on a new install; pooled connections of the last test would still write to its deleted database file.</summary>
-        static Phone Login()
-        {
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            return TestApp.Login();
-        }
-
         static Phone LoginWithRows()
         {
-            var phone = Login();
+            var phone = TestApp.Login();
             TestApp.Exec("INSERT INTO cli_catalog (nume,cod,istva,adresa,oras,judet,sold) VALUES ('Alfa SRL',123,1,'Str 1','Buc','B',10.5),('Beta SRL',456,0,'Str 2','Iasi','IS',0)");
             TestApp.Exec("INSERT INTO furn_catalog (nume,cod,istva,adresa,oras,judet,sold) VALUES ('Furn SA',555,0,'Str 3','Cluj','CJ',3)");
             TestApp.Exec("INSERT INTO reg_miscari (tipop,issec,denumire,nract,dataact,tipact,valtot,status) VALUES (1,1,'Furn SA','F12','2024-03-01 10:00:00',0,119.5,1)");
@@ -59,7 +52,7 @@ namespace zalteno.Tests
         [Fact]
         public void ListLoadsTwentyRowsThenTheNextOnes()
         {
-            using var phone = Login();
+            using var phone = TestApp.Login();
             TestApp.Exec("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<25) " +
                 "INSERT INTO cli_catalog (nume,cod) SELECT printf('Client %02d',i),i FROM n");
             phone.Menu("Clienti");
@@ -116,7 +109,7 @@ namespace zalteno.Tests
             phone.Tap("10%");
             Assert.Equal("10", vm.TextTast);
             Assert.True(vm.ChDisc);
-            phone.Tap("Valoric");
+            phone.Tap("Valoric off");
             Assert.False(vm.ChDisc);
             Assert.DoesNotContain("[button] 10%", phone.Screen());
             phone.Back();
@@ -126,7 +119,9 @@ namespace zalteno.Tests
             Keys(phone, "RO", "1", "2", "3", "OK");
             // Found in the local catalog, so the maker's CIF service is not asked.
             Assert.Equal("Alfa SRL", vm.DenSoc);
-            phone.Back();
+            Assert.IsNotType<ModalComun>(phone.CurrentPage);
+            var bon = TestApp.Query("SELECT idcli,cifcli FROM pos_bonuri").Rows[0];
+            Assert.Equal("1|RO123", bon[0] + "|" + bon[1]);
 
             phone.Menu("Operatiuni Fiscale");
             phone.Tap("SUME IN");
@@ -139,7 +134,7 @@ namespace zalteno.Tests
         [Fact]
         public void ModalChecksShowTheirAlerts()
         {
-            using var phone = Login();
+            using var phone = TestApp.Login();
             TestApp.Exec("UPDATE adm_utilizatori SET digi_pass='4321' WHERE id=3");
             Modal(phone, "cantArt");
             phone.Tap("OK");
@@ -156,7 +151,7 @@ namespace zalteno.Tests
             bool? conf = null;
             MessagingCenter.Subscribe<object, bool>(this, "ConfSuper", (s, ok) => conf = ok);
             var vm = Modal(phone, "PinSuper");
-            Keys(phone, "1", "1", "1", "1", "OK");
+            Keys(phone, "1", "2", "3", "4", "OK");
             Assert.Equal("ALERT EROARE: Pin Gresit [OK]", phone.Dialogs.Single().ToString());
             Assert.Equal("", vm.TextTast);
             phone.Answer("OK");

@@ -25,9 +25,13 @@ namespace zalteno.Tests
 
         public ReceiptTests()
         {
-            phone = FiscalFixture.Login(dev.Port);
+            phone = TestApp.Setup();
+            FiscalFixture.PointAppAt(dev.Port);
             TestApp.Exec("INSERT INTO art_dep (id,nume,disabled) VALUES (2,'BAUTURI',0)");
             TestApp.Exec("INSERT INTO art_catalog (id,denumire,UM,iddep,TVA,pret,stocReal,scos_vanare) VALUES (1,'Cafea','BUC',2,19,10,100,0),(2,'Ceai','BUC',2,9,7.5,100,0),(3,'Retras','BUC',2,19,5,100,1)");
+            phone.Pick("LvUtilizatori", TestApp.Row(phone, "Pop Ion"));
+            phone.Type("Parola", TestApp.AdminPass);
+            phone.Tap("INTRA");
             for (int i = 0; i < 50 && !(phone.CurrentPage is PosBon); i++) phone.RunUntilIdle();
             m = phone.OnLoop(() => (PosBonModel)phone.CurrentPage.BindingContext);
             DS = phone.OnLoop(() => DependencyService.Get<IDataStore>());
@@ -48,7 +52,14 @@ namespace zalteno.Tests
             return t.Result;
         }
 
-        void Sell(int id) => phone.OnLoop(() => { m.SelectedArt = new Item { Id = id }; });
+        CollectionView Tile(string name) => ((Page)phone.CurrentPage).FindByName<CollectionView>(name);
+
+        /// <summary>Taps the article's tile in its department (BAUTURI), as the sale screen does.</summary>
+        void Sell(int id)
+        {
+            phone.OnLoop(() => { Tile("departments").SelectedItem = m.Depart.Single(d => d.Id == 2); });
+            phone.OnLoop(() => { Tile("articles").SelectedItem = m.Articole.Single(a => a.Id == id); });
+        }
 
         void Pay(int key, string suma) => phone.OnLoop(() => { m.SumaPlata = suma; m.BtnPlataClick.Execute(key); });
 
@@ -65,13 +76,12 @@ namespace zalteno.Tests
             Run(() => DS.AddComandModal("cantArt", "2"));
             Assert.Equal("2.000", m.CantArt);
             Sell(2);
-            Sell(3);
+            Assert.DoesNotContain(m.Articole, a => a.Id == 3);
 
             Assert.Equal(2, m.ArticoleBon.Count);
             Assert.Equal("-1.00", m.ArticoleBon[0].ExtraTxtTot);
             Assert.Equal("2.000 BUC x 7.50", m.ArticoleBon[1].InfoTxt);
             Assert.Equal(24, m.TotalBon, 2);
-            Assert.Contains("Eroare la adugarea articolului", Alerts);
             Assert.Same(m.SelectedBon, Run(() => DS.GetBonDeschis()));
 
             Run(() => DS.AddComandModal("plu", "1"));
@@ -136,6 +146,7 @@ namespace zalteno.Tests
 
             TestApp.Exec("UPDATE adm_utilizatori SET digi_pass='4321' WHERE id=2");
             phone.OnLoop(() => { m.IsVoidArt = false; m.PosBtnVoid.Execute(l2); });
+            Console.WriteLine("DBG " + phone.Screen());
             phone.OnLoop(() => MessagingCenter.Send<object, bool>(this, "ConfSuper", true));
             Assert.Equal(0, m.TotalBon, 2);
             Assert.Equal(4, m.ArticoleBon.Count);
@@ -156,7 +167,6 @@ namespace zalteno.Tests
             Assert.Equal("Ceai", parked[0].Articole[0].DenumireArt);
 
             Assert.True(Run(() => DS.OptiuniParcre(2, 0)));
-            foreach (System.Data.DataRow r in TestApp.Query("SELECT a.idbon,a.denumire,b.stare FROM pos_bon_art a JOIN pos_bonuri b ON b.id=a.idbon").Rows) Console.WriteLine("DBG " + string.Join(",", r.ItemArray));
             Assert.Equal("Ceai", Run(() => DS.GetBonDeschis()).Articole.Single().DenumireArt);
             Assert.Equal("3", Scalar("SELECT stare FROM pos_bonuri WHERE id=3"));
 

@@ -18,6 +18,8 @@ namespace zalteno.Tests
         /// <summary>Setup, the device and a department with two sellable articles and one withdrawn, then the login: the sale screen shows.</summary>
         Phone Open(bool tablet = false, params string[] sql)
         {
+            // The previous test's profile was deleted: pooled connections would still hold its file.
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             var phone = TestApp.Setup(tablet);
             FiscalFixture.PointAppAt(dev.Port);
             TestApp.Exec("INSERT INTO art_dep (id,nume) VALUES (2,'BAUTURI')");
@@ -86,6 +88,7 @@ namespace zalteno.Tests
         {
             using var phone = Open();
             phone.Tap("CAUTA");
+            phone.Type("Cauta", "SUC");
             var row = phone.Nodes().First(n => n.Kind == "list" && n.Text != null && n.Text.Contains("SUC PORTOCALE"));
             phone.Pick("list", row.Row);
             Assert.Contains("SUC PORTOCALE | 8.00", phone.Screen());
@@ -133,7 +136,7 @@ namespace zalteno.Tests
             Sell(phone, 0, 1);
             phone.Swipe("colectionBon", 1, "VOID");
             Assert.Contains("Pin Supervizor", phone.Screen());
-            Keys(phone, "99");
+            Keys(phone, "98");
             phone.Tap("OK");
             Assert.Contains("Pin Gresit", phone.Screen());
             phone.Answer("OK");

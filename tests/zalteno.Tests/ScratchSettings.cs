@@ -48,6 +48,7 @@ namespace zalteno.Tests
             var cmds = File.ReadAllLines("/tmp/scratch/cmds.txt");
             using var phone = TestApp.Login();
             foreach (var c in cmds) if (c.Trim().Length > 0) Run(phone, c);
+            log.WriteLine("PROFILE " + TestApp.Profile);
             File.WriteAllText("/tmp/scratch/out.txt", log.ToString());
         }
     }

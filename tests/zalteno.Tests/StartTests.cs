@@ -12,13 +12,6 @@ namespace zalteno.Tests
 {
     public class StartTests
     {
-        public StartTests()
-        {
-            // Pooled connections keep the deleted database of the test before open (for the lead:
-            // belongs in TestApp.Start, before the profile is emptied).
-            SqliteConnection.ClearAllPools();
-        }
-
         [Fact]
         public void NewInstallShowsFirstRunSetup()
         {

@@ -516,7 +516,7 @@ namespace zalteno.Services
                 connection.Open();
                 try
                 {
-                    SqliteCommand cmd = new SqliteCommand(quer.TrimEnd(';') + ";SELECT last_insert_rowid();", connection);
+                    SqliteCommand cmd = new SqliteCommand(quer.TrimEnd(';') + ";SELECT CASE WHEN changes() > 0 THEN last_insert_rowid() ELSE 0 END;", connection);
                     foreach (var p in pars)
                         cmd.Parameters.AddWithValue(p.Key, p.Value);
                     return Convert.ToInt32(cmd.ExecuteScalar());

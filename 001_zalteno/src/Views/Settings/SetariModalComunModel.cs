@@ -473,7 +473,7 @@ namespace zalteno.Views.Settings
                                 ID = id;
                             }
                             else
-                                await DS.UpdateDbAsync("UPDATE adm_nomenc SET denumire='" + Esc(DenNom.ToUpper()) + "',valoare='" + Esc(ValNom.ToUpper()) + "',disabled=" + (!IsNomAct ? 1 : 0) + ",is_opt=" + (IsActPos ? 1 : 0) + " WHERE id=" + ID);
+                                await DS.UpdateDbAsync("UPDATE adm_nomenc SET denumire='" + Esc(Commanda.Equals("NomPlata") ? DenNom : DenNom.ToUpper()) + "',valoare='" + Esc(ValNom.ToUpper()) + "',disabled=" + (!IsNomAct ? 1 : 0) + ",is_opt=" + (IsActPos ? 1 : 0) + " WHERE id=" + ID);
                         }
                         
                     }
