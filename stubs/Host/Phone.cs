@@ -206,7 +206,10 @@ namespace Host
         /// (found by x:Name, text or placeholder); tapping inside a list row with no gesture picks that row.</summary>
         public void Tap(string x) => Do(() =>
         {
-            var node = Find(x, n => true);
+            // A button wins over a label with the same text (a keypad's display shows its digits).
+            Node node;
+            try { node = Find(x, n => n.Element is Button || n.Element is ImageButton); }
+            catch (PhoneException) { node = Find(x, n => true); }
             var e = node.Element;
             if (node.Kind == "menu" || node.Kind == "tab") { MenuElement(e); return; }
             switch (e)

@@ -10,12 +10,6 @@ namespace zalteno.Tests
 {
     public class ArticleTests
     {
-        public ArticleTests()
-        {
-            // Pooled connections of the test before still hold the database file the new install replaces.
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        }
-
         /// <summary>Logs in and opens the flyout's Articole page.</summary>
         static Phone Articole(string sql = null)
         {

@@ -41,8 +41,6 @@ namespace zalteno.Tests
         {
             phone.Dispose();
             dev.Dispose();
-            // the next test's fresh install recreates the database file under pooled connections
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         }
 
         T Run<T>(Func<Task<T>> f)
@@ -144,9 +142,10 @@ namespace zalteno.Tests
             Assert.False(m.ArticoleBon.Single(a => a.IdArtBon == l1).IsEnabled);
             Assert.False(Run(() => DS.VoidArticolBon(l1)));
 
-            TestApp.Exec("UPDATE adm_utilizatori SET digi_pass='4321' WHERE id=2");
             phone.OnLoop(() => { m.IsVoidArt = false; m.PosBtnVoid.Execute(l2); });
-            Console.WriteLine("DBG " + phone.Screen());
+            Assert.StartsWith("== ModalComun", phone.Screen());
+            Assert.Equal(7.5, m.TotalBon, 2);
+            // the PIN page's answer (its keypad is the modal page's own job)
             phone.OnLoop(() => MessagingCenter.Send<object, bool>(this, "ConfSuper", true));
             Assert.Equal(0, m.TotalBon, 2);
             Assert.Equal(4, m.ArticoleBon.Count);

@@ -156,10 +156,10 @@ namespace zalteno.Tests
         [Fact]
         public void NomenclaturesAreAddedAndEdited()
         {
-            string pic = Path.Combine(TestApp.Profile, "..", "dep-" + Guid.NewGuid().ToString("N") + ".png");
+            using var phone = OpenSettings();
+            string pic = Path.Combine(TestApp.Profile, "poza.png");
             File.WriteAllBytes(pic, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
             Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(pic);
-            using var phone = OpenSettings();
             PickRow(phone, "Nomenclatoare");
 
             // department with a picture
@@ -292,7 +292,7 @@ namespace zalteno.Tests
             string backup = Assert.Single(Directory.GetFiles(Path.Combine(TestApp.Profile, "ZalteNo", "Backup")));
             Assert.Matches(@"DB_\d+@\d{8}\.db$", backup);
 
-            string picked = Path.Combine(Path.GetTempPath(), Path.GetFileName(backup));
+            string picked = Path.Combine(TestApp.Profile, Path.GetFileName(backup));
             File.Copy(backup, picked, true);
             Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(picked);
             PickRow(phone, "Restaurare Baza de date");
@@ -321,11 +321,10 @@ namespace zalteno.Tests
         [InlineData("DB_100@20240101.db", "Backupul selectat este o versiune inferioara bazei curente !")]
         public void RestoreChecksThePickedFile(string name, string error)
         {
-            string dir = Directory.CreateTempSubdirectory("zalteno-restore").FullName;
-            string picked = Path.Combine(dir, name);
+            using var phone = OpenSettings();
+            string picked = Path.Combine(TestApp.Profile, name);
             File.WriteAllText(picked, "nu este o baza de date");
             Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(picked);
-            using var phone = OpenSettings();
             PickRow(phone, "Setari baza de date");
             PickRow(phone, "Restaurare Baza de date");
             Assert.Equal(error, Alert(phone));

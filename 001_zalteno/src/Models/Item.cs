@@ -12,7 +12,7 @@ namespace zalteno.Models
         public string RightText { get; set; }
         public string Imagine { get; set; }
         public bool IsVisible { get; set; }
-        public bool IsTextVisible { get; set; }
+        public bool IsTextVisible { get; set; } = true;
         public bool IsToggled { get; set; }
     }
 }
