@@ -54,14 +54,21 @@ namespace zalteno.Tests
             return phone;
         }
 
-        /// <summary>Setup, then the administrator logs in: the shell shows.</summary>
-        public static Phone Login(bool tablet = false)
+        /// <summary>Setup, then (after prepare, e.g. test data) the administrator logs in: the shell shows.</summary>
+        public static Phone Login(bool tablet = false, Action prepare = null)
         {
             var phone = Setup(tablet);
-            phone.Pick("LvUtilizatori", Row(phone, "Pop Ion"));
-            phone.Type("Parola", AdminPass);
-            phone.Tap("INTRA");
+            prepare?.Invoke();
+            LogIn(phone);
             return phone;
+        }
+
+        /// <summary>Picks the user on the user list and types the password.</summary>
+        public static void LogIn(Phone phone, string user = "Pop Ion", string pass = AdminPass)
+        {
+            phone.Pick("LvUtilizatori", Row(phone, user));
+            phone.Type("Parola", pass);
+            phone.Tap("INTRA");
         }
 
         /// <summary>Index of the user list's row that shows the text.</summary>

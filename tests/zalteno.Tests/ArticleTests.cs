@@ -215,8 +215,8 @@ namespace zalteno.Tests
         {
             using var phone = TestApp.Login();
             TestApp.Exec("INSERT INTO art_catalog (id,denumire,pret,stocReal,idfirma,iddls) VALUES (1,'Paine',3.5,2,1,1);" +
-                "INSERT INTO cli_catalog (nume,cod,istva,sold) VALUES ('Client Pain SRL',777,1,12.5);" +
-                "INSERT INTO furn_catalog (nume,cod) VALUES ('Furnizor Paine SA',888);");
+                "INSERT INTO cli_catalog (nume,cod,istva,sold,adresa,oras,judet) VALUES ('Client Pain SRL',777,1,12.5,'Str. A 1','Arad','AR');" +
+                "INSERT INTO furn_catalog (nume,cod,adresa,oras,judet) VALUES ('Furnizor Paine SA',888,'Str. B 2','Cluj','CJ');");
 
             phone.OnLoop(() => Shell.Current.GoToAsync("PageCautare?Commanda=ARTICOLE"));
             phone.Type("Cauta", "ain");
@@ -226,12 +226,12 @@ namespace zalteno.Tests
             phone.Tap("Cauta");
             phone.Type("Cauta", "ain");
             Assert.Contains("[label] CATALOG CLIENTI", phone.Screen());
-            Assert.Contains("0: Client Pain SRL | CIF : RO777 | SOLD : 12.50", phone.Screen());
+            Assert.Contains("0: Client Pain SRL | Str. A 1, Arad, AR | CIF : RO777 | SOLD : 12.50", phone.Screen());
 
             phone.Menu("Furnizori");
             phone.Tap("Cauta");
             phone.Type("Cauta", "888");
-            Assert.Contains("0: Furnizor Paine SA | CIF : 888 | SOLD : 0.00", phone.Screen());
+            Assert.Contains("0: Furnizor Paine SA | Str. B 2, Cluj, CJ | CIF : 888 | SOLD : 0.00", phone.Screen());
         }
 
         [Fact]

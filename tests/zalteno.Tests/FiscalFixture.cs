@@ -3,7 +3,6 @@
 // and reports reach a device and never the seed address.
 using FiscalPrinter;
 using Host;
-using Microsoft.Data.Sqlite;
 
 namespace zalteno.Tests
 {
@@ -24,16 +23,6 @@ namespace zalteno.Tests
         }
 
         /// <summary>A new install set up, pointed at the device on port, and the administrator logged in.</summary>
-        public static Phone Login(int port, bool tablet = false)
-        {
-            // Pooled connections would still hold the previous test's (deleted) database file.
-            SqliteConnection.ClearAllPools();
-            var phone = TestApp.Setup(tablet);
-            PointAppAt(port);
-            phone.Pick("LvUtilizatori", TestApp.Row(phone, "Pop Ion"));
-            phone.Type("Parola", TestApp.AdminPass);
-            phone.Tap("INTRA");
-            return phone;
-        }
+        public static Phone Login(int port, bool tablet = false) => TestApp.Login(tablet, () => PointAppAt(port));
     }
 }

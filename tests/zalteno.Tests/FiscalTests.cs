@@ -16,7 +16,6 @@ namespace zalteno.Tests
         public void SettingsPointTheAppAtTheDevice()
         {
             using var dev = FiscalFixture.StartDevice();
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             using var phone = TestApp.Login();
             phone.Tap("MENIU");
             phone.Tap("Setari");
@@ -35,7 +34,6 @@ namespace zalteno.Tests
         [Fact]
         public void PeripheralIsAddedAndEdited()
         {
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             using var phone = TestApp.Login();
             phone.Tap("MENIU");
             phone.Tap("Setari");

@@ -25,13 +25,12 @@ namespace zalteno.Tests
 
         public ReceiptTests()
         {
-            phone = TestApp.Setup();
-            FiscalFixture.PointAppAt(dev.Port);
-            TestApp.Exec("INSERT INTO art_dep (id,nume,disabled) VALUES (2,'BAUTURI',0)");
-            TestApp.Exec("INSERT INTO art_catalog (id,denumire,UM,iddep,TVA,pret,stocReal,scos_vanare) VALUES (1,'Cafea','BUC',2,19,10,100,0),(2,'Ceai','BUC',2,9,7.5,100,0),(3,'Retras','BUC',2,19,5,100,1)");
-            phone.Pick("LvUtilizatori", TestApp.Row(phone, "Pop Ion"));
-            phone.Type("Parola", TestApp.AdminPass);
-            phone.Tap("INTRA");
+            phone = TestApp.Login(false, () =>
+            {
+                FiscalFixture.PointAppAt(dev.Port);
+                TestApp.Exec("INSERT INTO art_dep (id,nume,disabled) VALUES (2,'BAUTURI',0)");
+                TestApp.Exec("INSERT INTO art_catalog (id,denumire,UM,iddep,TVA,pret,stocReal,scos_vanare) VALUES (1,'Cafea','BUC',2,19,10,100,0),(2,'Ceai','BUC',2,9,7.5,100,0),(3,'Retras','BUC',2,19,5,100,1)");
+            });
             for (int i = 0; i < 50 && !(phone.CurrentPage is PosBon); i++) phone.RunUntilIdle();
             m = phone.OnLoop(() => (PosBonModel)phone.CurrentPage.BindingContext);
             DS = phone.OnLoop(() => DependencyService.Get<IDataStore>());

@@ -18,17 +18,13 @@ namespace zalteno.Tests
         /// <summary>Setup, the device and a department with two sellable articles and one withdrawn, then the login: the sale screen shows.</summary>
         Phone Open(bool tablet = false, params string[] sql)
         {
-            // The previous test's profile was deleted: pooled connections would still hold its file.
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            var phone = TestApp.Setup(tablet);
-            FiscalFixture.PointAppAt(dev.Port);
-            TestApp.Exec("INSERT INTO art_dep (id,nume) VALUES (2,'BAUTURI')");
-            TestApp.Exec("INSERT INTO art_catalog (id,denumire,iddep,pret,TVA,stocReal,scos_vanare) VALUES (1,'APA PLATA',2,5.5,19,100,0),(2,'SUC PORTOCALE',2,8,19,50,0),(3,'BERE RETRASA',2,7,19,10,1)");
-            foreach (var q in sql) TestApp.Exec(q);
-            phone.Pick("LvUtilizatori", TestApp.Row(phone, "Pop Ion"));
-            phone.Type("Parola", TestApp.AdminPass);
-            phone.Tap("INTRA");
-            return phone;
+            return TestApp.Login(tablet, () =>
+            {
+                FiscalFixture.PointAppAt(dev.Port);
+                TestApp.Exec("INSERT INTO art_dep (id,nume) VALUES (2,'BAUTURI')");
+                TestApp.Exec("INSERT INTO art_catalog (id,denumire,iddep,pret,TVA,stocReal,scos_vanare) VALUES (1,'APA PLATA',2,5.5,19,100,0),(2,'SUC PORTOCALE',2,8,19,50,0),(3,'BERE RETRASA',2,7,19,10,1)");
+                foreach (var q in sql) TestApp.Exec(q);
+            });
         }
 
         /// <summary>Picks the department and taps the articles (rows of the article tiles).</summary>

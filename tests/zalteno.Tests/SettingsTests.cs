@@ -97,9 +97,7 @@ namespace zalteno.Tests
 
             // the new user logs in with her password
             using var again = Phone.Start(() => new zalteno.App());
-            again.Pick("LvUtilizatori", TestApp.Row(again, "Ionescu Elena"));
-            again.Type("Parola", "secret9");
-            again.Tap("INTRA");
+            TestApp.LogIn(again, "Ionescu Elena", "secret9");
             Assert.IsAssignableFrom<Shell>(again.App.MainPage);
         }
 

@@ -51,9 +51,7 @@ namespace zalteno.Tests
             phone.Tap("USER");
             phone.Tap("LOGOUT");
             Assert.Contains("[list LvUtilizatori] 0: Pop Ion", phone.Screen());
-            phone.Pick("LvUtilizatori", TestApp.Row(phone, "Pop Ion"));
-            phone.Type("Parola", TestApp.AdminPass);
-            phone.Tap("INTRA");
+            TestApp.LogIn(phone);
             Assert.StartsWith("== PosBon", phone.Screen());
         }
     }

@@ -80,9 +80,7 @@ namespace zalteno.Tests
         public void WrongPasswordIsRefused()
         {
             using var phone = TestApp.Setup();
-            phone.Pick("LvUtilizatori", TestApp.Row(phone, "Pop Ion"));
-            phone.Type("Parola", "gresit");
-            phone.Tap("INTRA");
+            TestApp.LogIn(phone, pass: "gresit");
             Assert.Contains("Parola Incorecta !", phone.Screen());
             Assert.IsNotType<AppShell>(phone.OnLoop(() => phone.App.MainPage));
         }
