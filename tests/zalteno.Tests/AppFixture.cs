@@ -32,8 +32,9 @@ namespace zalteno.Tests
             return Phone.Start(() => new zalteno.App(), tablet);
         }
 
-        /// <summary>A new install that has gone through the first-run setup: the user list shows.</summary>
-        public static Phone Setup(bool tablet = false)
+        /// <summary>A new install that has gone through the first-run setup: the user list shows
+        /// (unless confirm, the password typed again, differs).</summary>
+        public static Phone Setup(bool tablet = false, string confirm = AdminPass)
         {
             var phone = Start(tablet);
             phone.Type("CIF", "RO123456");
@@ -49,7 +50,7 @@ namespace zalteno.Tests
             phone.Type("Nume", "Pop");
             phone.Type("Prenume", "Ion");
             phone.Type("Parola", AdminPass);
-            phone.Type("Verificare parola", AdminPass);
+            phone.Type("Verificare parola", confirm);
             phone.Tap("Finalizeaza");
             return phone;
         }

@@ -49,22 +49,7 @@ namespace zalteno.Tests
         [Fact]
         public void PasswordMismatchIsRefused()
         {
-            using var phone = TestApp.Start();
-            phone.Type("CIF", "RO123456");
-            phone.Tap("Continua");
-            phone.Type("Denumire Societate", "Magazin Test SRL");
-            phone.Type("NR.Reg.Com", "J40/1/2020");
-            phone.Type("Judet", "Ilfov");
-            phone.Type("Localitate", "Otopeni");
-            phone.Type("Adresa", "Str. Mare 1");
-            phone.Type("Telefon", "0722000000");
-            phone.Type("Email", "test@magazin.ro");
-            phone.Tap("Continua");
-            phone.Type("Nume", "Pop");
-            phone.Type("Prenume", "Ion");
-            phone.Type("Parola", "parola1");
-            phone.Type("Verificare parola", "parola2");
-            phone.Tap("Finalizeaza");
+            using var phone = TestApp.Setup(confirm: "parola2");
             Assert.Contains("Parola nu se potriveste cu confirmarea !", phone.Screen());
             Assert.Equal("Admin", TestApp.Query("SELECT nume FROM adm_utilizatori WHERE id=3").Rows[0][0]);
         }

@@ -15,7 +15,7 @@ namespace zalteno.Models
         bool _enabled;
         bool _vis;
         bool _isplata;
-        double _val;
+        double _plata;
 
         public int Uid
         {
@@ -35,72 +35,37 @@ namespace zalteno.Models
             set => SetProperty(ref _enabledVanz, value);
         }
 
-        // IsEnabled and Enabled, SetVisibility and Vis, Isplata and SetIsplata, Val and SetPlata
-        // are two names for one value: the view model writes one name and the views bind the
-        // other, so each setter raises both names.
         public bool Enabled
         {
             get => _enabled;
-            set => SetProperty(ref _enabled, value, nameof(Enabled), nameof(IsEnabled));
-        }
-
-        public bool IsEnabled
-        {
-            get => _enabled;
-            set => SetProperty(ref _enabled, value, nameof(Enabled), nameof(IsEnabled));
+            set => SetProperty(ref _enabled, value);
         }
 
         public bool Vis
         {
             get => _vis;
-            set => SetProperty(ref _vis, value, nameof(Vis), nameof(SetVisibility));
-        }
-
-        public bool SetVisibility
-        {
-            get => _vis;
-            set => SetProperty(ref _vis, value, nameof(Vis), nameof(SetVisibility));
-        }
-
-        public bool Isplata
-        {
-            get => _isplata;
-            set => SetProperty(ref _isplata, value, nameof(Isplata), nameof(SetIsplata));
+            set => SetProperty(ref _vis, value);
         }
 
         public bool SetIsplata
         {
             get => _isplata;
-            set => SetProperty(ref _isplata, value, nameof(Isplata), nameof(SetIsplata));
-        }
-
-        public double Val
-        {
-            get => _val;
-            set => SetProperty(ref _val, value, nameof(Val), nameof(SetPlata));
+            set => SetProperty(ref _isplata, value);
         }
 
         public double SetPlata
         {
-            get => _val;
-            set => SetProperty(ref _val, value, nameof(Val), nameof(SetPlata));
+            get => _plata;
+            set => SetProperty(ref _plata, value);
         }
 
-        /// <summary>
-        /// Stores the value and raises PropertyChanged for the given name, and for the alias when
-        /// one is given, only when the value differs.
-        /// </summary>
-        protected bool SetProperty<T>(ref T backingStore, T value,
-            [CallerMemberName] string propertyName = "",
-            string aliasName = null)
+        protected bool SetProperty<T>(ref T backingStore, T value, [CallerMemberName] string propertyName = "")
         {
             if (EqualityComparer<T>.Default.Equals(backingStore, value))
                 return false;
 
             backingStore = value;
             OnPropertyChanged(propertyName);
-            if (aliasName != null)
-                OnPropertyChanged(aliasName);
             return true;
         }
 

@@ -247,18 +247,25 @@ namespace zalteno.ViewModels
         }
         public async Task GetDepart()
         {
-            this.Depart.Clear();
+            // The page's first appearance and the model's first pass both load the departments,
+            // from two threads: the list is filled at once, so neither adds to the other's.
+            var depart = new List<Item>();
             var deps = await DS.GetDataDbAsync("SELECT id,nume FROM art_dep WHERE disabled=0");
             foreach (DataRow r in deps.Rows)
             {
                 var id = int.Parse(r["id"].ToString());
                 var img = await HELP.GetImage(id.ToString() + ".png","departamente");
-                this.Depart.Add(new Item
+                depart.Add(new Item
                 {
                     Id = id,
                     Imagine = img,
                     Denmire = r["nume"].ToString()
                 });
+            }
+            lock (this.Depart)
+            {
+                this.Depart.Clear();
+                foreach (var d in depart) this.Depart.Add(d);
             }
             // The first department is picked only when none is selected yet. Assigning it triggers
             // GetArticol through the setter.
@@ -310,7 +317,7 @@ namespace zalteno.ViewModels
             {
                 foreach(var t in PlatiBon)
                 {
-                    t.SetVisibility = !t.SetVisibility;
+                    t.Vis = !t.Vis;
                 }
                 return;
             }
@@ -337,7 +344,7 @@ namespace zalteno.ViewModels
                     RestPlata -= val;
                     sel.SetPlata = val;
                     sel.SetIsplata = true;
-                    sel.IsEnabled = false;
+                    sel.Enabled = false;
                     if (tp != 9)
                     {
                         this.SelectedBon.Plati.Add(new PlatiBon { Tip = tp, Valoare = val });
@@ -355,7 +362,7 @@ namespace zalteno.ViewModels
                 {
                     if(t.Uid == 9)
                     {
-                        t.IsEnabled = false;
+                        t.Enabled = false;
                         break;
                     }
                 }
@@ -397,7 +404,7 @@ namespace zalteno.ViewModels
                 {
                     string tx = "Tip plata declarata";
                     if (sel.Uid == 9) tx = "Discount acordat";
-                    ALERT.CreateAlert(tx + " anterior cu valoarea de " + sel.Val.ToString() + " !", TipuriAlert.Error, "");
+                    ALERT.CreateAlert(tx + " anterior cu valoarea de " + sel.SetPlata.ToString() + " !", TipuriAlert.Error, "");
                     SumaPlata = "";
                     return;
                 }
@@ -633,18 +640,18 @@ namespace zalteno.ViewModels
             var ssd = await DS.GetTastatura();
             foreach (var t in ssd)
             {
-                t.Isplata = false;
+                t.SetIsplata = false;
                 t.SetPlata = 0;
-                t.IsEnabled = t.EnabledVanz;
+                t.Enabled = t.EnabledVanz;
                 // Keys below 4 and the discount key 9 are shown at first. The rest appear only
                 // after "SH".
                 if (t.Uid < 4 || t.Uid == 9)
                 {
-                    t.SetVisibility = true;
+                    t.Vis = true;
                 }
                 else
                 {
-                    t.SetVisibility = false;
+                    t.Vis = false;
                 }
                 PlatiBon.Add(t);
             }
