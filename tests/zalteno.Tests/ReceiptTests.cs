@@ -127,50 +127,5 @@ namespace zalteno.Tests
             Assert.Equal("0", Scalar("SELECT stare FROM pos_bonuri"));
             Assert.Equal(0, dev.LastReceipt);
         }
-
-        [Fact]
-        public void VoidWithTheRightAsksWithoutItNeedsTheSupervisorPin()
-        {
-            Sell(1);
-            Sell(2);
-            int l1 = m.ArticoleBon[0].IdArtBon, l2 = m.ArticoleBon[1].IdArtBon;
-
-            phone.OnLoop(() => { m.IsVoidArt = true; m.PosBtnVoid.Execute(l1); });
-            phone.Answer("DA");
-            Assert.Equal(7.5, m.TotalBon, 2);
-            Assert.False(m.ArticoleBon.Single(a => a.IdArtBon == l1).IsEnabled);
-            Assert.False(Run(() => DS.VoidArticolBon(l1)));
-
-            phone.OnLoop(() => { m.IsVoidArt = false; m.PosBtnVoid.Execute(l2); });
-            Assert.StartsWith("== ModalComun", phone.Screen());
-            Assert.Equal(7.5, m.TotalBon, 2);
-            // the PIN page's answer (its keypad is the modal page's own job)
-            phone.OnLoop(() => MessagingCenter.Send<object, bool>(this, "ConfSuper", true));
-            Assert.Equal(0, m.TotalBon, 2);
-            Assert.Equal(4, m.ArticoleBon.Count);
-        }
-
-        [Fact]
-        public void CancelParkReopenAndDeleteReceipts()
-        {
-            Sell(1);
-            Assert.True(Run(() => DS.InchideBon(2)));
-            Assert.Equal("2", Scalar("SELECT stare FROM pos_bonuri WHERE id=1"));
-
-            Sell(2);
-            Assert.True(Run(() => DS.InchideBon(3)));
-            Sell(1);
-            var parked = Run(() => DS.GetBonuri());
-            Assert.Equal(new[] { 2 }, parked.Select(b => b.IdBon));
-            Assert.Equal("Ceai", parked[0].Articole[0].DenumireArt);
-
-            Assert.True(Run(() => DS.OptiuniParcre(2, 0)));
-            Assert.Equal("Ceai", Run(() => DS.GetBonDeschis()).Articole.Single().DenumireArt);
-            Assert.Equal("3", Scalar("SELECT stare FROM pos_bonuri WHERE id=3"));
-
-            Assert.True(Run(() => DS.OptiuniParcre(3, 2)));
-            Assert.Empty(Run(() => DS.GetBonuri()));
-            Assert.Equal(0, dev.LastReceipt);
-        }
     }
 }

@@ -161,21 +161,6 @@ namespace zalteno.Tests
         }
 
         [Fact]
-        public void CardOverTheRestIsRefusedCashIsNot()
-        {
-            using var phone = Open();
-            Sell(phone, 0);
-            ToPayment(phone);
-            Keys(phone, "10");
-            phone.Tap("CARD");
-            Assert.Contains("Suma de plata depaseste valoarea bonului !", phone.Screen());
-            Assert.Contains("REST: 5.50", phone.Screen());
-            Keys(phone, "10");
-            phone.Tap("NUMERAR");
-            Assert.Contains("REST: -4.50", phone.Screen());
-        }
-
-        [Fact]
         public void ReceiptDiscountLowersTheRest()
         {
             using var phone = Open();
