@@ -101,7 +101,7 @@ namespace Host
                 case Entry en: Add("entry", Blank(en.Placeholder) ?? hint ?? name, en.IsPassword ? new string('*', (en.Text ?? "").Length) : en.Text); return;
                 case Editor ed: Add("editor", Blank(ed.Placeholder) ?? hint ?? name, ed.Text); return;
                 case SearchBar sb: Add("search", Blank(sb.Placeholder) ?? name, sb.Text); return;
-                case Button b: Add("button", null, b.Text); return;
+                case Button b: Add("button", string.IsNullOrEmpty(b.Text) && name == null ? CommandName(b) : null, b.Text); return;
                 case ImageButton ib: Add("imagebutton", name ?? SourceName(ib.Source), null); return;
                 case Switch sw: Add("switch", name, OnOff(sw.IsToggled)); return;
                 case CheckBox cb: Add("checkbox", name, OnOff(cb.IsChecked)); return;
@@ -211,6 +211,12 @@ namespace Host
             var property = e.GetType().GetProperty("PlaceholderText") ?? e.GetType().GetProperty("Placeholder");
             return property?.PropertyType == typeof(string) ? Blank(property.GetValue(e) as string) : null;
         }
+
+        /// <summary>An icon-only button goes by its command's name on the page's model (MeniuCommand, BackCommand).</summary>
+        static string CommandName(Button b) =>
+            b.Command == null || b.BindingContext == null ? null : b.BindingContext.GetType().GetProperties()
+                .Where(p => typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
+                .FirstOrDefault(p => ReferenceEquals(p.GetValue(b.BindingContext), b.Command))?.Name;
 
         static string LabelText(Label l) =>
             l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
