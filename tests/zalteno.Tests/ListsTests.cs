@@ -83,11 +83,11 @@ namespace zalteno.Tests
             using var phone = LoginWithRows();
             phone.Menu("Clienti");
             phone.Pick("Lista", 0);
-            Assert.StartsWith("== ClientEdit ==\n[button]\n[label] Client\n[label] Alfa SRL", phone.Screen());
+            Assert.StartsWith("== ClientEdit ==\n[button BackCommand]\n[label] Client\n[label] Alfa SRL", phone.Screen());
             phone.Back();
             phone.Menu("Furnizori");
             phone.Tap("ADAUGA");
-            Assert.StartsWith("== ClientEdit ==\n[button]\n[label] Furnizor\n[label]", phone.Screen());
+            Assert.StartsWith("== ClientEdit ==\n[button BackCommand]\n[label] Furnizor\n[label]", phone.Screen());
         }
 
         [Fact]
