@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Data;
 using System.Threading.Tasks;
 using zalteno.Models;
@@ -105,9 +104,6 @@ namespace zalteno.Services
         }
 
         public Task<bool> IntretinereDb(string q) => DB.IntretinereDb(q);
-        #endregion
-
-        #region Device and receipt (written by their own issues)
         #endregion
     }
 }
