@@ -48,6 +48,7 @@ namespace zalteno
             //main
             Routing.RegisterRoute("PosFastFood", typeof(PosFastFood));
             Routing.RegisterRoute("PosBon", typeof(PosBon));
+            Routing.RegisterRoute("PosRestaurant", typeof(PosRestaurant));
             Routing.RegisterRoute("PosParcare", typeof(PosParcare));
 
             Routing.RegisterRoute("PageCautare", typeof(PageCautare));

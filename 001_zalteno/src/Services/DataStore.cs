@@ -93,6 +93,8 @@ namespace zalteno.Services
 
         public Task<bool> UpdateDbAsync(string q) => DB.UpdateDbAsync(q);
 
+        public Task<bool> UpdateDbAsync(string q, Dictionary<string, string> pars) => Task.FromResult(DB.UpdateDb(q, pars));
+
         public Task<bool> GetLogin(string pass, Item util) => Task.FromResult(DB.GetLogin(pass, util));
 
         public Task<string[]> CreatePass(string pass, int id, string una = null) => Task.FromResult(DB.CreatePass(pass, id, una));

@@ -395,9 +395,11 @@ namespace zalteno.Services
                         return;
                     }
 
+                    // Read before the current database is saved: today's backup has the same name.
+                    byte[] chosen = System.IO.File.ReadAllBytes(result.FullPath);
                     DependencyService.Get<IAccessFile>().CreateFile("DB_"+DBVERSION.ToString() + "@" + DateTime.Now.ToString("yyyyMMdd") + ".db", "Backup",PATHDB);
 
-                    System.IO.File.Copy(result.FullPath, PATHDB,true);
+                    System.IO.File.WriteAllBytes(PATHDB, chosen);
                     
                     App.Alert("SUCCES", " Restaurare efectuata cu succes !", "OK");
 

@@ -128,6 +128,10 @@ namespace zalteno.Services
         /// </summary>
         Task<bool> UpdateDbAsync(string q);
         /// <summary>
+        /// Actualizare date in DB, cu valorile ca parametri
+        /// </summary>
+        Task<bool> UpdateDbAsync(string q, Dictionary<string, string> pars);
+        /// <summary>
         /// Incarca userii
         /// </summary>
         Task<bool> GetLogin(string pass, Item util);

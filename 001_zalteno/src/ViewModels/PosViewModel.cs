@@ -483,6 +483,7 @@ namespace zalteno.ViewModels
             {
                 // The "//" route replaces the navigation stack instead of pushing onto it.
                 await Shell.Current.GoToAsync($"//StartPage");
+                MessagingCenter.Send<object, int>(this, "UserLogout", 0);
             }
             else if (cmd.Equals("CAUTA"))
             {

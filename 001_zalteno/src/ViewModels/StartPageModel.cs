@@ -387,16 +387,23 @@ namespace zalteno.ViewModels
         {
             if (ce.Equals("Auth"))
             {
-                // On a correct password the selection is used first for navigation and the
-                // UserLogat message, then cleared with the password.
+                // On a correct password the selection is used first for the UserLogat message
+                // (the user is loaded before the sale screen is built for it) and the
+                // navigation, then cleared with the password.
                 if (await DS.GetLogin(Passsword, SelectedItem))
                 {
-                    if (!App.IsProgram)
+                    bool shellShown = App.IsProgram;
+                    if (!shellShown)
                         App.StartProgram();
-                    else
-                        await Shell.Current.GoToAsync("//MainRoute");
 
                     MessagingCenter.Send<object, int>(this, "UserLogat", SelectedItem.Id);
+                    if (shellShown)
+                    {
+                        // The sale screen left by the last user is closed, so MainRoute builds it
+                        // anew for this one.
+                        await Shell.Current.GoToAsync("//MainRoute");
+                        await Shell.Current.Navigation.PopToRootAsync(false);
+                    }
                     
                     ShowList = true;
                     SelectedItem = null;

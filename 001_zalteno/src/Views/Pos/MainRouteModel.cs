@@ -71,10 +71,15 @@ namespace zalteno.Views.Pos
         private async void GoToVanzare()
         {
             Title += "\nInitiere Pagina";
-            // Phones get the PosBon layout; every other idiom gets PosFastFood.
+            // Phones get the PosBon layout; every other idiom gets PosRestaurant when the sale
+            // interface (Setari) is RESTAURANT, else PosFastFood.
             if (Device.Idiom == TargetIdiom.Phone)
             {
                 await Shell.Current.GoToAsync("PosBon");
+            }
+            else if (await DS.GetItemAsync("SET", "interfata") == "RESTAURANT")
+            {
+                await Shell.Current.GoToAsync("PosRestaurant");
             }
             else
             {

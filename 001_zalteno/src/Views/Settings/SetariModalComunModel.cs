@@ -402,7 +402,7 @@ namespace zalteno.Views.Settings
                         {
                             // The department's disabled flag is stored as 1 when the switch is
                             // off.
-                            int id = await DS.InsertToDbAsync("INSERT INTO art_dep (nume,disabled,idfirma) VALUES ('" + Esc(DenNom.ToUpper()) + "'," + (!IsNomAct ? 1 : 0) + "," + idscoc + ")");
+                            int id = await DS.InsertToDbAsync("INSERT INTO art_dep (nume,master,disabled,idfirma) VALUES ('" + Esc(DenNom.ToUpper()) + "',0," + (!IsNomAct ? 1 : 0) + "," + idscoc + ")");
                             ID = id;
                             if (ID > 0)
                             {

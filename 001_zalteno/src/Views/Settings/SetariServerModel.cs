@@ -158,9 +158,10 @@ namespace zalteno.Views.Settings
             // server still keeps the new settings and only shows the alert.
             if (App.CON.CheckBase() != null)
             {
-                // This sets the field directly, which skips the property setter, so it raises no
-                // change notification and does not call SetPort again.
+                // This sets the field directly, which skips the property setter, so it does not
+                // call SetPort again; the change is still notified so the button shows at once.
                 _isBtn = true;
+                OnPropertyChanged(nameof(BtnCon));
             }
             else
             {

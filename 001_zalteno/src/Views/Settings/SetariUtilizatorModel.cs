@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Windows.Input;
 using Xamarin.Forms;
+using zalteno.Services;
 
 namespace zalteno.Views.Settings
 {
@@ -151,11 +152,14 @@ namespace zalteno.Views.Settings
         }
 
         public ICommand SaveCommand { get; set; }
+        public ICommand ImgCommand { get; set; }
 
+        private string _avatar; //POZA ALEASA, SALVATA LA UTILIZATOR
 
         public SetariUtilizatorModel()
         {
             SaveCommand = new Command(SaveForm);
+            ImgCommand = new Command(OpenImage);
             Title = "Utilizator";
             ListCont = new ObservableCollection<string>();
         }
@@ -200,6 +204,20 @@ namespace zalteno.Views.Settings
             catch (Exception e) { DS.WriteLogFile(e.ToString(), "EROARE DB"); }
         }
 
+
+        /// <summary>
+        /// Picks the user's picture into users/{id}.png; a new user has no id yet, so it goes to
+        /// temp.png until the save. A cancelled pick keeps the previous picture.
+        /// </summary>
+        private async void OpenImage()
+        {
+            string img = await App.HELP.GetPoza(UTIL.id < 1 ? "temp.png" : UTIL.id + ".png", "users", false);
+            if (img == null)
+                return;
+            // Cleared first so the bound image refreshes even when the file name is the same.
+            ImgUsr = null;
+            ImgUsr = _avatar = img;
+        }
 
         private async void SaveForm()
         {
@@ -248,6 +266,14 @@ namespace zalteno.Views.Settings
                 }
 
                 await DS.UpdateDbAsync("UPDATE adm_utilizatori SET level='" + UTIL.level + "',nume='" + Sql(App.HELP.UcFirst(Nume)) + "',prenume='" + Sql(App.HELP.UcFirst(Prenume)) + "',act_serie='" + Sql(SerCi.ToUpper()) + "',act_nr='" + Sql(NrCi) + "',act_elib='" + Sql(ElibCi) + "',act_data='" + Sql(DataCi) + "',telefon='" + Sql(Tel) + "',email='" + Sql(Ema) + "',ban=" + UTIL.ban + ",digi_pass='"+Sql(DigiPass)+"'" + quer + " WHERE id=" + UTIL.id);
+            }
+            if (_avatar != null)
+            {
+                // The picture is what the user list and the menu header show (avatar).
+                if (_avatar.EndsWith("temp.png"))
+                    _avatar = DependencyService.Get<IAccessFile>().CreateFile(UTIL.id + ".png", "users", _avatar);
+                await DS.UpdateDbAsync("UPDATE adm_utilizatori SET avatar=$avatar WHERE id=$id",
+                    new System.Collections.Generic.Dictionary<string, string> { { "$avatar", _avatar }, { "$id", UTIL.id.ToString() } });
             }
 
             await Shell.Current.GoToAsync("..");
