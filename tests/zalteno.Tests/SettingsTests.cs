@@ -136,13 +136,13 @@ namespace zalteno.Tests
             Assert.Empty(phone.Dialogs);
             var check = Assert.Single(server.Received);
             Assert.Equal(new[] { "identif", "idapp", "appVer" }, check.Keys);
+            phone.Tap("SINCRONIZEAZA DATE");
 
             // reopened: the saved port shows, the connection is checked again and sync is offered
             phone.Tap("Inapoi");
             PickRow(phone, "Setari Server");
             Assert.Contains("[entry Port Conectare] " + server.Port, phone.Screen());
             Assert.Contains("[entry Adresa Server] 127.0.0.1", phone.Screen());
-            phone.Tap("SINCRONIZEAZA DATE");
             phone.Tap("SINCRONIZEAZA DATE");
             Assert.Empty(phone.Errors);
             var sync = server.Received.Where(f => f.ContainsKey("cmd")).ToList();
@@ -260,23 +260,84 @@ namespace zalteno.Tests
         }
 
         [Fact]
-        public void SaleInterfaceColumnsAndBankTerminal()
+        public void RestaurantInterfaceAndColumnsShapeTheTabletSaleScreen()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = TestApp.Login(tablet: true, () =>
+            {
+                FiscalFixture.PointAppAt(dev.Port);
+                TestApp.Exec("INSERT INTO art_catalog (id,denumire,iddep,pret,TVA,stocReal,scos_vanare) VALUES (1,'APA PLATA',1,5.5,19,100,0)");
+            });
+            Assert.StartsWith("== PosFastFood", phone.Screen());
+            phone.OnLoop(() => Shell.Current.GoToAsync("settings"));
+            PickRow(phone, "Software");
+            PickRow(phone, "Interfata vanzare");
+            phone.Choose("picker", 1);
+            PickRow(phone, "Coloane afisare articole grid");
+            phone.Choose("picker", 1);
+            Assert.Equal("RESTAURANT 3", Val("SELECT interfata || ' ' || nrrand FROM pos_set WHERE id=1"));
+
+            // the sale screen is built at the next login
+            phone.Menu("Vanzare");
+            phone.Tap("USER");
+            phone.Tap("LOGOUT");
+            TestApp.LogIn(phone);
+            Assert.StartsWith("== PosRestaurant", phone.Screen());
+            Assert.Equal(3, phone.OnLoop(() => ((GridItemsLayout)((CollectionView)phone.CurrentPage.FindByName("articles")).ItemsLayout).Span));
+            phone.Pick("departments", 0);
+            phone.Pick("articles", 0);
+            phone.Tap("INCHIDE BON");
+            phone.Tap("NUMERAR");
+            phone.Tap("INCHIDE BON");
+            Assert.Contains("TOTAL: 0.00", phone.Screen());
+            Assert.Equal("1 5.5", Val("SELECT stare || ' ' || total FROM pos_bonuri"));
+            Assert.Equal(1, dev.LastReceipt);
+        }
+
+        [Fact]
+        public void UserPictureShowsInTheUserListAndTheMenuHeader()
+        {
+            var phone = OpenSettings();
+            string pic = Path.Combine(TestApp.Profile, "poza.png");
+            File.WriteAllBytes(pic, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+            Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(pic);
+            PickRow(phone, "Nomenclatoare");
+            PickRow(phone, "Utilizatori");
+            PickRow(phone, "Pop Ion");
+            phone.Tap("noimage.png");
+            phone.Tap("Salveaza");
+            string saved = Path.Combine(TestApp.Profile, "ZalteNo", "users", "3.png");
+            Assert.True(File.Exists(saved));
+
+            phone.Menu("Vanzare");
+            phone.Tap("USER");
+            phone.Tap("LOGOUT");
+            var row = phone.Nodes().First(n => n.List?.StyleId == "LvUtilizatori" && n.Text != null && n.Text.Contains("Pop Ion"));
+            Assert.Equal(saved, ((Models.Item)row.Item).Imagine);
+            TestApp.LogIn(phone);
+            Assert.Equal(saved, phone.OnLoop(() => ((ViewModels.ShellViewModel)phone.App.MainPage.BindingContext).HeaderImage));
+            phone.Dispose();
+        }
+
+        [Fact]
+        public void DepartmentAddedInSettingsTakesImportedArticles()
         {
             using var phone = OpenSettings();
-            PickRow(phone, "Software");
-            var page = phone.CurrentPage;
-            PickRow(phone, "Interfata vanzare");
-            phone.OnLoop(() => ((Picker)page.FindByName("picker")).SelectedIndex = 2);
-            PickRow(phone, "Coloane afisare articole grid");
-            phone.OnLoop(() => ((Picker)page.FindByName("picker")).SelectedIndex = 1);
-            Assert.Equal("MAGAZIN 3", Val("SELECT interfata || ' ' || nrrand FROM pos_set WHERE id=1"));
+            PickRow(phone, "Nomenclatoare");
+            PickRow(phone, "Departamente");
+            phone.Tap("Adauga");
+            phone.Type("Denumire", "Bauturi");
+            phone.Tap("Salveaza");
+            string dep = Val("SELECT id FROM art_dep WHERE nume='BAUTURI'");
+            string csv = Path.Combine(Path.GetTempPath(), "zalteno-dep.csv");
+            File.WriteAllLines(csv, new[] { "plu;denumire;tva;stoc;dep;x;pret;a;b;c;d;cod1;cod2;cod3", "201;Suc;1;5;" + dep + ";;6;;;;;594201;;" });
+            Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(csv);
 
-            phone.Tap("Inapoi");
-            PickRow(phone, "Terminal bancar");
-            PickRow(phone, "Viva Wallet");
-            Assert.Contains("TERMINAL BANCAR", phone.Screen());
-            phone.Tap("Inapoi");
-            Assert.StartsWith("== SettingsPage", phone.Screen());
+            phone.Menu("Articole");
+            phone.Tap("Import");
+            phone.Tap("Import");
+            phone.Tap("Salveaza");
+            Assert.Equal(dep, Val("SELECT iddep FROM art_catalog WHERE denumire='Suc'"));
         }
 
         [Fact]
@@ -290,9 +351,9 @@ namespace zalteno.Tests
             string backup = Assert.Single(Directory.GetFiles(Path.Combine(TestApp.Profile, "ZalteNo", "Backup")));
             Assert.Matches(@"DB_\d+@\d{8}\.db$", backup);
 
-            string picked = Path.Combine(TestApp.Profile, Path.GetFileName(backup));
-            File.Copy(backup, picked, true);
-            Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(picked);
+            // today's backup itself is restored: what changed since comes back
+            TestApp.Exec("UPDATE adm_societate SET denumire='Schimbat SRL' WHERE id=1");
+            Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(backup);
             PickRow(phone, "Restaurare Baza de date");
             Assert.Contains("Restaurare efectuata cu succes", Alert(phone));
             phone.Answer("OK");

@@ -1,4 +1,7 @@
+using Host;
+using Xamarin.Forms;
 using Xunit;
+using zalteno.Services;
 
 namespace zalteno.Tests
 {
@@ -45,14 +48,25 @@ namespace zalteno.Tests
         }
 
         [Fact]
-        public void LogoutShowsTheUsersAndASecondLoginWorks()
+        public void AfterLogoutTheMenuIsClosedAndTheNextUserGetsOwnRights()
         {
             using var phone = TestApp.Login();
+            var pass = phone.OnLoop(() => DependencyService.Get<IDataStore>().CreatePass("secret9", 0, "op").Result);
+            TestApp.Exec("INSERT INTO adm_utilizatori (username,password,level,nume,prenume,email,ban,salt1,salt2) VALUES ('op','"
+                + pass[0] + "','a','Vasile','Ana','op@magazin.ro',0,'" + pass[1] + "','" + pass[2] + "')");
             phone.Tap("USER");
+            Assert.Contains("[button] RAPORT Z", phone.Screen());
             phone.Tap("LOGOUT");
-            Assert.Contains("[list LvUtilizatori] 0: Pop Ion", phone.Screen());
-            TestApp.LogIn(phone);
-            Assert.StartsWith("== PosBon", phone.Screen());
+
+            Assert.Throws<PhoneException>(() => phone.Menu("Vanzare"));
+            Assert.Null(phone.OnLoop(() => ((CollectionView)phone.CurrentPage.FindByName("LvUtilizatori")).SelectedItem));
+            TestApp.LogIn(phone, "Vasile Ana", "secret9");
+            phone.Tap("USER");
+            var screen = phone.Screen();
+            Assert.Contains("[button] RAPORT X", screen);
+            Assert.DoesNotContain("RAPORT Z", screen);
+            Assert.DoesNotContain("SERTAR", screen);
+            Assert.DoesNotContain("SUME IN", screen);
         }
     }
 }
