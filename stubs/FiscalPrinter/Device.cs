@@ -396,7 +396,8 @@ namespace FiscalPrinter
             var pq = pc.Split('*');
             double pret = D(pq[0]), cant = pq.Length > 1 ? D(pq[1]) : 1;
             double val = Math.Round(pret * cant, 2);
-            double disc = Math.Round(discM + val * discP / 100, 2);
+            // The percentage is of the line's amount, signed as given, on a sale and on a storno alike.
+            double disc = Math.Round(discM + Math.Abs(val) * discP / 100, 2);
             val = Math.Round(val + disc, 2);
             int g = p[1][0] - 'A';
             bonVat[g] += val;

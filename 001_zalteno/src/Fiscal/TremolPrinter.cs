@@ -898,12 +898,10 @@ namespace zalteno.Fiscal
                 }
             }
 
+            // A voided article goes through command 60 with a negated price and its discount.
             if (A.VoidArt)
             {
-                var valtotal = A.Valtotal;
-                var discval = A.DiscVal;
-                // A voided article goes through command 60 with a negated price.
-                CustomCommand(60, denum.PadRight(36) + ";" + indTva + ";-" + pret + "*" + cant);
+                CustomCommand(60, denum.PadRight(36) + ";" + indTva + ";-" + pret + "*" + cant + "," + discM + ":" + discP);
             }
             else
             {

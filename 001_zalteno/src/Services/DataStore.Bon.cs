@@ -413,10 +413,12 @@ namespace zalteno.Services
                 return false;
             bon.NrZ = Int(fiscal[0]);
             bon.NrBon = Int(fiscal[1]);
-            var tva = Math.Round(bon.Articole.Sum(a => a.Valtotal - a.Valtotal / (1 + a.TvaArt / 100)), 2);
+            // VAT of each line after its discount and its share of the receipt discount.
+            var totaldisc = Math.Round(total - DiscBonVal, 2);
+            var tva = total == 0 ? 0 : Math.Round(bon.Articole.Sum(a => (a.Valtotal - a.DiscVal) * totaldisc / total * a.TvaArt / (100 + a.TvaArt)), 2);
             USR.TryGetValue("id", out string idop);
             DB.UpdateDb("UPDATE pos_bonuri SET nrz=$nrz,nrbon=$nrbon,valoare=$valoare,tva=$tva,total=$total,tipdisc=$tipdisc,discount=$discount,discv=$discv,discp=$discp,databon=$databon,idop=$idop,stare=1 WHERE id=$id",
-                P("$nrz", bon.NrZ, "$nrbon", bon.NrBon, "$valoare", Math.Round(total - tva, 2), "$tva", tva, "$total", Math.Round(total - DiscBonVal, 2),
+                P("$nrz", bon.NrZ, "$nrbon", bon.NrBon, "$valoare", Math.Round(totaldisc - tva, 2), "$tva", tva, "$total", totaldisc,
                   "$tipdisc", TipDiscBon, "$discount", DiscBon, "$discv", DiscBonVal, "$discp", total == 0 ? 0 : Math.Round(DiscBonVal * 100 / total, 2),
                   "$databon", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), "$idop", idop ?? "1", "$id", bon.IdBon));
             DB.UpdateDb("UPDATE pos_bon_art SET isprint=1 WHERE idbon=$idbon", P("$idbon", bon.IdBon));

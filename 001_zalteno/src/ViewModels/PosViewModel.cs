@@ -633,10 +633,8 @@ namespace zalteno.ViewModels
             IsPlata = true;
             this.TxtBntAnul = "ANULEAZA PLATI";
             this.RestPlata = TotalBon;
-            if (SelectedBon != null)
-            {
-                this.SelectedBon.Plati.Clear();
-            }
+            // The payments and the receipt discount go together: SelectedBon is the store's open receipt.
+            await DS.AnuleazaPlatiBon();
             var ssd = await DS.GetTastatura();
             foreach (var t in ssd)
             {
