@@ -28,7 +28,7 @@ namespace zalteno.Tests
         }
 
         /// <summary>Picks the department and taps the articles (rows of the article tiles).</summary>
-        static void Sell(Phone phone, params int[] rows)
+        internal static void Sell(Phone phone, params int[] rows)
         {
             if (!phone.Tablet) phone.Tap("VANZARE");
             phone.Pick("departments", 1);
@@ -38,7 +38,7 @@ namespace zalteno.Tests
 
         static void ToPayment(Phone phone) => phone.Tap(phone.Tablet ? "INCHIDE BON" : "PLATA");
 
-        static void Keys(Phone phone, string keys)
+        internal static void Keys(Phone phone, string keys)
         {
             foreach (var k in keys) phone.Tap(k.ToString());
         }
