@@ -1,5 +1,5 @@
 // Stand-in for the Android API that 002_zaltenoDroid calls: external storage is the profile
-// folder (.NET's ApplicationData folder) of the stand-in phone; views only keep what is set on them.
+// folder (.NET's ApplicationData folder) of the stand-in phone; views take what is set on them and draw nothing.
 using System;
 
 namespace Java.IO
@@ -34,9 +34,7 @@ namespace Android.Graphics
 {
     public struct Color
     {
-        public Color(int argb) { ToArgb = argb; }
-        public int ToArgb { get; }
-        public static Color Transparent => new Color(0);
+        public static Color Transparent => default;
     }
 }
 
@@ -44,8 +42,7 @@ namespace Android.Views
 {
     public class View
     {
-        public Android.Graphics.Color BackgroundColor { get; private set; }
-        public void SetBackgroundColor(Android.Graphics.Color color) { BackgroundColor = color; }
+        public void SetBackgroundColor(Android.Graphics.Color color) { }
     }
 
     public class ViewGroup : View

@@ -7,10 +7,8 @@ namespace Xamarin.Essentials
 {
     public enum NetworkAccess
     {
-        Unknown,
         None,
         Local,
-        ConstrainedInternet,
         Internet
     }
 

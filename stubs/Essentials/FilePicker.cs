@@ -10,38 +10,27 @@ namespace Xamarin.Essentials
 {
     public class DevicePlatform
     {
-        readonly string name;
-        DevicePlatform(string name) { this.name = name; }
-        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
-        public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
-        public static DevicePlatform macOS { get; } = new DevicePlatform("macOS");
-        public override string ToString() => name;
+        public static DevicePlatform Android { get; } = new DevicePlatform();
+        public static DevicePlatform iOS { get; } = new DevicePlatform();
+        public static DevicePlatform UWP { get; } = new DevicePlatform();
+        public static DevicePlatform macOS { get; } = new DevicePlatform();
     }
 
     public class FilePickerFileType
     {
-        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes) { FileTypes = fileTypes; }
-        public IDictionary<DevicePlatform, IEnumerable<string>> FileTypes { get; }
+        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes) { }
     }
 
     public class PickOptions
     {
         public string PickerTitle { get; set; }
-        public FilePickerFileType FileTypes { get; set; }
-    }
-
-    public class MediaPickerOptions
-    {
-        public string Title { get; set; }
     }
 
     public class FileResult
     {
         public FileResult(string fullPath) { FullPath = fullPath; FileName = Path.GetFileName(fullPath); }
         public string FullPath { get; }
-        public string FileName { get; set; }
-        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+        public string FileName { get; }
     }
 
     public static class FilePicker
@@ -60,7 +49,7 @@ namespace Xamarin.Essentials
 
     public static class MediaPicker
     {
-        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => FilePicker.Pick(options?.Title ?? "Selectati o poza");
-        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => FilePicker.Pick(options?.Title ?? "Fotografiati");
+        public static Task<FileResult> PickPhotoAsync() => FilePicker.Pick("Selectati o poza");
+        public static Task<FileResult> CapturePhotoAsync() => FilePicker.Pick("Fotografiati");
     }
 }

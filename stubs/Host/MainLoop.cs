@@ -60,13 +60,13 @@ namespace Host
 
         public void Invoke(Action action) => Invoke<object>(() => { action(); return null; });
 
-        /// <summary>What the process has running before the app starts: .NET timers and busy pool threads. Also lets
-        /// the thread pool start threads at once, so app work is not starved by threads blocked in tests.</summary>
-        public static (long Timers, int PoolBusy) Baseline()
+        /// <summary>What the process has running before the app starts: its busy pool threads. Also lets the thread
+        /// pool start threads at once, so app work is not starved by threads blocked in tests.</summary>
+        public static int Baseline()
         {
             ThreadPool.GetMinThreads(out int workers, out int io);
             if (workers < 32) ThreadPool.SetMinThreads(32, io);
-            return (Timer.ActiveCount, PoolBusy());
+            return PoolBusy();
         }
 
         static int PoolBusy()
@@ -83,12 +83,12 @@ namespace Host
         /// keeps one running.) Gives up after
         /// <paramref name="timeout"/> (30 s by default) and then returns false.
         /// </summary>
-        public bool RunUntilIdle(TimeSpan? quiet = null, TimeSpan? timeout = null, (long Timers, int PoolBusy)? baseline = null)
+        public bool RunUntilIdle(TimeSpan? quiet = null, TimeSpan? timeout = null, int? baseline = null)
         {
             if (IsLoopThread) throw new InvalidOperationException("RunUntilIdle cannot be called on the main loop");
             long quietMs = (long)(quiet ?? TimeSpan.FromMilliseconds(200)).TotalMilliseconds;
             long end = Now + (long)(timeout ?? TimeSpan.FromSeconds(30)).TotalMilliseconds;
-            var (baseTimers, basePool) = baseline ?? (long.MaxValue, int.MaxValue);
+            int basePool = baseline ?? int.MaxValue;
             long poolQuietSince = Now;
             while (Now < end)
             {

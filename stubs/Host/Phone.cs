@@ -1,9 +1,10 @@
 // Stand-in for the Android phone running the app: its MainActivity (starts Forms and the app), the Forms
-// renderer's part (shows Application.MainPage, Shell content and navigation stacks, sends Appearing and
-// Disappearing, shows alerts) and a user's fingers (tap, type, pick, choose, toggle, swipe, menu, back, answer).
+// renderer's part (shows Application.MainPage, Shell content, its navigation stack and modal pages, sends Appearing
+// and Disappearing, shows alerts and the list of a focused picker) and a user's fingers (tap, type, pick, choose,
+// toggle, swipe, scroll, menu, back, answer).
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -13,12 +14,11 @@ using Xamarin.Forms.Internals;
 
 namespace Host
 {
-    /// <summary>A question the app asked with DisplayAlert, DisplayActionSheet or DisplayPromptAsync.</summary>
+    /// <summary>A question the app asked with DisplayAlert or DisplayActionSheet.</summary>
     public sealed class Dialog
     {
         internal Action<string> Resolve;
-        internal string Initial;
-        /// <summary>ALERT, ACTIONSHEET or PROMPT.</summary>
+        /// <summary>ALERT or ACTIONSHEET.</summary>
         public string Kind { get; internal set; }
         public string Title { get; internal set; }
         public string Message { get; internal set; }
@@ -43,7 +43,7 @@ namespace Host
         readonly ScreenReader reader = new ScreenReader();
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly List<Exception> errors = new List<Exception>();
-        readonly (long, int) baseline;
+        readonly int baseline;
         static readonly BindablePropertyKey FocusedKey =
             typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) as BindablePropertyKey;
         Page shownRoot, shownPage;
@@ -92,13 +92,13 @@ namespace Host
                     Kind = "ACTIONSHEET", Title = a.Title, Cancel = a.Cancel, Destruction = a.Destruction,
                     Buttons = (a.Buttons ?? new string[0]).ToList(), Resolve = a.SetResult
                 }));
-                MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => Ask(new Dialog
-                {
-                    Kind = "PROMPT", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
-                    Initial = a.InitialValue, Resolve = a.SetResult
-                }));
                 App = create();
                 Application.Current = App;
+                // The renderer's part for a picker the app focuses (Picker.Focus()): its list shows until chosen or dismissed.
+                App.DescendantAdded += (s, a) =>
+                {
+                    if (a.Element is Picker p) { p.FocusChangeRequested -= PickerFocus; p.FocusChangeRequested += PickerFocus; }
+                };
                 App.SendStart();
             });
             RunUntilIdle();
@@ -116,6 +116,12 @@ namespace Host
         }
 
         void Ask(Dialog dialog) { lock (dialogs) dialogs.Add(dialog); }
+
+        void PickerFocus(object sender, VisualElement.FocusRequestArgs a)
+        {
+            Focus(a.Focus ? (VisualElement)sender : focused == sender ? null : focused);
+            a.Result = true;
+        }
 
         // ---- the renderer's part ----
 
@@ -141,32 +147,18 @@ namespace Host
             }
         }
 
-        /// <summary>The page on screen: the top modal page, else the top of the navigation stack, else the Shell's content page.</summary>
+        /// <summary>The page on screen: the top modal page, else the top of the Shell's navigation stack, else its content page.</summary>
         static Page Shown(Page root)
         {
             if (root == null) return null;
             var modals = root.Navigation.ModalStack;
             Page page = modals.Count > 0 ? modals[modals.Count - 1] : root;
-            for (int depth = 0; depth < 10; depth++)
-            {
-                Page inner;
-                switch (page)
-                {
-                    case Shell shell:
-                        var section = shell.CurrentItem?.CurrentItem;
-                        var content = section?.CurrentItem;
-                        inner = content == null ? null : ((IShellContentController)content).GetOrCreateContent();
-                        if (section != null && section.Stack.Count > 1) inner = section.Stack[section.Stack.Count - 1];
-                        break;
-                    case NavigationPage nav: inner = nav.CurrentPage; break;
-                    case FlyoutPage flyout: inner = flyout.Detail; break;
-                    case MultiPage<Page> tabs: inner = tabs.CurrentPage; break;
-                    default: return page;
-                }
-                if (inner == null) return page;
-                page = inner;
-            }
-            return page;
+            if (!(page is Shell shell)) return page;
+            var section = shell.CurrentItem?.CurrentItem;
+            var content = section?.CurrentItem;
+            Page inner = content == null ? null : ((IShellContentController)content).GetOrCreateContent();
+            if (section != null && section.Stack.Count > 1) inner = section.Stack[section.Stack.Count - 1];
+            return inner ?? page;
         }
 
         // ---- what tests and the console use ----
@@ -196,30 +188,31 @@ namespace Host
             text.AppendLine("== " + (string.IsNullOrEmpty(page?.Title) ? page?.GetType().Name ?? "(no page)" : page.Title) + " ==");
             foreach (var node in reader.Read(page, App?.MainPage).Where(n => n.Printed))
                 text.AppendLine(node.Kind == "flyout" ? node.Text : node.ToString());
+            if (focused is Picker open)
+                text.AppendLine($"PICKER {Blank(open.Title) ?? ScreenReader.NameOf(open)}: " + string.Join(" | ", open.Items.Select((item, i) => $"[{i}] {item}")));
             foreach (var dialog in Dialogs) text.AppendLine(dialog.ToString());
             if (Closed) text.AppendLine("(the app is closed)");
             if (stillBusy) text.AppendLine($"(the app was still busy after {Timeout.TotalSeconds:0} s)");
             return text.ToString().TrimEnd();
         });
 
-        /// <summary>Taps a button, toolbar item, menu item, tab, switch, image or anything with a TapGestureRecognizer
-        /// (found by x:Name, text or placeholder); tapping inside a list row with no gesture picks that row.</summary>
+        /// <summary>Taps a button, flyout item, switch or check box (also by the label on its row), image or anything with a
+        /// TapGestureRecognizer (found by x:Name, text or placeholder, see Find); tapping inside a list row with no gesture
+        /// picks that row.</summary>
         public void Tap(string x) => Do(() =>
         {
             // A button wins over a label with the same text (a keypad's display shows its digits).
             Node node;
-            try { node = Find(x, n => n.Element is Button || n.Element is ImageButton); }
+            try { node = Find(x, n => n.Element is Button); }
             catch (PhoneException) { node = Find(x, n => true); }
             var e = node.Element;
-            if (node.Kind == "menu" || node.Kind == "tab") { MenuElement(e); return; }
+            if (node.Kind == "menu") { MenuElement(e); return; }
             switch (e)
             {
                 case Button b: Enabled(b); ((IButtonController)b).SendClicked(); return;
-                case ImageButton ib: Enabled(ib); ((IButtonController)ib).SendClicked(); return;
                 case Switch _: case CheckBox _: ToggleElement(e); return;
                 case RadioButton rb: rb.IsChecked = true; return;
-                case MenuItem mi: ((IMenuItemController)mi).Activate(); return;
-                case InputView _: case Picker _: case DatePicker _: case TimePicker _: Focus((VisualElement)e); return;
+                case InputView _: case Picker _: case DatePicker _: Focus((VisualElement)e); return;
             }
             for (Element up = e; up != null && !(up is Page) && up != node.List; up = up.Parent)
             {
@@ -230,12 +223,13 @@ namespace Host
             throw new PhoneException($"nothing happens when tapping '{x}'");
         });
 
-        /// <summary>Types into an entry, editor or search bar (or the entry inside a custom control), then sends Completed.</summary>
+        /// <summary>Types into an entry or search bar (or the entry inside a custom control), then sends Completed;
+        /// or sets a DatePicker's date, typed dd/MM/yyyy.</summary>
         public void Type(string x, string text) => Do(() =>
         {
-            var node = Find(x, n => n.Kind == "entry" || n.Kind == "editor" || n.Kind == "search" || n.Kind == "view");
+            var node = Find(x, n => n.Kind == "entry" || n.Kind == "search" || n.Kind == "view" || n.Kind == "date");
             var e = node.Element;
-            if (!(e is InputView || e is EntryCell))
+            if (!(e is InputView || e is DatePicker))
             {
                 var inside = new List<Node>();
                 reader.Walk(e, inside, false, null, null);
@@ -245,59 +239,54 @@ namespace Host
             switch (e)
             {
                 case Entry en: en.Text = text; ((IEntryController)en).SendCompleted(); break;
-                case Editor ed: ed.Text = text; ((IEditorController)ed).SendCompleted(); break;
                 case SearchBar sb: sb.Text = text; ((ISearchBarController)sb).OnSearchButtonPressed(); break;
-                case EntryCell ec: ec.Text = text; ec.SendCompleted(); break;
-                case InputView iv: iv.Text = text; break;
+                case DatePicker dp:
+                    dp.Date = DateTime.TryParseExact(text.Trim(), "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
+                        ? date : throw new PhoneException($"'{text}' is not a date dd/MM/yyyy");
+                    break;
             }
         });
 
-        /// <summary>Picks row n of a CollectionView/ListView (by x:Name; "list" means the first list on screen).</summary>
+        /// <summary>Picks row n of a CollectionView (by x:Name; "list" means the first list on screen).</summary>
         public void Pick(string list, int n) => Do(() => PickRow(FindRow(list, n)));
 
         void PickRow(Node row)
         {
             var rowNode = reader.Read(Shown(App?.MainPage), App?.MainPage).First(r => r.Kind == "list" && r.List == row.List && r.Row == row.Row);
-            switch (row.List)
-            {
-                case ListView lv:
-                    if (lv.IsGroupingEnabled) lv.NotifyRowTapped(row.Place.Group, row.Place.Index, null);
-                    else lv.NotifyRowTapped(row.Place.Index, null);
-                    break;
-                case CarouselView carousel: carousel.Position = row.Row; break;
-                case SelectableItemsView cv when cv.SelectionMode == SelectionMode.Single: cv.SelectedItem = row.Item; break;
-                case SelectableItemsView cv when cv.SelectionMode == SelectionMode.Multiple:
-                    var selected = cv.SelectedItems.ToList();
-                    if (!selected.Remove(row.Item)) selected.Add(row.Item);
-                    cv.SelectedItems = selected;
-                    break;
-            }
+            if (row.List is SelectableItemsView cv && cv.SelectionMode == SelectionMode.Single) cv.SelectedItem = row.Item;
             var inside = new List<Node>();
             reader.Walk(rowNode.Element, inside, false, null, null);
             var tapped = inside.Select(i => i.Element).FirstOrDefault(i => ScreenReader.Taps(i).Any());
             if (tapped != null) ScreenReader.Taps(tapped).First().SendTapped((View)tapped);
         }
 
-        /// <summary>Selects item n of a Picker (found by x:Name or title).</summary>
+        /// <summary>Selects item n of a Picker (found by x:Name or title), or of the picker whose list is open (the app
+        /// focused it, visible or not); the list closes.</summary>
         public void Choose(string picker, int n) => Do(() =>
         {
-            var p = (Picker)Find(picker, i => i.Kind == "picker").Element;
+            bool Is(string s) => string.Equals(s?.Trim(), picker.Trim(), StringComparison.OrdinalIgnoreCase);
+            var p = focused is Picker open && (Is(open.Title) || Is(ScreenReader.NameOf(open))) ? open : (Picker)Find(picker, i => i.Kind == "picker").Element;
             if (n < -1 || n >= p.Items.Count) throw new PhoneException($"picker '{picker}' has {p.Items.Count} items");
             p.SelectedIndex = n;
+            if (focused == p) Focus(null);
         });
 
-        /// <summary>Flips a Switch or CheckBox.</summary>
+        /// <summary>Flips a Switch or CheckBox (found by x:Name, the label on its row, or its on/off text).</summary>
         public void Toggle(string x) => Do(() => ToggleElement(Find(x, n => n.Kind == "switch" || n.Kind == "checkbox").Element));
 
         static void ToggleElement(Element e)
         {
-            switch (e)
-            {
-                case Switch s: s.IsToggled = !s.IsToggled; break;
-                case CheckBox c: c.IsChecked = !c.IsChecked; break;
-                case SwitchCell sc: sc.On = !sc.On; break;
-            }
+            if (e is Switch s) s.IsToggled = !s.IsToggled;
+            else if (e is CheckBox c) c.IsChecked = !c.IsChecked;
         }
+
+        /// <summary>Scrolls a list (by x:Name; "list" means the first list on screen) to its end: as the renderer does, a
+        /// CollectionView with a RemainingItemsThreshold then asks for more rows.</summary>
+        public void Scroll(string list) => Do(() =>
+        {
+            var rows = FindList(list);
+            if (rows[0].List is ItemsView iv && iv.RemainingItemsThreshold >= 0 && rows.Any(r => r.Row >= 0)) iv.SendRemainingItemsThresholdReached();
+        });
 
         /// <summary>Swipes row n of a list and invokes its swipe item with the given text.</summary>
         public void Swipe(string list, int n, string item) => Do(() =>
@@ -312,14 +301,13 @@ namespace Host
             found.GetType().GetMethod("OnInvoked", System.Type.EmptyTypes)?.Invoke(found, null);
         });
 
-        /// <summary>Chooses the Shell flyout item (or tab) with this title, and closes the flyout.</summary>
+        /// <summary>Chooses the Shell flyout item with this title, and closes the flyout; refused where the shown page or
+        /// the Shell disables the flyout.</summary>
         public void Menu(string title) => Do(() =>
         {
             var shell = App.MainPage as Shell ?? throw new PhoneException("the app has no Shell flyout");
-            var controller = (IShellController)shell;
-            var candidates = controller.GenerateFlyoutGrouping().SelectMany(g => g)
-                .Concat(shell.CurrentItem?.Items ?? Enumerable.Empty<Element>())
-                .Concat(shell.CurrentItem?.CurrentItem?.Items ?? Enumerable.Empty<Element>()).ToList();
+            if (ScreenReader.FlyoutDisabled(shell, Shown(shell))) throw new PhoneException("the flyout is disabled on this page");
+            var candidates = ((IShellController)shell).GenerateFlyoutGrouping().SelectMany(g => g).ToList();
             var found = candidates.FirstOrDefault(e => ScreenReader.TitleOf(e) == title)
                 ?? candidates.FirstOrDefault(e => string.Equals(ScreenReader.TitleOf(e)?.Trim(), title.Trim(), StringComparison.OrdinalIgnoreCase))
                 ?? throw new PhoneException($"no flyout item '{title}' (has: {string.Join(", ", candidates.Select(ScreenReader.TitleOf))})");
@@ -329,19 +317,19 @@ namespace Host
         void MenuElement(Element e)
         {
             var shell = (Shell)App.MainPage;
-            if (e.Parent is ShellItem item && e is ShellSection tab && shell.CurrentItem == item) item.CurrentItem = tab;
-            else if (e.Parent is ShellSection section && e is ShellContent content && shell.CurrentItem?.CurrentItem == section) section.CurrentItem = content;
-            else ((IShellController)shell).OnFlyoutItemSelected(e);
+            ((IShellController)shell).OnFlyoutItemSelected(e);
             shell.FlyoutIsPresented = false;
         }
 
-        /// <summary>The Android back button: the top modal page, else the open flyout, else the main page handles it.</summary>
+        /// <summary>The Android back button: it dismisses an open picker list, else the top modal page, else the open
+        /// flyout, else the main page handles it.</summary>
         public void Back() => Do(() =>
         {
             var root = App.MainPage;
             if (root == null) return;
             var modals = root.Navigation.ModalStack;
-            if (modals.Count > 0)
+            if (focused is Picker) Focus(null);
+            else if (modals.Count > 0)
             {
                 if (!modals[modals.Count - 1].SendBackButtonPressed()) Observe(root.Navigation.PopModalAsync());
             }
@@ -349,8 +337,7 @@ namespace Host
             else if (!root.SendBackButtonPressed()) { Closed = true; App.SendSleep(); }
         });
 
-        /// <summary>Answers the oldest question: yes (accept), no (cancel), a button's text, or an action sheet button's index;
-        /// for a prompt, any other text is what the user typed.</summary>
+        /// <summary>Answers the oldest question: yes (accept), no (cancel), a button's text, or an action sheet button's index.</summary>
         public void Answer(string text) => Do(() =>
         {
             Dialog d;
@@ -360,8 +347,6 @@ namespace Host
             string result;
             if (d.Kind == "ALERT")
                 result = no ? d.Cancel : yes ? d.Accept ?? d.Cancel : throw new PhoneException($"the alert has no button '{text}'");
-            else if (d.Kind == "PROMPT")
-                result = no ? null : yes ? d.Initial ?? "" : text;
             else
                 result = no ? d.Cancel : Is(d.Destruction) ? d.Destruction : d.Buttons.FirstOrDefault(Is)
                     ?? (int.TryParse(text.Trim(), out int i) && i >= 0 && i < d.Buttons.Count ? d.Buttons[i]
@@ -392,26 +377,39 @@ namespace Host
 
         static void Enabled(VisualElement e) { if (!e.IsEnabled) throw new PhoneException("it is disabled"); }
 
-        /// <summary>Finds an element on screen by x:Name, then by its placeholder/title, then by its text; exact first, then ignoring case.</summary>
+        static string Blank(string s) => string.IsNullOrEmpty(s) ? null : s;
+
+        /// <summary>Finds an element on screen by x:Name, then by its placeholder/title/row label, then by its text; exact
+        /// first, then ignoring case. X ending in #N takes the Nth such element (1-based), e.g. EXECUTA#2.</summary>
         Node Find(string x, Func<Node, bool> fits)
         {
             var nodes = reader.Read(Shown(App?.MainPage), App?.MainPage).Where(n => n.Element != null && fits(n)).ToList();
             string key = x.Trim();
+            int hash = key.LastIndexOf('#'), nth = 1;
+            if (hash > 0 && int.TryParse(key.Substring(hash + 1), out nth) && nth > 0) key = key.Substring(0, hash).Trim();
+            else nth = 1;
             foreach (var comparison in new[] { StringComparison.Ordinal, StringComparison.OrdinalIgnoreCase })
-                foreach (var field in new Func<Node, string>[] { n => n.Name, n => n.Label, n => n.Kind == "entry" || n.Kind == "editor" || n.Kind == "list" ? null : n.Text })
+                foreach (var field in new Func<Node, string>[] { n => n.Name, n => n.Label, n => n.Kind == "entry" || n.Kind == "list" ? null : n.Text })
                 {
-                    var found = nodes.FirstOrDefault(n => string.Equals(field(n)?.Trim(), key, comparison));
-                    if (found != null) return found;
+                    var found = nodes.Where(n => string.Equals(field(n)?.Trim(), key, comparison)).ToList();
+                    if (found.Count > 0)
+                        return found.Count >= nth ? found[nth - 1] : throw new PhoneException($"only {found.Count} element(s) '{key}' on screen");
                 }
             throw new PhoneException($"no element '{x}' on screen");
         }
 
-        Node FindRow(string list, int n)
+        /// <summary>The rows of a list on screen (one "(empty)" node for an empty list).</summary>
+        List<Node> FindList(string list)
         {
             var lists = reader.Read(Shown(App?.MainPage), App?.MainPage).Where(r => r.Kind == "list" && r.Printed).ToList();
             var named = lists.Where(r => string.Equals(r.Label, list, StringComparison.OrdinalIgnoreCase)).ToList();
             if (named.Count == 0 && list == "list") named = lists.Where(r => r.List == lists.FirstOrDefault()?.List).ToList();
-            if (named.Count == 0) throw new PhoneException($"no list '{list}' on screen");
+            return named.Count > 0 ? named : throw new PhoneException($"no list '{list}' on screen");
+        }
+
+        Node FindRow(string list, int n)
+        {
+            var named = FindList(list);
             return named.FirstOrDefault(r => r.Row == n) ?? throw new PhoneException($"list '{list}' has no row {n} ({named.Count(r => r.Row >= 0)} rows)");
         }
 
@@ -428,7 +426,6 @@ namespace Host
                     if (!Closed) App?.SendSleep();
                     MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
                     MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
-                    MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
                 });
                 RunUntilIdle();
             }

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms' Android platform services (what Forms.Init sets up on a phone): the main
-// thread, timers, the animation ticker, named sizes, the screen, system styles and Application.Properties.
+// thread, timers, the animation ticker, named sizes, the screen, system styles and Application.Properties
+// (the app loads no pictures from the web and keeps nothing in isolated storage).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,14 +55,8 @@ namespace Host
 
         public Color GetNamedColor(string name) => Color.Default;
 
-        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-        {
-            if (uri.IsFile) return File.OpenRead(uri.LocalPath);
-            using (var http = new System.Net.Http.HttpClient())
-                return new MemoryStream(await http.GetByteArrayAsync(uri));
-        }
-
-        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage(Path.Combine(Phone.AppDataFolder, ".isolated-storage"));
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
         public void OpenUriAction(Uri uri) { }
         public void QuitApplication() => quit?.Invoke();
 
@@ -148,20 +143,5 @@ namespace Host
                 Serializer.WriteObject(stream, new Dictionary<string, object>(properties));
             return Task.CompletedTask;
         }
-    }
-
-    /// <summary>The app's isolated storage: a plain folder.</summary>
-    sealed class FolderStorage : IIsolatedStorageFile
-    {
-        readonly string root;
-        public FolderStorage(string root) { this.root = root; Directory.CreateDirectory(root); }
-        string Full(string path) => Path.Combine(root, path);
-        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(Full(path)); return Task.CompletedTask; }
-        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
-        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
-        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
-            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 }

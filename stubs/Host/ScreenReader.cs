@@ -2,7 +2,6 @@
 // would draw it) into lines of text, one per element a user could read or touch; it also realizes the
 // rows of lists from their item templates, as the renderer's adapters do.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -15,12 +14,13 @@ namespace Host
     public sealed class Node
     {
         public Element Element { get; internal set; }
-        /// <summary>label, entry, editor, search, button, imagebutton, switch, checkbox, radio, picker, date, time,
-        /// busy, image, list (one per row), swipe, toolbar, tab, menu; "view" for unprinted containers.</summary>
+        /// <summary>label, entry, search, button, switch, checkbox, radio, picker, date, busy, image, list (one per
+        /// row), swipe, menu; "view" for unprinted containers.</summary>
         public string Kind { get; internal set; }
         /// <summary>The x:Name (StyleId), if any.</summary>
         public string Name { get; internal set; }
-        /// <summary>Placeholder (entries), title (pickers) or list name shown in brackets.</summary>
+        /// <summary>Placeholder (entries), title (pickers), the label on the row (switches, check boxes, dates) or list
+        /// name shown in brackets.</summary>
         public string Label { get; internal set; }
         public string Text { get; internal set; }
         public bool Printed { get; internal set; }
@@ -28,7 +28,6 @@ namespace Host
         public Element List { get; internal set; }
         public int Row { get; internal set; } = -1;
         public object Item { get; internal set; }
-        public (int Group, int Index) Place { get; internal set; }
 
         public override string ToString()
         {
@@ -43,19 +42,13 @@ namespace Host
         Dictionary<Element, Dictionary<object, Element>> rows = new Dictionary<Element, Dictionary<object, Element>>();
         Dictionary<Element, Dictionary<object, Element>> rowsSeen;
 
-        /// <summary>Reads the page (and the open flyout of a Shell) into nodes, in layout order.</summary>
+        /// <summary>Reads the page (and the open flyout of a Shell, unless the page or the Shell disables it) into nodes, in layout order.</summary>
         public List<Node> Read(Page page, Page root)
         {
             rowsSeen = new Dictionary<Element, Dictionary<object, Element>>();
             var nodes = new List<Node>();
-            if (page != null)
-            {
-                foreach (var item in page.ToolbarItems)
-                    nodes.Add(new Node { Element = item, Kind = "toolbar", Text = item.Text, Printed = true });
-                if (root is Shell tabs) AddTabs(tabs, nodes);
-                Walk(page, nodes, true, null, null);
-            }
-            if (root is Shell shell && shell.FlyoutIsPresented)
+            Walk(page, nodes, true, null, null);
+            if (root is Shell shell && shell.FlyoutIsPresented && !FlyoutDisabled(shell, page))
             {
                 var controller = (IShellController)shell;
                 nodes.Add(new Node { Kind = "flyout", Text = "--- flyout ---", Printed = true });
@@ -71,19 +64,11 @@ namespace Host
             return nodes;
         }
 
-        public static string TitleOf(Element e) => (e as BaseShellItem)?.Title ?? (e as MenuItem)?.Text ?? e?.ToString();
+        public static string TitleOf(Element e) => (e as BaseShellItem)?.Title ?? e?.ToString();
 
-        static void AddTabs(Shell shell, List<Node> nodes)
-        {
-            var sections = shell.CurrentItem?.Items.Where(s => s.IsVisible).ToList();
-            if (sections != null && sections.Count > 1)
-                foreach (var s in sections)
-                    nodes.Add(new Node { Element = s, Kind = "tab", Text = s.Title + (s == shell.CurrentItem.CurrentItem ? " *" : ""), Name = s.Title, Printed = true });
-            var contents = shell.CurrentItem?.CurrentItem?.Items.Where(c => c.IsVisible).ToList();
-            if (contents != null && contents.Count > 1)
-                foreach (var c in contents)
-                    nodes.Add(new Node { Element = c, Kind = "tab", Text = c.Title + (c == shell.CurrentItem.CurrentItem.CurrentItem ? " *" : ""), Name = c.Title, Printed = true });
-        }
+        /// <summary>True when the shown page or the Shell sets Shell.FlyoutBehavior="Disabled": the phone offers no flyout.</summary>
+        public static bool FlyoutDisabled(Shell shell, Page page) =>
+            shell.FlyoutBehavior == FlyoutBehavior.Disabled || (page != null && Shell.GetFlyoutBehavior(page) == FlyoutBehavior.Disabled);
 
         /// <summary>Reads one element and what it contains.</summary>
         public void Walk(Element e, List<Node> nodes, bool printed, string hint, Node row)
@@ -93,33 +78,25 @@ namespace Host
             void Add(string kind, string label, string text) => nodes.Add(new Node
             {
                 Element = e, Kind = kind, Name = name, Label = label, Text = text, Printed = printed,
-                List = row?.List, Row = row?.Row ?? -1, Item = row?.Item, Place = row?.Place ?? default
+                List = row?.List, Row = row?.Row ?? -1, Item = row?.Item
             });
             switch (e)
             {
-                case Label l: Add("label", null, LabelText(l)); return;
+                case Label l: Add("label", null, l.Text); return;
                 case Entry en: Add("entry", Blank(en.Placeholder) ?? hint ?? name, en.IsPassword ? new string('*', (en.Text ?? "").Length) : en.Text); return;
-                case Editor ed: Add("editor", Blank(ed.Placeholder) ?? hint ?? name, ed.Text); return;
                 case SearchBar sb: Add("search", Blank(sb.Placeholder) ?? name, sb.Text); return;
                 case Button b: Add("button", string.IsNullOrEmpty(b.Text) && name == null ? CommandName(b) : null, b.Text); return;
-                case ImageButton ib: Add("imagebutton", name ?? SourceName(ib.Source), null); return;
-                case Switch sw: Add("switch", name, OnOff(sw.IsToggled)); return;
-                case CheckBox cb: Add("checkbox", name, OnOff(cb.IsChecked)); return;
+                case Switch sw: Add("switch", name ?? RowLabel(sw), OnOff(sw.IsToggled)); return;
+                case CheckBox cb: Add("checkbox", name ?? RowLabel(cb), OnOff(cb.IsChecked)); return;
                 case RadioButton rb: Add("radio", name, rb.ContentAsString() + " " + OnOff(rb.IsChecked)); return;
                 case Picker p: Add("picker", Blank(p.Title) ?? name, p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : ""); return;
-                case DatePicker dp: Add("date", name, dp.Date.ToString(string.IsNullOrEmpty(dp.Format) ? "d" : dp.Format)); return;
-                case TimePicker tp: Add("time", name, tp.Time.ToString(@"hh\:mm")); return;
+                case DatePicker dp: Add("date", name ?? RowLabel(dp), dp.Date.ToString(string.IsNullOrEmpty(dp.Format) ? "d" : dp.Format)); return;
                 case ActivityIndicator ai: if (ai.IsRunning) Add("busy", name, "..."); return;
                 case Image img:
                     Add(Taps(img).Any() ? "image" : "view", name ?? SourceName(img.Source), null);
                     nodes[nodes.Count - 1].Printed &= Taps(img).Any();
                     return;
-                case ItemsView iv: Rows(iv, iv.ItemsSource, (iv as GroupableItemsView)?.IsGrouped == true, nodes, printed, name); return;
-                case ListView lv: Rows(lv, lv.ItemsSource, lv.IsGroupingEnabled, nodes, printed, name); return;
-                case ViewCell vc: Walk(vc.View, nodes, printed, hint, row); return;
-                case TextCell tc: Add("label", null, tc.Text); if (!string.IsNullOrEmpty(tc.Detail)) Add("label", null, tc.Detail); return;
-                case SwitchCell sc: Add("switch", sc.Text, OnOff(sc.On)); return;
-                case EntryCell ec: Add("entry", Blank(ec.Label) ?? ec.Placeholder, ec.Text); return;
+                case ItemsView iv: Rows(iv, nodes, printed, name); return;
                 case SwipeView sv:
                     Walk(sv.Content, nodes, printed, hint, row);
                     Add("swipe", name, string.Join(", ", SwipeItems(sv).Select(SwipeText)));
@@ -133,26 +110,15 @@ namespace Host
                 Walk(child, nodes, printed, inner, row);
         }
 
-        void Rows(Element list, IEnumerable source, bool grouped, List<Node> nodes, bool printed, string name)
+        void Rows(ItemsView list, List<Node> nodes, bool printed, string name)
         {
-            var items = new List<(object Item, int Group, int Index)>();
-            int g = 0;
-            foreach (var x in source ?? new object[0])
-            {
-                if (grouped && x is IEnumerable group && !(x is string))
-                {
-                    int i = 0;
-                    foreach (var y in group) items.Add((y, g, i++));
-                }
-                else items.Add((x, 0, items.Count));
-                g++;
-            }
+            var items = (list.ItemsSource ?? new object[0]).Cast<object>().ToList();
             if (items.Count == 0)
                 nodes.Add(new Node { Element = list, Kind = "list", Label = name, Text = "(empty)", Printed = printed, List = list });
             for (int r = 0; r < items.Count; r++)
             {
-                var view = RowView(list, items[r].Item);
-                var row = new Node { Element = view, Kind = "list", Label = name, Printed = printed, List = list, Row = r, Item = items[r].Item, Place = (items[r].Group, items[r].Index) };
+                var view = RowView(list, items[r]);
+                var row = new Node { Element = view, Kind = "list", Label = name, Printed = printed, List = list, Row = r, Item = items[r] };
                 nodes.Add(row);
                 var inside = new List<Node>();
                 Walk(view, inside, false, null, row);
@@ -162,18 +128,16 @@ namespace Host
         }
 
         /// <summary>The row's view made from the item template (kept while the item stays in the list).</summary>
-        Element RowView(Element list, object item)
+        Element RowView(ItemsView list, object item)
         {
             if (!rowsSeen.TryGetValue(list, out var seen)) rowsSeen[list] = seen = new Dictionary<object, Element>();
             if (item != null && seen.TryGetValue(item, out var known)) return known;
             if (item != null && rows.TryGetValue(list, out var old) && old.TryGetValue(item, out known)) { old.Remove(item); return seen[item] = known; }
-            var template = (list as ItemsView)?.ItemTemplate ?? (list as ListView)?.ItemTemplate;
+            var template = list.ItemTemplate;
             if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, list);
-            Element view = template?.CreateContent() as Element;
-            if (view == null) view = list is ListView ? (Element)new TextCell { Text = item?.ToString() } : new Label { Text = item?.ToString() };
+            Element view = template?.CreateContent() as Element ?? new Label { Text = item?.ToString() };
             view.BindingContext = item;
-            if (list is ItemsView itemsView) itemsView.AddLogicalChild(view);
-            else view.Parent = list;
+            list.AddLogicalChild(view);
             if (item != null) seen[item] = view;
             return view;
         }
@@ -181,8 +145,7 @@ namespace Host
         static void Forget(Element list, IEnumerable<Element> views)
         {
             foreach (var view in views)
-                if (list is ItemsView itemsView) itemsView.RemoveLogicalChild(view);
-                else view.Parent = null;
+                ((ItemsView)list).RemoveLogicalChild(view);
         }
 
         public static IEnumerable<TapGestureRecognizer> Taps(Element e) =>
@@ -218,11 +181,20 @@ namespace Host
                 .Where(p => typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
                 .FirstOrDefault(p => ReferenceEquals(p.GetValue(b.BindingContext), b.Command))?.Name;
 
-        static string LabelText(Label l) =>
-            l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
+        /// <summary>The text of the label next to a switch, check box or date on its row (the same Grid row, or a
+        /// horizontal StackLayout): the label before it when the row starts with a label, else the label after it.</summary>
+        static string RowLabel(View v)
+        {
+            var row = (v.Parent as Layout<View>)?.Children.Where(c => c.IsVisible && (!(v.Parent is Grid) || Grid.GetRow(c) == Grid.GetRow(v)))
+                .OrderBy(Grid.GetColumn).Where(c => c is Label || c.GetType() == v.GetType()).ToList();
+            if (row == null) return null;
+            int i = row.IndexOf(v);
+            var label = row[0] is Label ? row.Take(i).LastOrDefault() : row.Skip(i + 1).FirstOrDefault();
+            return Blank((label as Label)?.Text);
+        }
 
         static string SourceName(ImageSource source) =>
-            (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri?.ToString() ?? (source == null ? null : "image");
+            (source as FileImageSource)?.File ?? (source == null ? null : "image");
 
         static string OnOff(bool on) => on ? "on" : "off";
         static string Blank(string s) => string.IsNullOrEmpty(s) ? null : s;

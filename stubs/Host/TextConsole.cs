@@ -10,8 +10,8 @@ namespace Host
 {
     public static class TextConsole
     {
-        public const string Help = "commands: tap X | type X text | pick LIST N | choose PICKER N | toggle X | swipe LIST N ITEM | menu TITLE | back | answer yes|no|TEXT | quit"
-            + "  (X with spaces in the middle of a command goes in double quotes)";
+        public const string Help = "commands: tap X | type X text | pick LIST N | choose PICKER N | toggle X | swipe LIST N ITEM | scroll LIST | menu TITLE | back | answer yes|no|TEXT | quit"
+            + "  (X with spaces in the middle of a command goes in double quotes; X#N is the Nth element X)";
 
         /// <summary>Runs commands from input until 'quit', the end of input or the app closing; returns the exit code.</summary>
         public static int Run(Phone phone, TextReader input, TextWriter output)
@@ -70,6 +70,7 @@ namespace Host
                 case "choose": { string picker = Word(ref line); phone.Choose(picker, Number(line)); break; }
                 case "toggle": phone.Toggle(Unquote(line)); break;
                 case "swipe": { string list = Word(ref line); int n = Number(Word(ref line)); phone.Swipe(list, n, Unquote(line)); break; }
+                case "scroll": phone.Scroll(Unquote(line)); break;
                 case "menu": phone.Menu(Unquote(line)); break;
                 case "back": phone.Back(); break;
                 case "answer": phone.Answer(Unquote(line)); break;
