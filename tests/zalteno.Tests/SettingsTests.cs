@@ -277,11 +277,8 @@ namespace zalteno.Tests
             phone.Choose("picker", 1);
             Assert.Equal("RESTAURANT 3", Val("SELECT interfata || ' ' || nrrand FROM pos_set WHERE id=1"));
 
-            // the sale screen is built at the next login
+            // the sale screen is built anew when the menu opens it
             phone.Menu("Vanzare");
-            phone.Tap("USER");
-            phone.Tap("LOGOUT");
-            TestApp.LogIn(phone);
             Assert.StartsWith("== PosRestaurant", phone.Screen());
             Assert.Equal(3, phone.OnLoop(() => ((GridItemsLayout)((CollectionView)phone.CurrentPage.FindByName("articles")).ItemsLayout).Span));
             phone.Pick("departments", 0);
