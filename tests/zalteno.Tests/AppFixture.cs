@@ -1,5 +1,6 @@
 // Starts the real app on the stand-in phone (stubs/Host) on a fresh profile, and walks the
-// first-run setup and the login the way a user does, for the tests of each area.
+// first-run setup and the login the way a user does, for the tests of each area. The setup is
+// walked once per test process; the other tests start from a copy of the profile it left.
 using System;
 using System.Data;
 using System.IO;
@@ -25,16 +26,21 @@ namespace zalteno.Tests
         /// <summary>A new install: empties the profile folder and starts the app.</summary>
         public static Phone Start(bool tablet = false)
         {
+            Empty();
+            return Phone.Start(() => new zalteno.App(), tablet);
+        }
+
+        static void Empty()
+        {
             // The previous app's pooled connections would keep the deleted database open.
             SqliteConnection.ClearAllPools();
             foreach (var f in Directory.GetFiles(Profile)) File.Delete(f);
             foreach (var d in Directory.GetDirectories(Profile)) Directory.Delete(d, true);
-            return Phone.Start(() => new zalteno.App(), tablet);
         }
 
-        /// <summary>A new install that has gone through the first-run setup: the user list shows
-        /// (unless confirm, the password typed again, differs).</summary>
-        public static Phone Setup(bool tablet = false, string confirm = AdminPass)
+        /// <summary>A new install walked through the first-run setup: the user list shows
+        /// (unless confirm, the password typed again, differs). With vat rates A..E, a VAT payer.</summary>
+        public static Phone Walk(bool tablet = false, string confirm = AdminPass, params string[] vat)
         {
             var phone = Start(tablet);
             phone.Type("CIF", "RO123456");
@@ -46,6 +52,8 @@ namespace zalteno.Tests
             phone.Type("Adresa", "Str. Mare 1");
             phone.Type("Telefon", "0722000000");
             phone.Type("Email", "test@magazin.ro");
+            if (vat.Length > 0) phone.Toggle("platitor de tva");
+            for (int i = 0; i < vat.Length; i++) phone.Type("TVA " + (char)('A' + i), vat[i]);
             phone.Tap("Continua");
             phone.Type("Nume", "Pop");
             phone.Type("Prenume", "Ion");
@@ -53,6 +61,33 @@ namespace zalteno.Tests
             phone.Type("Verificare parola", confirm);
             phone.Tap("Finalizeaza");
             return phone;
+        }
+
+        /// <summary>A copy of the profile as Walk leaves it, made once per test process.</summary>
+        static string ready;
+
+        /// <summary>The app set up as Walk does, started from the ready copy of the profile: the user list shows.</summary>
+        public static Phone Setup(bool tablet = false)
+        {
+            if (ready == null)
+            {
+                Walk().Dispose();
+                SqliteConnection.ClearAllPools();
+                var copy = Directory.CreateTempSubdirectory("zalteno-ready").FullName;
+                Copy(Profile, copy);
+                ready = copy;
+            }
+            Empty();
+            Copy(ready, Profile);
+            return Phone.Start(() => new zalteno.App(), tablet);
+        }
+
+        static void Copy(string from, string to)
+        {
+            foreach (var d in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(Path.Combine(to, Path.GetRelativePath(from, d)));
+            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                File.Copy(f, Path.Combine(to, Path.GetRelativePath(from, f)));
         }
 
         /// <summary>Setup, then (after prepare, e.g. test data) the administrator logs in: the shell shows.</summary>

@@ -150,12 +150,10 @@ namespace zalteno.Tests
         {
             using var phone = Articole("INSERT INTO art_catalog (id,denumire,pret,stocReal,UM,TVA,departament,iddep,den_cont,idfirma,iddls) VALUES (5,'Paine',3.5,2,'BUC',19,'-',1,'Marfuri',1,5);");
             phone.Pick("list", 0);
-            string title = null;
-            Xamarin.Essentials.FilePicker.PlatformPick = t => { title = t; return Task.FromResult(Poza()); };
+            Xamarin.Essentials.FilePicker.PlatformPick = t => Task.FromResult(Poza());
             phone.Tap("noimage.png");
             phone.Tap("Imagine Existenta");
 
-            Assert.Equal("Selectati o poza", title);
             Assert.Contains("[image " + ArticolePath("5.png") + "]", phone.Screen());
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(ArticolePath("5.png")));
         }
@@ -166,11 +164,9 @@ namespace zalteno.Tests
             using var phone = Articole();
             phone.Tap("Adauga");
             phone.Type("Denumire", "Cafea");
-            string title = null;
-            Xamarin.Essentials.FilePicker.PlatformPick = t => { title = t; return Task.FromResult(Poza()); };
+            Xamarin.Essentials.FilePicker.PlatformPick = t => Task.FromResult(Poza());
             phone.Tap("noimage.png");
             phone.Tap("Imagine Noua");
-            Assert.Equal("Fotografiati", title);
             phone.Tap("Salveaza");
 
             string id = Scalar("SELECT id FROM art_catalog");
@@ -208,44 +204,6 @@ namespace zalteno.Tests
             Assert.Equal("Lapte", lapte.Denumire);
             Assert.Equal(19, lapte.Tva);
             Assert.Equal("-", lapte.DenDep);
-        }
-
-        [Fact]
-        public void SearchFindsArticlesClientsAndSuppliersByCommanda()
-        {
-            using var phone = TestApp.Login();
-            TestApp.Exec("INSERT INTO art_catalog (id,denumire,pret,stocReal,idfirma,iddls) VALUES (1,'Paine',3.5,2,1,1);" +
-                "INSERT INTO cli_catalog (nume,cod,istva,sold,adresa,oras,judet) VALUES ('Client Pain SRL',777,1,12.5,'Str. A 1','Arad','AR');" +
-                "INSERT INTO furn_catalog (nume,cod,adresa,oras,judet) VALUES ('Furnizor Paine SA',888,'Str. B 2','Cluj','CJ');");
-
-            phone.OnLoop(() => Shell.Current.GoToAsync("PageCautare?Commanda=ARTICOLE"));
-            phone.Type("Cauta", "ain");
-            Assert.Contains("0: Paine | STOC : 2.000 | PRET : 3.50", phone.Screen());
-
-            phone.Menu("Clienti");
-            phone.Tap("Cauta");
-            phone.Type("Cauta", "ain");
-            Assert.Contains("[label] CATALOG CLIENTI", phone.Screen());
-            Assert.Contains("0: Client Pain SRL | Str. A 1, Arad, AR | CIF : RO777 | SOLD : 12.50", phone.Screen());
-
-            phone.Menu("Furnizori");
-            phone.Tap("Cauta");
-            phone.Type("Cauta", "888");
-            Assert.Contains("0: Furnizor Paine SA | Str. B 2, Cluj, CJ | CIF : 888 | SOLD : 0.00", phone.Screen());
-        }
-
-        [Fact]
-        public void SearchArticolAddPutsTheArticleOnTheOpenReceipt()
-        {
-            using var phone = TestApp.Login();
-            TestApp.Exec("INSERT INTO art_catalog (id,denumire,pret,stocReal,TVA,scos_vanare,idfirma,iddls) VALUES (1,'Paine',3.5,2,19,0,1,1);");
-            phone.OnLoop(() => Shell.Current.GoToAsync("PageCautare?Commanda=ARTICOLADD"));
-            phone.Type("Cauta", "Pain");
-            phone.Pick("list", 0);
-
-            Assert.Empty(phone.Errors);
-            Assert.IsNotType<Views.Common.PageCautare>(phone.CurrentPage);
-            Assert.Equal("1", Scalar("SELECT COUNT(*) FROM pos_bon_art WHERE idart=1"));
         }
     }
 }

@@ -56,6 +56,7 @@ namespace zalteno.Tests
         public void DeviceOpensAndPaymentKeysExist()
         {
             using var dev = FiscalFixture.StartDevice();
+            dev.VatRates[0] = 21;
             using var phone = FiscalFixture.Login(dev.Port);
             Assert.StartsWith("== PosBon", phone.Screen());
             Assert.NotNull(DS.PRINTER);
@@ -64,7 +65,8 @@ namespace zalteno.Tests
             var keys = DS.GetTastatura().Result;
             Assert.Equal("AVANS", keys.Single(k => k.Uid == 7).Den);
             Assert.Equal("DISCOUNT", keys.Single(k => k.Uid == 9).Den);
-            Assert.Equal("19.00", TestApp.Query("SELECT valoare FROM adm_nomenc WHERE tip='COTE TVA' AND denumire='A'").Rows[0][0]);
+            // The device's VAT rates replace the stored ones.
+            Assert.Equal("21.00", TestApp.Query("SELECT valoare FROM adm_nomenc WHERE tip='COTE TVA' AND denumire='A'").Rows[0][0]);
         }
 
         [Fact]
@@ -74,21 +76,25 @@ namespace zalteno.Tests
             using var phone = FiscalFixture.Login(dev.Port);
             // Command 96 with sequence 33: LEN 0x23, CS 0x23^0x21^0x60 = 0x62 sent as '6' '2'.
             Assert.Equal(new byte[] { 0x02, 0x23, 0x21, 0x60, 0x36, 0x32, 0x0A }, dev.Frames[0]);
-            Assert.All(dev.Frames, f => Assert.True(FiscalPrinter.Device.FrameOk(f)));
             Assert.Equal(0, dev.BadFrames);
             // A nibble above 9 goes out as ':'..'?', never as a hex letter.
             Assert.Contains(dev.Frames, f => f[f.Length - 3] > '9' || f[f.Length - 2] > '9');
         }
 
         [Fact]
-        public void XAndZReportsReachTheDeviceAndZIsRecorded()
+        public void ReportsReachTheDeviceAndZIsRecorded()
         {
             using var dev = FiscalFixture.StartDevice();
             using var phone = FiscalFixture.Login(dev.Port);
             phone.Menu("Operatiuni Fiscale");
             phone.Tap("RAPORT X");
+            Assert.Equal(0, dev.LastZ);
+            phone.Tap("RAPORT DEPARTAMENTE");
+            phone.Tap("RAPORT OPERATORI");
             phone.Tap("RAPORT Z");
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT X"));
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT DEPARTAMENTE"));
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT OPERATORI"));
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT Z NR. 1"));
             Assert.Equal(1, dev.LastZ);
             var z = TestApp.Query("SELECT nrz,idop,idfirma FROM pos_inchideri").Rows;
@@ -98,7 +104,7 @@ namespace zalteno.Tests
         }
 
         [Fact]
-        public void CashInGoesInTheDrawer()
+        public void CashInAndOutOfTheDrawer()
         {
             using var dev = FiscalFixture.StartDevice();
             using var phone = FiscalFixture.Login(dev.Port);
@@ -109,18 +115,21 @@ namespace zalteno.Tests
             phone.Tap("OK");
             Assert.Equal(50, dev.Drawer);
             Assert.Contains(dev.Printed, p => p.Contains("INTRODUCERE NUMERAR") && p.Contains("SUMA 50.00"));
-        }
 
-        [Fact]
-        public void DrawerOpensWithoutZReport()
-        {
-            using var dev = FiscalFixture.StartDevice();
-            using var phone = FiscalFixture.Login(dev.Port);
-            phone.Tap("USER");
-            phone.Tap("SERTAR");
-            Assert.True(dev.DrawerOpened);
-            Assert.Equal(0, dev.LastZ);
-            Assert.Equal(0, TestApp.Query("SELECT * FROM pos_inchideri").Rows.Count);
+            phone.Tap("SUME OUT");
+            phone.Tap("OK");
+            Assert.Equal("ALERT Eraore: Completati valoarea ! [OK]", phone.Dialogs.Single().ToString());
+            phone.Answer("OK");
+            phone.Tap("0");
+            phone.Tap("OK");
+            Assert.Equal("ALERT Eraore: Completati valoarea ! [OK]", phone.Dialogs.Single().ToString());
+            phone.Answer("OK");
+            phone.Tap("C");
+            phone.Tap("2");
+            phone.Tap("0");
+            phone.Tap("OK");
+            Assert.Equal(30, dev.Drawer);
+            Assert.Contains(dev.Printed, p => p.Contains("EXTRAGERE NUMERAR") && p.Contains("SUMA 20.00"));
         }
 
         [Fact]

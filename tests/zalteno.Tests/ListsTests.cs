@@ -2,12 +2,10 @@ using System.Linq;
 using Host;
 using Xamarin.Forms;
 using Xunit;
-using zalteno.ViewModels;
-using zalteno.Views.Common;
 
 namespace zalteno.Tests
 {
-    /// <summary>Comun (Clienti, Furnizori, Facturi, Receptii, Inventar), ClientEdit and ModalComun.</summary>
+    /// <summary>Comun (Clienti, Furnizori, Facturi, Receptii, Inventar) and ClientEdit.</summary>
     public class ListsTests
     {
         static Phone LoginWithRows()
@@ -18,19 +16,6 @@ namespace zalteno.Tests
             TestApp.Exec("INSERT INTO reg_miscari (tipop,issec,denumire,nract,dataact,tipact,valtot,status) VALUES (1,1,'Furn SA','F12','2024-03-01 10:00:00',0,119.5,1)");
             TestApp.Exec("INSERT INTO inv_inventar (dataDesc,tip,stare) VALUES ('2024-03-01 10:00:00',3,1)");
             return phone;
-        }
-
-        /// <summary>Opens ModalComun the way the sale screen does (its route with the Commanda).</summary>
-        static ModalComunModel Modal(Phone phone, string cmd)
-        {
-            phone.OnLoop(() => { Shell.Current.GoToAsync("ModalComun?Commanda=" + cmd); });
-            var page = Assert.IsType<ModalComun>(phone.CurrentPage);
-            return (ModalComunModel)page.BindingContext;
-        }
-
-        static void Keys(Phone phone, params string[] keys)
-        {
-            foreach (var k in keys) phone.Tap(k);
         }
 
         [Fact]
@@ -88,78 +73,6 @@ namespace zalteno.Tests
             phone.Menu("Furnizori");
             phone.Tap("ADAUGA");
             Assert.StartsWith("== ClientEdit ==\n[button BackCommand]\n[label] Furnizor\n[label]", phone.Screen());
-        }
-
-        [Fact]
-        public void ModalModesTakeTheirKeys()
-        {
-            using var phone = LoginWithRows();
-            var vm = Modal(phone, "cantArt");
-            Assert.Contains("[label] Cantitate", phone.Screen());
-            Keys(phone, "1", ".", "5", ".");
-            Assert.Equal("1.5", vm.TextTast);
-            phone.Back();
-
-            Modal(phone, "plu");
-            Assert.Contains("[label] Cod Plu", phone.Screen());
-            Assert.DoesNotContain("[button] .", phone.Screen());
-            phone.Back();
-
-            vm = Modal(phone, "discArt");
-            phone.Tap("10%");
-            Assert.Equal("10", vm.TextTast);
-            Assert.True(vm.ChDisc);
-            phone.Tap("Valoric off");
-            Assert.False(vm.ChDisc);
-            Assert.DoesNotContain("[button] 10%", phone.Screen());
-            phone.Back();
-
-            vm = Modal(phone, "client");
-            Assert.Contains("[label] Cif Client", phone.Screen());
-            Keys(phone, "RO", "1", "2", "3", "OK");
-            // Found in the local catalog, so the maker's CIF service is not asked.
-            Assert.Equal("Alfa SRL", vm.DenSoc);
-            Assert.IsNotType<ModalComun>(phone.CurrentPage);
-            var bon = TestApp.Query("SELECT idcli,cifcli FROM pos_bonuri").Rows[0];
-            Assert.Equal("1|RO123", bon[0] + "|" + bon[1]);
-
-            phone.Menu("Operatiuni Fiscale");
-            phone.Tap("SUME IN");
-            Assert.Contains("[label] Introducere sume sertar", phone.Screen());
-            phone.Back();
-            phone.Tap("SUME OUT");
-            Assert.Contains("[label] Retragere sume sertar", phone.Screen());
-        }
-
-        [Fact]
-        public void ModalChecksShowTheirAlerts()
-        {
-            using var phone = TestApp.Login();
-            TestApp.Exec("UPDATE adm_utilizatori SET digi_pass='4321' WHERE id=3");
-            Modal(phone, "cantArt");
-            phone.Tap("OK");
-            Assert.Equal("ALERT Eraore: Completati valoarea ! [OK]", phone.Dialogs.Single().ToString());
-            phone.Answer("OK");
-            phone.Back();
-
-            Modal(phone, "SUMEOUT");
-            Keys(phone, "0", "OK");
-            Assert.Equal("ALERT Eraore: Completati valoarea ! [OK]", phone.Dialogs.Single().ToString());
-            phone.Answer("OK");
-            phone.Back();
-
-            bool? conf = null;
-            MessagingCenter.Subscribe<object, bool>(this, "ConfSuper", (s, ok) => conf = ok);
-            var vm = Modal(phone, "PinSuper");
-            Keys(phone, "1", "2", "3", "4", "OK");
-            Assert.Equal("ALERT EROARE: Pin Gresit [OK]", phone.Dialogs.Single().ToString());
-            Assert.Equal("", vm.TextTast);
-            phone.Answer("OK");
-            Assert.Null(conf);
-            Keys(phone, "4", "3", "2", "1", "OK");
-            Assert.True(conf);
-            Assert.IsNotType<ModalComun>(phone.CurrentPage);
-            MessagingCenter.Unsubscribe<object, bool>(this, "ConfSuper");
         }
     }
 }

@@ -146,7 +146,7 @@ namespace zalteno.Tests
         [Fact]
         public void ClientByCifAndDeliveryPartner()
         {
-            using var phone = Open(false, "INSERT INTO adm_terti (nume) VALUES ('GLOVO')");
+            using var phone = Open(false, "INSERT INTO adm_terti (nume) VALUES ('GLOVO')", "INSERT INTO cli_catalog (nume,cod,istva) VALUES ('Alfa SRL',123,1)");
             Sell(phone, 0);
             phone.Tap("CLIENT");
             phone.Tap("RO");
@@ -154,7 +154,9 @@ namespace zalteno.Tests
             phone.Tap("OK");
             phone.Tap("LIVRATOR");
             phone.Choose("Livrator", 0);
-            var bon = TestApp.Query("SELECT cifcli,idliv FROM pos_bonuri").Rows[0];
+            var bon = TestApp.Query("SELECT idcli,cifcli,idliv FROM pos_bonuri").Rows[0];
+            // Found in the local catalog, so the maker's CIF service is not asked.
+            Assert.Equal("1", bon["idcli"].ToString());
             Assert.Equal("RO123", bon["cifcli"].ToString());
             Assert.Equal("1", bon["idliv"].ToString());
             Assert.Contains("Livratorul GLOVO A fost adugat pe bon !", phone.Screen());
@@ -209,10 +211,11 @@ namespace zalteno.Tests
             Assert.True(dev.DrawerOpened);
             phone.Tap("USER");
             phone.Tap("RAPORT X");
+            Assert.Equal(0, dev.LastZ);
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT X"));
             phone.Tap("USER");
             phone.Tap("RAPORT Z");
             Assert.Equal(1, dev.LastZ);
-            Assert.Contains(dev.Printed, p => p.Contains("X"));
         }
     }
 }

@@ -243,20 +243,23 @@ namespace zalteno.Tests
             Assert.Equal("1", Val("SELECT COUNT(*) FROM adm_serii"));
         }
 
-        [Theory]
-        [InlineData("ab", false)]
-        [InlineData("abc", true)]
-        [InlineData("abcdef", true)]
-        [InlineData("abcdefg", false)]
-        public void SeriesLettersAreThreeToSix(string serie, bool saved)
+        [Fact]
+        public void SeriesLettersAreThreeToSix()
         {
             using var phone = OpenSettings();
             PickRow(phone, "Software");
             PickRow(phone, "Serii facturi");
-            phone.Type("Serie", serie);
+            foreach (var serie in new[] { "ab", "abcdefg" })
+            {
+                phone.Type("Serie", serie);
+                phone.Tap("Salveaza");
+                Assert.Equal("Completati seria (LIERE MIN 2 MAX 6) \n", Alert(phone));
+                phone.Answer("OK");
+            }
+            Assert.Equal("0", Val("SELECT COUNT(*) FROM adm_serii"));
+            phone.Type("Serie", "abcdef");
             phone.Tap("Salveaza");
-            Assert.Equal(saved ? "1" : "0", Val("SELECT COUNT(*) FROM adm_serii"));
-            Assert.Equal(saved ? null : "Completati seria (LIERE MIN 2 MAX 6) \n", Alert(phone));
+            Assert.Equal("ABCDEF", Val("SELECT serie FROM adm_serii"));
         }
 
         [Fact]
@@ -264,17 +267,16 @@ namespace zalteno.Tests
         {
             using var phone = OpenSettings();
             PickRow(phone, "Software");
-            var page = phone.CurrentPage;
             PickRow(phone, "Interfata vanzare");
-            phone.OnLoop(() => ((Picker)page.FindByName("picker")).SelectedIndex = 2);
+            phone.Choose("picker", 2);
             PickRow(phone, "Coloane afisare articole grid");
-            phone.OnLoop(() => ((Picker)page.FindByName("picker")).SelectedIndex = 1);
+            phone.Choose("picker", 1);
             Assert.Equal("MAGAZIN 3", Val("SELECT interfata || ' ' || nrrand FROM pos_set WHERE id=1"));
 
             phone.Tap("Inapoi");
             PickRow(phone, "Terminal bancar");
             PickRow(phone, "Viva Wallet");
-            Assert.Contains("TERMINAL BANCAR", phone.Screen());
+            Assert.StartsWith("== SetariTerminal", phone.Screen());
             phone.Tap("Inapoi");
             Assert.StartsWith("== SettingsPage", phone.Screen());
         }
@@ -292,6 +294,7 @@ namespace zalteno.Tests
 
             string picked = Path.Combine(TestApp.Profile, Path.GetFileName(backup));
             File.Copy(backup, picked, true);
+            TestApp.Exec("UPDATE adm_societate SET denumire='Alta' WHERE id=1");
             Xamarin.Essentials.FilePicker.PlatformPick = title => System.Threading.Tasks.Task.FromResult(picked);
             PickRow(phone, "Restaurare Baza de date");
             Assert.Contains("Restaurare efectuata cu succes", Alert(phone));

@@ -41,6 +41,7 @@ namespace zalteno.Tests
         {
             using var phone = TestApp.Login();
             phone.Back();
+            Assert.False(phone.Closed);
             Assert.StartsWith("== PosBon", phone.Screen());
         }
 

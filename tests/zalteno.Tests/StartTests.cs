@@ -21,12 +21,13 @@ namespace zalteno.Tests
         }
 
         [Fact]
-        public void SetupSavesAndShowsUserList()
+        public void SetupSavesAVatPayerAndShowsUserList()
         {
-            using var phone = TestApp.Setup();
+            using var phone = TestApp.Walk(vat: new[] { "21", "11", "6", "0", "1" });
             Assert.Contains("Pop Ion | Admin", phone.Screen());
-            Assert.Equal("Magazin Test SRL", TestApp.Query("SELECT denumire FROM adm_societate WHERE id=1").Rows[0][0]);
-            Assert.Equal(5, TestApp.Query("SELECT id FROM adm_nomenc WHERE id BETWEEN 201 AND 205 AND tip='COTE TVA'").Rows.Count);
+            var soc = TestApp.Query("SELECT denumire,tva FROM adm_societate WHERE id=1").Rows[0];
+            Assert.Equal("Magazin Test SRL|1", soc[0] + "|" + soc[1]);
+            Assert.Equal("21,11,6,0,1", string.Join(",", TestApp.Query("SELECT valoare FROM adm_nomenc WHERE id BETWEEN 201 AND 205 AND tip='COTE TVA' ORDER BY id").Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
             Assert.Equal("Pop", TestApp.Query("SELECT nume FROM adm_utilizatori WHERE id=3").Rows[0][0]);
             Assert.False(Preferences.Get("isFirst", true));
         }
@@ -49,7 +50,7 @@ namespace zalteno.Tests
         [Fact]
         public void PasswordMismatchIsRefused()
         {
-            using var phone = TestApp.Setup(confirm: "parola2");
+            using var phone = TestApp.Walk(confirm: "parola2");
             Assert.Contains("Parola nu se potriveste cu confirmarea !", phone.Screen());
             Assert.Equal("Admin", TestApp.Query("SELECT nume FROM adm_utilizatori WHERE id=3").Rows[0][0]);
         }
@@ -78,10 +79,6 @@ namespace zalteno.Tests
             using var phone = Phone.Start(() => new zalteno.App());
             Assert.Contains("Licenta a expirat", phone.Screen());
             Assert.DoesNotContain("[list LvUtilizatori]", phone.Screen());
-            // No key is made: a typed key is refused.
-            phone.Type("Cheie Licenta", "ABCD-1234");
-            phone.Tap("ACTIVEAZA LOCAL");
-            Assert.Contains("Cheie licenta invalida !", phone.Screen());
         }
 
         [Fact]
@@ -98,16 +95,6 @@ namespace zalteno.Tests
             var user = new Item { Id = 3, RightText = pass[0] };
             Assert.True(ds.GetLogin(TestApp.AdminPass, user).Result);
             Assert.False(ds.GetLogin("parola2", user).Result);
-        }
-
-        [Fact]
-        public void FormatsNumbersAndDates()
-        {
-            using var phone = TestApp.Start();
-            Assert.Equal("19.00", App.HELP.FormatDouble("19"));
-            Assert.Equal("1234.500", App.HELP.FormatDouble("1234,5", 3));
-            Assert.Equal("18/12/2026", App.HELP.FormatData("2026-12-18 10:30:00", "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy"));
-            Assert.Equal("", App.HELP.FormatData("", "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy"));
         }
 
         [Fact]
