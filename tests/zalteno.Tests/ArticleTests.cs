@@ -24,6 +24,8 @@ namespace zalteno.Tests
 
         static string Scalar(string sql) => TestApp.Query(sql).Rows[0][0].ToString();
 
+        static string Switches() => Scalar("SELECT scos_vanare||fractionabil||exc_com||favorit FROM art_catalog");
+
         static string ArticolePath(string file) => Path.Combine(TestApp.Profile, "ZalteNo", "articole", file);
 
         static string Poza()
@@ -86,14 +88,16 @@ namespace zalteno.Tests
             phone.Type("Cod Bare", "5940001");
             phone.Choose("Cota Tva", 1);
             phone.Choose("Unitate masura", 3);
-            var fract = (Switch)phone.Nodes().Where(n => n.Kind == "switch").ElementAt(1).Element;
-            phone.OnLoop(() => fract.IsToggled = true);
+            // Two saves give each switch its own pair of states, so a switch saved into another's column shows.
+            phone.Toggle("Scos Vanzare");
+            phone.Toggle("Fractionabil");
+            phone.Toggle("Favorit");
             phone.Tap("Salveaza");
 
             Assert.Contains("0: Cafea | Stoc : 10.000 KG | Pret : 7.50", phone.Screen());
-            var art = TestApp.Query("SELECT id,TVA,UM,fractionabil,den_cont,iddls FROM art_catalog").Rows.Cast<System.Data.DataRow>().Single();
+            var art = TestApp.Query("SELECT id,TVA,UM,den_cont,iddls FROM art_catalog").Rows.Cast<System.Data.DataRow>().Single();
             Assert.Equal("9", art["TVA"].ToString());
-            Assert.Equal("1", art["fractionabil"].ToString());
+            Assert.Equal("0101", Switches());
             Assert.Equal("Marfuri", art["den_cont"].ToString());
             Assert.Equal(art["id"].ToString(), art["iddls"].ToString());
             Assert.Equal(art["id"].ToString(), Scalar("SELECT artnr FROM art_coduri WHERE cod='5940001'"));
@@ -102,10 +106,13 @@ namespace zalteno.Tests
             Assert.Contains("[entry Pret Vanzare] 7.50", phone.Screen());
             phone.Type("Pret Vanzare", "8");
             phone.Type("Cod Bare", "5940002");
+            phone.Toggle("Fractionabil");
+            phone.Toggle("Exclus Comenzi");
             phone.Tap("Salveaza");
 
             Assert.Contains("0: Cafea | Stoc : 10.000 KG | Pret : 8.00", phone.Screen());
             Assert.Equal("1", Scalar("SELECT COUNT(*) FROM art_catalog"));
+            Assert.Equal("0011", Switches());
             Assert.Equal(art["id"].ToString(), Scalar("SELECT artnr FROM art_coduri WHERE cod='5940002'"));
         }
 

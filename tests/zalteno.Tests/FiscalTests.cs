@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -95,6 +97,16 @@ namespace zalteno.Tests
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT X"));
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT DEPARTAMENTE"));
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT OPERATORI"));
+            // The periodic reports by date and by Z number list the Z just made.
+            string today = DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+            phone.Type("DE LA:", today);
+            phone.Type("PANA LA:", today);
+            phone.Tap("EXECUTA");
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT PERIODIC SUMAR " + today.Replace('/', '-')) && p.Contains("Z 1 "));
+            phone.Type("DE LA", "1");
+            phone.Type("PANA LA", "1");
+            phone.Tap("EXECUTA#2");
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT PERIODIC SUMAR Z 1-1") && p.Contains("Z 1 "));
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT Z NR. 1"));
             Assert.Equal(1, dev.LastZ);
             var z = TestApp.Query("SELECT nrz,idop,idfirma FROM pos_inchideri").Rows;

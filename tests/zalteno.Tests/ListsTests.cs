@@ -43,8 +43,7 @@ namespace zalteno.Tests
             phone.Menu("Clienti");
             int Rows() => phone.Nodes().Count(n => n.List?.StyleId == "Lista" && n.Kind == "list" && n.Row >= 0);
             Assert.Equal(20, Rows());
-            // The renderer sends this when the user scrolls near the end of the list.
-            phone.OnLoop(() => phone.CurrentPage.FindByName<CollectionView>("Lista").SendRemainingItemsThresholdReached());
+            phone.Scroll("Lista");
             Assert.Equal(25, Rows());
             Assert.Contains("24: Client 25", phone.Screen());
         }

@@ -194,12 +194,14 @@ namespace zalteno.Tests
             Assert.Contains("TOTAL: 0.00", phone.Screen());
             Sell(phone, 0);
             phone.Tap("PARCARE");
-            phone.Tap("REDESCHIDE");
-            Assert.Contains("TOTAL: 8.00", phone.Screen());
-            Assert.Equal("2,0,3", Stare());
+            phone.Tap("PARCHEAZA BON CURENT");
+            phone.Tap("PARCARE");
+            phone.Tap("REDESCHIDE#2");
+            Assert.Contains("TOTAL: 5.50", phone.Screen());
+            Assert.Equal("2,3,0", Stare());
             phone.Tap("PARCARE");
             phone.Tap("STERGE");
-            Assert.Equal("2,0,2", Stare());
+            Assert.Equal("2,2,0", Stare());
         }
 
         [Fact]

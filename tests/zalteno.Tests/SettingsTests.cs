@@ -216,9 +216,8 @@ namespace zalteno.Tests
             // account rights: the supervisor loses the first right
             PickRow(phone, "Conturi Utilizatori");
             PickRow(phone, "Supervizor");
-            var first = phone.Nodes().First(n => n.List != null && n.Row == 0 && n.Element is Switch);
             Assert.Contains("0: on | Raport X", phone.Screen());
-            phone.OnLoop(() => ((Switch)first.Element).IsToggled = false);
+            phone.Toggle("Raport X");
             phone.Tap("Salveaza");
             Assert.Equal("0", Val("SELECT w FROM adm_acces WHERE tip='x' ORDER BY id LIMIT 1"));
         }
