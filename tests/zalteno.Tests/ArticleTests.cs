@@ -88,7 +88,8 @@ namespace zalteno.Tests
             phone.Type("Cod Bare", "5940001");
             phone.Choose("Cota Tva", 1);
             phone.Choose("Unitate masura", 3);
-            // Two saves give each switch its own pair of states, so a switch saved into another's column shows.
+            // Switches 0101, then edited to 0011 and back: any two differ in one of the two patterns, so a switch
+            // saved into another's column shows.
             phone.Toggle("Scos Vanzare");
             phone.Toggle("Fractionabil");
             phone.Toggle("Favorit");
@@ -113,6 +114,11 @@ namespace zalteno.Tests
             Assert.Contains("0: Cafea | Stoc : 10.000 KG | Pret : 8.00", phone.Screen());
             Assert.Equal("1", Scalar("SELECT COUNT(*) FROM art_catalog"));
             Assert.Equal("0011", Switches());
+            phone.Pick("list", 0);
+            phone.Toggle("Fractionabil");
+            phone.Toggle("Exclus Comenzi");
+            phone.Tap("Salveaza");
+            Assert.Equal("0101", Switches());
             Assert.Equal(art["id"].ToString(), Scalar("SELECT artnr FROM art_coduri WHERE cod='5940002'"));
         }
 

@@ -97,17 +97,16 @@ namespace zalteno.Tests
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT X"));
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT DEPARTAMENTE"));
             Assert.Contains(dev.Printed, p => p.Contains("RAPORT OPERATORI"));
-            // The periodic reports by date and by Z number list the Z just made.
-            string today = DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
-            phone.Type("DE LA:", today);
-            phone.Type("PANA LA:", today);
+            // The periodic reports by a date range and by a Z number range list the Z just made.
+            string Day(int d) => DateTime.Today.AddDays(d).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+            phone.Type("DE LA:", Day(-1));
+            phone.Type("PANA LA:", Day(0));
             phone.Tap("EXECUTA");
-            Assert.Contains(dev.Printed, p => p.Contains("RAPORT PERIODIC SUMAR " + today.Replace('/', '-')) && p.Contains("Z 1 "));
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT PERIODIC SUMAR " + Day(-1).Replace('/', '-') + " - " + Day(0).Replace('/', '-')) && p.Contains("Z 1 "));
             phone.Type("DE LA", "1");
-            phone.Type("PANA LA", "1");
+            phone.Type("PANA LA", "3");
             phone.Tap("EXECUTA#2");
-            Assert.Contains(dev.Printed, p => p.Contains("RAPORT PERIODIC SUMAR Z 1-1") && p.Contains("Z 1 "));
-            Assert.Contains(dev.Printed, p => p.Contains("RAPORT Z NR. 1"));
+            Assert.Contains(dev.Printed, p => p.Contains("RAPORT PERIODIC SUMAR Z 1-3") && p.Contains("Z 1 "));
             Assert.Equal(1, dev.LastZ);
             var z = TestApp.Query("SELECT nrz,idop,idfirma FROM pos_inchideri").Rows;
             Assert.Equal(1, z.Count);
