@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Host;
-using Xamarin.Forms;
 using Xunit;
 using zalteno.Models;
 

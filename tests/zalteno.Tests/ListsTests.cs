@@ -1,6 +1,5 @@
 using System.Linq;
 using Host;
-using Xamarin.Forms;
 using Xunit;
 
 namespace zalteno.Tests
