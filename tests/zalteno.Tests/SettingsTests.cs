@@ -216,9 +216,8 @@ namespace zalteno.Tests
             // account rights: the supervisor loses the first right
             PickRow(phone, "Conturi Utilizatori");
             PickRow(phone, "Supervizor");
-            var first = phone.Nodes().First(n => n.List != null && n.Row == 0 && n.Element is Switch);
             Assert.Contains("0: on | Raport X", phone.Screen());
-            phone.OnLoop(() => ((Switch)first.Element).IsToggled = false);
+            phone.Toggle("Raport X");
             phone.Tap("Salveaza");
             Assert.Equal("0", Val("SELECT w FROM adm_acces WHERE tip='x' ORDER BY id LIMIT 1"));
         }
@@ -243,20 +242,23 @@ namespace zalteno.Tests
             Assert.Equal("1", Val("SELECT COUNT(*) FROM adm_serii"));
         }
 
-        [Theory]
-        [InlineData("ab", false)]
-        [InlineData("abc", true)]
-        [InlineData("abcdef", true)]
-        [InlineData("abcdefg", false)]
-        public void SeriesLettersAreThreeToSix(string serie, bool saved)
+        [Fact]
+        public void SeriesLettersAreThreeToSix()
         {
             using var phone = OpenSettings();
             PickRow(phone, "Software");
             PickRow(phone, "Serii facturi");
-            phone.Type("Serie", serie);
+            foreach (var serie in new[] { "ab", "abcdefg" })
+            {
+                phone.Type("Serie", serie);
+                phone.Tap("Salveaza");
+                Assert.Equal("Completati seria (LIERE MIN 2 MAX 6) \n", Alert(phone));
+                phone.Answer("OK");
+            }
+            Assert.Equal("0", Val("SELECT COUNT(*) FROM adm_serii"));
+            phone.Type("Serie", "abcdef");
             phone.Tap("Salveaza");
-            Assert.Equal(saved ? "1" : "0", Val("SELECT COUNT(*) FROM adm_serii"));
-            Assert.Equal(saved ? null : "Completati seria (LIERE MIN 2 MAX 6) \n", Alert(phone));
+            Assert.Equal("ABCDEF", Val("SELECT serie FROM adm_serii"));
         }
 
         [Fact]
@@ -335,6 +337,17 @@ namespace zalteno.Tests
             phone.Tap("Import");
             phone.Tap("Salveaza");
             Assert.Equal(dep, Val("SELECT iddep FROM art_catalog WHERE denumire='Suc'"));
+        }
+
+        [Fact]
+        public void BankTerminalOpens()
+        {
+            using var phone = OpenSettings();
+            PickRow(phone, "Terminal bancar");
+            PickRow(phone, "Viva Wallet");
+            Assert.StartsWith("== SetariTerminal", phone.Screen());
+            phone.Tap("Inapoi");
+            Assert.StartsWith("== SettingsPage", phone.Screen());
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace zalteno.Tests
         {
             using var phone = TestApp.Login();
             phone.Back();
+            Assert.False(phone.Closed);
             Assert.StartsWith("== PosBon", phone.Screen());
         }
 
