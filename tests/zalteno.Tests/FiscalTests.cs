@@ -121,8 +121,7 @@ namespace zalteno.Tests
             using var phone = FiscalFixture.Login(dev.Port);
             phone.Menu("Operatiuni Fiscale");
             phone.Tap("SUME IN");
-            phone.Tap("5");
-            phone.Tap("0");
+            SaleTests.Keys(phone, "50");
             phone.Tap("OK");
             Assert.Equal(50, dev.Drawer);
             Assert.Contains(dev.Printed, p => p.Contains("INTRODUCERE NUMERAR") && p.Contains("SUMA 50.00"));
@@ -135,9 +134,7 @@ namespace zalteno.Tests
             phone.Tap("OK");
             Assert.Equal("ALERT Eraore: Completati valoarea ! [OK]", phone.Dialogs.Single().ToString());
             phone.Answer("OK");
-            phone.Tap("C");
-            phone.Tap("2");
-            phone.Tap("0");
+            SaleTests.Keys(phone, "C20");
             phone.Tap("OK");
             Assert.Equal(30, dev.Drawer);
             Assert.Contains(dev.Printed, p => p.Contains("EXTRAGERE NUMERAR") && p.Contains("SUMA 20.00"));
