@@ -284,6 +284,7 @@ namespace zalteno.Tests
             Assert.StartsWith("== PosRestaurant", phone.Screen());
             Assert.Equal(3, phone.OnLoop(() => ((GridItemsLayout)((CollectionView)phone.CurrentPage.FindByName("articles")).ItemsLayout).Span));
             phone.Pick("departments", 0);
+            Assert.Contains("APA PLATA | Pret:5.50 | Stoc:100.000", phone.Screen());
             phone.Pick("articles", 0);
             phone.Tap("INCHIDE BON");
             phone.Tap("NUMERAR");

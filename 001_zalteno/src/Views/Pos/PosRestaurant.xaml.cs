@@ -98,11 +98,11 @@ namespace zalteno.Views.Pos
             {
                 HorizontalTextAlignment = TextAlignment.End,
                 Margin = new Thickness(0, 0, 10, 0),
-                Text = "Pret:12.99",
                 FontSize = 14,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = FindColor("White")
             };
+            priceLabel.SetBinding(Label.TextProperty, "LeftText", stringFormat: "Pret:{0:0.00}");
             Grid.SetRow(priceLabel, 1);
             details.Children.Add(priceLabel);
 
@@ -110,11 +110,11 @@ namespace zalteno.Views.Pos
             {
                 HorizontalTextAlignment = TextAlignment.End,
                 Margin = new Thickness(0, 0, 10, 0),
-                Text = "Stoc:15.100",
                 FontSize = 14,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = FindColor("White")
             };
+            stockLabel.SetBinding(Label.TextProperty, "RightText", stringFormat: "Stoc:{0:0.000}");
             Grid.SetRow(stockLabel, 2);
             details.Children.Add(stockLabel);
 
