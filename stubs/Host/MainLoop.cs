@@ -14,8 +14,10 @@ namespace Host
         readonly List<(long Due, Action Action)> timers = new List<(long, Action)>();
         readonly Stopwatch clock = Stopwatch.StartNew();
         readonly Thread thread;
+        readonly AsyncLocal<MainLoop> startedHere;
         bool busy, stopping;
         long lastActivity;
+        int appWork;
 
         /// <summary>Gets what an action on the loop threw (the app would have crashed).</summary>
         public Action<Exception> OnError { get; set; }
@@ -28,6 +30,12 @@ namespace Host
         public MainLoop()
         {
             Context = new LoopContext(this);
+            // Work started from the loop (Task.Run) carries this value along: appWork counts the threads running it now.
+            startedHere = new AsyncLocal<MainLoop>(a =>
+            {
+                if (a.ThreadContextChanged && !IsLoopThread)
+                    Interlocked.Add(ref appWork, (a.CurrentValue == this ? 1 : 0) - (a.PreviousValue == this ? 1 : 0));
+            });
             thread = new Thread(Run) { IsBackground = true, Name = "main" };
             thread.Start();
         }
@@ -60,39 +68,29 @@ namespace Host
 
         public void Invoke(Action action) => Invoke<object>(() => { action(); return null; });
 
-        /// <summary>What the process has running before the app starts: its busy pool threads. Also lets the thread
-        /// pool start threads at once, so app work is not starved by threads blocked in tests.</summary>
-        public static int Baseline()
+        /// <summary>Lets the thread pool start threads at once, so app work is not starved by threads blocked in tests.</summary>
+        public static void WidenPool()
         {
             ThreadPool.GetMinThreads(out int workers, out int io);
             if (workers < 32) ThreadPool.SetMinThreads(32, io);
-            return PoolBusy();
-        }
-
-        static int PoolBusy()
-        {
-            ThreadPool.GetMaxThreads(out int max, out _);
-            ThreadPool.GetAvailableThreads(out int free, out _);
-            return max - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
         /// <summary>
-        /// Waits until the loop has had nothing to do for <paramref name="quiet"/> (200 ms by default) and, beyond
-        /// the <paramref name="baseline"/>, no thread-pool work (Task.Run) is pending; it is waited for while the
+        /// Waits until the loop has had nothing to do for <paramref name="quiet"/> (200 ms by default) and no
+        /// thread-pool work is pending nor work that the loop started (Task.Run) running; it is waited for while the
         /// loop stays quiet for at most 5 s. (.NET timers are not waited for: the database's connection pool
         /// keeps one running.) Gives up after
         /// <paramref name="timeout"/> (30 s by default) and then returns false.
         /// </summary>
-        public bool RunUntilIdle(TimeSpan? quiet = null, TimeSpan? timeout = null, int? baseline = null)
+        public bool RunUntilIdle(TimeSpan? quiet = null, TimeSpan? timeout = null)
         {
             if (IsLoopThread) throw new InvalidOperationException("RunUntilIdle cannot be called on the main loop");
             long quietMs = (long)(quiet ?? TimeSpan.FromMilliseconds(200)).TotalMilliseconds;
             long end = Now + (long)(timeout ?? TimeSpan.FromSeconds(30)).TotalMilliseconds;
-            int basePool = baseline ?? int.MaxValue;
             long poolQuietSince = Now;
             while (Now < end)
             {
-                if (ThreadPool.PendingWorkItemCount > 0 || PoolBusy() > basePool)
+                if (ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref appWork) > 0)
                     poolQuietSince = Now;
                 lock (gate)
                 {
@@ -108,6 +106,7 @@ namespace Host
         void Run()
         {
             SynchronizationContext.SetSynchronizationContext(Context);
+            startedHere.Value = this;
             while (true)
             {
                 Action next;

@@ -43,7 +43,6 @@ namespace Host
         readonly ScreenReader reader = new ScreenReader();
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly List<Exception> errors = new List<Exception>();
-        readonly int baseline;
         static readonly BindablePropertyKey FocusedKey =
             typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) as BindablePropertyKey;
         Page shownRoot, shownPage;
@@ -68,7 +67,7 @@ namespace Host
             current?.Dispose();
             current = this;
             Tablet = tablet;
-            baseline = MainLoop.Baseline();
+            MainLoop.WidenPool();
             loop.OnError = e => { lock (errors) errors.Add(e); };
             loop.OnIdle = Render;
             loop.Invoke(() =>
@@ -171,7 +170,7 @@ namespace Host
         public IReadOnlyList<Exception> Errors { get { lock (errors) return errors.ToList(); } }
 
         /// <summary>Waits until the app has nothing left to do (see MainLoop.RunUntilIdle). False on timeout.</summary>
-        public bool RunUntilIdle() => !(stillBusy = !loop.RunUntilIdle(Quiet, Timeout, baseline));
+        public bool RunUntilIdle() => !(stillBusy = !loop.RunUntilIdle(Quiet, Timeout));
 
         /// <summary>Runs code on the main loop (for tests that look at or change app state), then waits until idle.</summary>
         public T OnLoop<T>(Func<T> func) { try { return loop.Invoke(func); } finally { RunUntilIdle(); } }
