@@ -12,7 +12,7 @@ namespace zalteno.Tests
             var phone = TestApp.Login();
             TestApp.Exec("INSERT INTO cli_catalog (nume,cod,istva,adresa,oras,judet,sold) VALUES ('Alfa SRL',123,1,'Str 1','Buc','B',10.5),('Beta SRL',456,0,'Str 2','Iasi','IS',0)");
             TestApp.Exec("INSERT INTO furn_catalog (nume,cod,istva,adresa,oras,judet,sold) VALUES ('Furn SA',555,0,'Str 3','Cluj','CJ',3)");
-            TestApp.Exec("INSERT INTO reg_miscari (tipop,issec,denumire,nract,dataact,tipact,valtot,status) VALUES (1,1,'Furn SA','F12','2024-03-01 10:00:00',0,119.5,1)");
+            TestApp.Exec("INSERT INTO reg_miscari (tipop,issec,denumire,nract,dataact,tipact,valtot,status) VALUES (1,1,'Furn SA','F12','2024-03-01 10:00:00',0,119.5,1),(2,0,'Furn SA','R7','2024-03-02 10:00:00',2,50,1)");
             TestApp.Exec("INSERT INTO inv_inventar (dataDesc,tip,stare) VALUES ('2024-03-01 10:00:00',3,1)");
             return phone;
         }
@@ -27,8 +27,10 @@ namespace zalteno.Tests
             Assert.Contains("0: Furn SA | Str 3, Cluj, CJ | CIF : 555 | SOLD : 3.00", phone.Screen());
             phone.Menu("Facturi");
             Assert.Contains("0: Furn SA | FACTURA FISCALA F12 din data :01/03/2024 | PUNCT LUCRU | VALOARE : 119.50", phone.Screen());
+            Assert.DoesNotContain("R7", phone.Screen());
             phone.Menu("Receptii");
-            Assert.Contains("VALOARE : 119.50", phone.Screen());
+            Assert.Contains("0: Furn SA | AVIZ INSOTIRE R7 din data :02/03/2024 | SEDIU CENTRAL | VALOARE : 50.00", phone.Screen());
+            Assert.DoesNotContain("F12", phone.Screen());
             phone.Menu("Inventar");
             Assert.Contains("0: Inventar instant | DESCHIS LA DATA : 01/03/2024", phone.Screen());
         }

@@ -1,6 +1,7 @@
 // The sale screens (issue 7): PosBon on a phone, PosFastFood on a tablet, PosParcare, driven
 // from the login as a user does, with the fiscal device stand-in behind them.
 using System;
+using System.Globalization;
 using System.Linq;
 using FiscalPrinter;
 using Host;
@@ -141,6 +142,36 @@ namespace zalteno.Tests
             Assert.Contains("TOTAL: 5.50", phone.Screen());
             // The pending void is cleared, so a later supervisor answer voids nothing more.
             Assert.Equal(0, Model(phone).CurentVoid);
+            // Reloaded from the store (a PLU), the voided line and its void line are left out.
+            phone.Tap("PLU");
+            Keys(phone, "1");
+            phone.Tap("OK");
+            Assert.DoesNotContain("SUC PORTOCALE", phone.Screen());
+            Assert.Contains("TOTAL: 11.00", phone.Screen());
+        }
+
+        [Fact]
+        public void PaymentAndDiscountReadTheirPointInACommaCulture()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ro-RO");
+            try
+            {
+                using var phone = Open();
+                Sell(phone, 1);
+                ToPayment(phone);
+                phone.Tap("DISCOUNT");
+                phone.Tap("10%");
+                phone.Tap("OK");
+                Assert.Contains("REST: 7,20", phone.Screen());
+                Keys(phone, "2.5");
+                phone.Tap("CARD");
+                Assert.Contains("REST: 4,70", phone.Screen());
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Fact]

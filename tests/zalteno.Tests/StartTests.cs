@@ -30,6 +30,8 @@ namespace zalteno.Tests
             Assert.Equal("21,11,6,0,1", string.Join(",", TestApp.Query("SELECT valoare FROM adm_nomenc WHERE id BETWEEN 201 AND 205 AND tip='COTE TVA' ORDER BY id").Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
             Assert.Equal("Pop", TestApp.Query("SELECT nume FROM adm_utilizatori WHERE id=3").Rows[0][0]);
             Assert.False(Preferences.Get("isFirst", true));
+            // The built-in accounts have a password of this install, not the seed's.
+            Assert.Equal(0, TestApp.Query("SELECT id FROM adm_utilizatori WHERE password IN ('MTk5Nzg0MDc4YmVhNjQ4OWYzZTZkNmY4MjU2MGNjMDE=','N2Q2NDE2M2YwYjE1MmM5OGU2NzEyMmIzMDNjYjM1Nzc=')").Rows.Count);
         }
 
         [Fact]

@@ -287,6 +287,9 @@ namespace zalteno.Services
             {
                 await ExecQueryInstall(q);
             }
+            // The built-in accounts get a password of this install alone; the first-run setup sets the admin's.
+            foreach (int id in new[] { 1, 2, 3 })
+                UpdateDb("UPDATE adm_utilizatori SET password=$pass WHERE id=$id", new Dictionary<string, string> { { "$pass", CreatePass(RandomString(16), id)[0] }, { "$id", id.ToString() } });
 
             foreach (string q in ArrKeys)
             {
@@ -346,11 +349,13 @@ namespace zalteno.Services
 
                 string Savefile = "DB_" + DBVERSION.ToString() + "@" + DateTime.Now.ToString("yyyyMMdd") + ".db";
 
-                DependencyService.Get<IAccessFile>().CreateFile(Savefile, "Backup",PATHDB);
-                App.Alert("SUCCES", " Backup Creat cu Succes", "OK");
+                // A null path: the storage failed and the user was alerted.
+                if (DependencyService.Get<IAccessFile>().CreateFile(Savefile, "Backup",PATHDB) != null)
+                    App.Alert("SUCCES", " Backup Creat cu Succes", "OK");
             }catch(Exception ex)
             {
                 WriteLogFile(ex.ToString(), "EROARE BACKUP DB");
+                App.Alert("EROARE", " Backup esuat !", "OK");
             }
         }
 
@@ -433,6 +438,10 @@ namespace zalteno.Services
             return asString;
         }
 
+        /// <summary>
+        /// The columns of fields with a $column placeholder each: run the statement with the same
+        /// fields as its parameters (UpdateDb/InsertToDb/GetDataDb with pars).
+        /// </summary>
         public string ToValues(Dictionary<string, string> fields, bool insert = true)
         {
             string fld = "";
@@ -442,7 +451,7 @@ namespace zalteno.Services
                 foreach (var de in fields)
                 {
                     fld += de.Key + ",";
-                    valx += "'" + de.Value + "',";
+                    valx += "$" + de.Key + ",";
                 }
                 return " (" + fld.TrimEnd(',') + ") VALUES (" + valx.TrimEnd(',') + ");";
             }
@@ -450,7 +459,7 @@ namespace zalteno.Services
             {
                 foreach (var de in fields)
                 {
-                    fld += de.Key + "='" + de.Value + "',";
+                    fld += de.Key + "=$" + de.Key + ",";
                 }
                 return fld.TrimEnd(',');
             }

@@ -95,7 +95,7 @@ namespace zalteno.ViewModels
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex) { await DS.WriteLogFile(ex.ToString(), Commanda); }
                 Device.BeginInvokeOnMainThread(() => { IsBusy = false; });
             });
         }
@@ -122,7 +122,7 @@ namespace zalteno.ViewModels
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex) { await DS.WriteLogFile(ex.ToString(), Commanda); }
                 Device.BeginInvokeOnMainThread(() => { IsBusy = false; });
             });
         }
@@ -164,7 +164,7 @@ namespace zalteno.ViewModels
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex) { await DS.WriteLogFile(ex.ToString(), Commanda); }
                 Device.BeginInvokeOnMainThread(() => { IsBusy = false; });
             });
         }
@@ -178,7 +178,7 @@ namespace zalteno.ViewModels
                 {
                     if (FirstBatch == 0) { Items.Clear(); }
                     DataTable reader = await DS.GetDataDbAsync("SELECT id,denumire,dataact,tipact,issec,nract,inffact,status,valtot FROM reg_miscari " +
-                        "WHERE tipop=1 AND status!=0 LIMIT " + FirstBatch + ",20");
+                        "WHERE tipop=2 AND status!=0 LIMIT " + FirstBatch + ",20");
                     int count = reader.Rows.Count;
                     if (count > 0)
                     {
@@ -206,7 +206,7 @@ namespace zalteno.ViewModels
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex) { await DS.WriteLogFile(ex.ToString(), Commanda); }
                 Device.BeginInvokeOnMainThread(() => { IsBusy = false; });
             });
         }
@@ -241,7 +241,7 @@ namespace zalteno.ViewModels
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex) { await DS.WriteLogFile(ex.ToString(), Commanda); }
                 Device.BeginInvokeOnMainThread(() => { IsBusy = false; });
             });
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -101,8 +102,9 @@ namespace zalteno.ViewModels
             SetData();
         }        
         /// <summary>
-        /// Loads settings, delivery partners, devices and access rights on a background task.
-        /// Departments and the open receipt are loaded only on the first pass.
+        /// Loads settings, delivery partners, devices and access rights on the main thread, which
+        /// the bound lists and properties belong to. Departments and the open receipt are loaded
+        /// only on the first pass.
         /// </summary>
         void SetData()
         {
@@ -110,7 +112,7 @@ namespace zalteno.ViewModels
             this.BtnLiv = false;
             this.BtnCantar = false;
             this.BtnNota = false;
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 var usrlvl = await this.DS.GetItemAsync("USR", "level");                
                 var setdata = await this.DS.GetItemsAsync("SET");
@@ -214,7 +216,7 @@ namespace zalteno.ViewModels
             {
                 // Text that does not parse gives a discount of 0. The discount is then posted as
                 // payment key 9.
-                double.TryParse(nfo["disc"], out var val);
+                double.TryParse(nfo["disc"], NumberStyles.Float, CultureInfo.InvariantCulture, out var val);
                 AddPlata(9, val);
             }
             else if (ce.Equals("plu")) { await GetFromDS(); }
@@ -225,7 +227,7 @@ namespace zalteno.ViewModels
         public async Task GetFromDS()
         {
             // The total and the visible lines are reset first, so a failed load leaves an empty
-            // receipt. IsBusy is always cleared, and exceptions are dropped.
+            // receipt. IsBusy is always cleared, and exceptions are logged.
             IsBusy = true;
             try
             {
@@ -239,7 +241,7 @@ namespace zalteno.ViewModels
                 Console.WriteLine("END GetFromDS");
                 return;
             }
-            catch (Exception) { }
+            catch (Exception ex) { await DS.WriteLogFile(ex.ToString(), "BON DESCHIS"); }
             finally
             {
                 IsBusy = false;
@@ -248,7 +250,7 @@ namespace zalteno.ViewModels
         public async Task GetDepart()
         {
             // The page's first appearance and the model's first pass both load the departments,
-            // from two threads: the list is filled at once, so neither adds to the other's.
+            // interleaved at their awaits: the list is filled at once, so neither adds to the other's.
             var depart = new List<Item>();
             var deps = await DS.GetDataDbAsync("SELECT id,nume FROM art_dep WHERE disabled=0");
             foreach (DataRow r in deps.Rows)
@@ -381,7 +383,8 @@ namespace zalteno.ViewModels
                 SumaPlata = "";
                 return;
             }
-            double.TryParse(SumaPlata, out var suma);
+            // The keypad writes its decimal point as ".", whatever the phone's culture.
+            double.TryParse(SumaPlata, NumberStyles.Float, CultureInfo.InvariantCulture, out var suma);
             if(suma <= 0 && RestPlata == TotalBon)
             {
                 suma = TotalBon;
@@ -511,6 +514,7 @@ namespace zalteno.ViewModels
                 this.ArticoleBon.Clear();
                 // With no receipt, the list stays empty and the total stays 0.
                 if (SelectedBon == null) return;
+                // excludevoid leaves out a voided line and its void line (neither is enabled).
                 foreach (var art in SelectedBon.Articole)
                 {                
                     if (!excludevoid && art.VoidArt)
@@ -518,7 +522,7 @@ namespace zalteno.ViewModels
                         this.TotalBon += (art.Valtotal - art.DiscVal);
                         this.ArticoleBon.Add(art);
                     }
-                    else
+                    else if (!excludevoid || art.IsEnabled)
                     {
                         this.TotalBon += (art.Valtotal - art.DiscVal);
                         this.ArticoleBon.Add(art);

@@ -56,12 +56,12 @@ namespace zalteno.ViewModels
 			UserName = lastName + " " + item;
 
 			avatar = await DS.GetItemAsync("USR", "avatar");
-			// An empty or missing avatar keeps the current image, so it starts as user_default.png
-			// but is not reset to it after a previous avatar.
+			// An empty or missing avatar shows user_default.png, also after a previous user's avatar.
 			if (!string.IsNullOrEmpty(avatar))
 			{
 				HeaderImage = avatar;
 			}
+			else HeaderImage = "user_default.png";
 
 			item = await DS.GetItemAsync("SOC", "denumire");
 			SocName = item;

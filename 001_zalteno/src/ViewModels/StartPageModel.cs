@@ -310,7 +310,7 @@ namespace zalteno.ViewModels
                 return;
             }
             IsBusy = true;
-            // Database work runs off the UI thread; the list is filled from this background task.
+            // Database work runs off the UI thread; the bound list is changed on the main thread.
             Task.Run(async () =>
             {
                 try
@@ -318,7 +318,7 @@ namespace zalteno.ViewModels
                     await CheckStart();
 
                     // Cleared before reloading so repeated appearances do not duplicate users.
-                    Utilizatori.Clear();
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Utilizatori.Clear());
                     // Only accounts with ban=0 and a level found in the CONTURI nomenclature are
                     // listed, ordered by level then surname.
                     DataTable dt = await DS.GetDataDbAsync(
@@ -342,7 +342,7 @@ namespace zalteno.ViewModels
                             RightText = dr["password"].ToString()
                         };
 
-                        Utilizatori.Add(uploadUtilizator);
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Utilizatori.Add(uploadUtilizator));
                     }
                     await HELP.ChSerial(LicentaKey);
                     // IsLicenta is set only when TimeLicenta returns false; it is never reset
@@ -362,8 +362,9 @@ namespace zalteno.ViewModels
                         ShowLicenta = true;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DS.WriteLogFile(ex.ToString(), "UTILIZATORI");
                 }
                 finally
                 {

@@ -18,15 +18,15 @@ namespace zalteno.Droid.Services
                 return null;
             else
             {
-                // An existing file is deleted first so the result always replaces it; a null path
-                // from GetAbsPath means storage failed and the user was already alerted.
+                // Text is read as a source file path, not as content; it is read before an
+                // existing file is deleted, so a missing source throws and the old file stays. A
+                // null path from GetAbsPath means storage failed and the user was already alerted.
+                byte[] sursa = System.IO.File.ReadAllBytes(Text);
                 if (System.IO.File.Exists(absp))
                 {
                     System.IO.File.Delete(absp);
                 }
-                // Text is read as a source file path, not as content; its bytes are copied into
-                // the target, so a missing source throws after the old file is already deleted.
-                System.IO.File.WriteAllBytes(absp, System.IO.File.ReadAllBytes(Text));
+                System.IO.File.WriteAllBytes(absp, sursa);
 
              
 
@@ -47,10 +47,10 @@ namespace zalteno.Droid.Services
                     System.IO.File.Delete(absp);
                 }
                 // WriteLine appends a line terminator after Text, so the file ends with a newline.
-                StreamWriter sw;
-                sw = new StreamWriter(absp);
-                sw.WriteLine(Text);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(absp))
+                {
+                    sw.WriteLine(Text);
+                }
 
 
                
@@ -79,9 +79,9 @@ namespace zalteno.Droid.Services
                 return  file ==null?documents:  System.IO.Path.Combine(documents, file);
                
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
-                // Only IOException is caught; other exceptions still propagate to the caller.
+                // A storage error or a denied storage permission; other exceptions still propagate.
                 App.Alert("EROARE", "Aplicatia necesita accesul Storage !", "OK");
             }
             return null;

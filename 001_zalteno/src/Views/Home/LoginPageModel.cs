@@ -130,8 +130,7 @@ namespace zalteno.Views.Home
                     {
                         Client = r.Rows[0]["denumire"].ToString() + "\nCIF: " + r.Rows[0]["cui"].ToString();
                     }
-                    // A role value listed twice in adm_nomenc makes Add throw here, outside the
-                    // try, and the user list is then never loaded.
+                    // A role value listed twice in adm_nomenc keeps its last name.
                     Levels = new Dictionary<string, string>();
                     DataTable niveluri = await DS.GetDataDbAsync("SELECT denumire,valoare FROM adm_nomenc WHERE tip='CONTURI' AND disabled=0");
 
@@ -143,15 +142,14 @@ namespace zalteno.Views.Home
                         {
                             item["denumire"] = "Super Admin";
                         }
-                        Levels.Add(item["valoare"].ToString(), item["denumire"].ToString());
+                        Levels[item["valoare"].ToString()] = item["denumire"].ToString();
                     }
                 }
 
                 try
                 {
-                    // Utilizatori is cleared and filled from this background task, not on the main
-                    // thread.
-                    Utilizatori.Clear();
+                    // Utilizatori is bound: it is cleared and filled on the main thread.
+                    Device.BeginInvokeOnMainThread(() => Utilizatori.Clear());
                     DataTable users = await DS.GetDataDbAsync("SELECT id,username,nume,prenume,password,level,avatar FROM adm_utilizatori WHERE ban=0");
 
                     foreach (DataRow item in users.Rows)
@@ -169,7 +167,7 @@ namespace zalteno.Views.Home
                         {
                             r = Levels[r];
 
-                            // A non-numeric id makes Int32.Parse throw, the catch below swallows
+                            // A non-numeric id makes Int32.Parse throw, the catch below logs
                             // it, and the list ends with the users added before that row.
                             Item i = new Item
                             {
@@ -180,12 +178,13 @@ namespace zalteno.Views.Home
                                 RightText = item["password"].ToString()
                             };
 
-                            Utilizatori.Add(i);
+                            Device.BeginInvokeOnMainThread(() => Utilizatori.Add(i));
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DS.WriteLogFile(ex.ToString(), "UTILIZATORI");
                 }
                 finally
                 {
