@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -34,6 +35,15 @@ namespace zalteno.Tests
             return f;
         }
 
+        /// <summary>Drags the picture panel down by y and lets go, as the renderer reports it; where the panel rests.</summary>
+        static double Drag(Phone phone, double y)
+        {
+            var panel = (Xamarin.Forms.Frame)phone.CurrentPage.FindByName("BottomToolbar");
+            var pan = (Xamarin.Forms.IPanGestureController)panel.GestureRecognizers[0];
+            phone.OnLoop(() => { pan.SendPanStarted(panel, 1); pan.SendPan(panel, 0, y, 1); pan.SendPanCompleted(panel, 1); });
+            return phone.OnLoop(() => panel.TranslationY);
+        }
+
         static string Csv(params string[] lines)
         {
             // Outside the profile, which a new install empties.
@@ -45,9 +55,9 @@ namespace zalteno.Tests
         const string Header = "plu;denumire;tva;stoc;dep;x;pret;a;b;c;d;cod1;cod2;cod3";
 
         /// <summary>Opens ArticolImport and picks the file; the rows read show.</summary>
-        static Phone Import(string csv)
+        static Phone Import(string csv, string sql = null)
         {
-            var phone = Articole();
+            var phone = Articole(sql);
             phone.Tap("Import");
             Xamarin.Essentials.FilePicker.PlatformPick = title => Task.FromResult(csv);
             phone.Tap("Import");
@@ -79,7 +89,7 @@ namespace zalteno.Tests
         [Fact]
         public void AddThenEditSavesCatalogAndCode()
         {
-            using var phone = Articole();
+            using var phone = Articole("UPDATE art_dep SET nume='D''ALE' WHERE id=1;UPDATE adm_servicii SET denumire='Marfuri d''import' WHERE id=1;");
             phone.Tap("Adauga");
             phone.Type("Denumire", "Cafea");
             phone.Type("Pret Vanzare", "7.5");
@@ -95,10 +105,11 @@ namespace zalteno.Tests
             phone.Tap("Salveaza");
 
             Assert.Contains("0: Cafea | Stoc : 10.000 KG | Pret : 7.50", phone.Screen());
-            var art = TestApp.Query("SELECT id,TVA,UM,den_cont,iddls FROM art_catalog").Rows.Cast<System.Data.DataRow>().Single();
+            var art = TestApp.Query("SELECT id,TVA,UM,departament,den_cont,iddls FROM art_catalog").Rows.Cast<System.Data.DataRow>().Single();
             Assert.Equal("9", art["TVA"].ToString());
             Assert.Equal("0101", Switches());
-            Assert.Equal("Marfuri", art["den_cont"].ToString());
+            Assert.Equal("D'ALE", art["departament"].ToString());
+            Assert.Equal("Marfuri d'import", art["den_cont"].ToString());
             Assert.Equal(art["id"].ToString(), art["iddls"].ToString());
             Assert.Equal(art["id"].ToString(), Scalar("SELECT artnr FROM art_coduri WHERE cod='5940001'"));
 
@@ -164,6 +175,10 @@ namespace zalteno.Tests
             phone.Pick("list", 0);
             Xamarin.Essentials.FilePicker.PlatformPick = t => Task.FromResult(Poza());
             phone.Tap("noimage.png");
+            // A short drag down lets the panel snap back open, a long one closes it.
+            Assert.Equal(20, Drag(phone, 50), 3);
+            Assert.Equal(210, Drag(phone, 150), 3);
+            phone.Tap("noimage.png");
             phone.Tap("Imagine Existenta");
 
             Assert.Contains("[image " + ArticolePath("5.png") + "]", phone.Screen());
@@ -189,7 +204,8 @@ namespace zalteno.Tests
         [Fact]
         public void ImportSavesRowsAsArticlesWithCodes()
         {
-            using var phone = Import(Csv(Header, "101;Paine;2;20;1;;3.5;;;;;594001;594002;"));
+            // No department is a top one (master 0), so the next file loads the lookup lists again.
+            using var phone = Import(Csv(Header, "101;Paine;2;20;1;;3.5;;;;;594001;594002;"), "UPDATE art_dep SET master=1");
             Assert.Contains("0: on | Paine | Pret: | 3.50 | Tva: | 9.00", phone.Screen());
             phone.Tap("Salveaza");
 
@@ -199,6 +215,33 @@ namespace zalteno.Tests
             Assert.Equal("20", art["stocReal"].ToString());
             Assert.Equal("EXTERN 594001,EXTERN 594002,PLU 101",
                 Scalar("SELECT group_concat(tip_cod||' '||cod) FROM (SELECT * FROM art_coduri WHERE artnr=" + art["id"] + " ORDER BY id)"));
+            phone.Tap("Import");
+            Assert.Contains("0: on | Paine | Pret: | 3.50", phone.Screen());
+        }
+
+        [Fact]
+        public void DecimalCommaCultureStoresNumbersWithADot()
+        {
+            using var phone = Articole();
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            // Set once the app runs (the ready profile is not made in it); the main loop and the pool take it up.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ro-RO");
+            try
+            {
+                phone.Tap("Adauga");
+                phone.Type("Denumire", "Cafea");
+                phone.Type("Pret Vanzare", "7.5");
+                phone.Tap("Salveaza");
+                phone.Tap("Import");
+                Xamarin.Essentials.FilePicker.PlatformPick = title => Task.FromResult(Csv(Header, "101;Paine;2;2.5;1;;3.5;;;;;;;"));
+                phone.Tap("Import");
+                phone.Tap("Salveaza");
+                Assert.Equal("7.5/0.0/19.0,3.5/2.5/9.0", Scalar("SELECT group_concat(pret||'/'||stocReal||'/'||TVA) FROM art_catalog"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -43,12 +43,14 @@ namespace zalteno.Views.Utilitare
                     }
                 case GestureStatus.Completed:
                     {
-                        // Any release with a total drag under 110 closes the panel, including
-                        // upward drags; a longer downward drag leaves it where the finger stopped.
+                        // A release with a total drag under 110, upward drags included, snaps the
+                        // panel back open; a longer downward drag closes it.
                         if (lastPanY < 110)
                         {
-                            await CloseDrawer();
+                            await OpenDrawer();
                         }
+                        else
+                            await CloseDrawer();
 
                         break;
                     }

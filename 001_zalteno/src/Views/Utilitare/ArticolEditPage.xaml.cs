@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -39,8 +40,8 @@ namespace zalteno.Views.Utilitare
         public Dictionary<int, string> UMA = new Dictionary<int, string>();
 
         /// <summary>
-        /// Zero or below means a new product. After an insert or import it holds the last new id,
-        /// so a second save on the same page goes down the update path.
+        /// Zero or below means a new product. After an insert it holds the new id, so a second save
+        /// on the same page goes down the update path.
         /// </summary>
         private int ID = 0;
         /// <summary>
@@ -294,13 +295,13 @@ namespace zalteno.Views.Utilitare
             int exc = ExCom ? 1 : 0;
             int favr = IsFav ? 1 : 0;
             double newpret, newstoc, newdisc, cantdsc;
-            // Commas are turned into dots so both decimal marks are accepted. A value that cannot
-            // be parsed becomes 0, which fails the price check and is clamped to 0 for the other
-            // fields.
-            double.TryParse(PretArt.Replace(',', '.'), out newpret);
-            double.TryParse(StocArt.Replace(',', '.'), out newstoc);
-            double.TryParse(DiscArt.Replace(',', '.'), out newdisc);
-            double.TryParse(CantDisc.Replace(',', '.'), out cantdsc);
+            // Commas are turned into dots and read in the invariant culture, so both decimal marks
+            // are accepted. A value that cannot be parsed becomes 0, which fails the price check and
+            // is clamped to 0 for the other fields.
+            double.TryParse(PretArt.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out newpret);
+            double.TryParse(StocArt.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out newstoc);
+            double.TryParse(DiscArt.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out newdisc);
+            double.TryParse(CantDisc.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out cantdsc);
 
             if (string.IsNullOrEmpty(DenArt))
                 err += "Completati denumirea articolului \n";
@@ -340,11 +341,10 @@ namespace zalteno.Views.Utilitare
 
             if (ID < 1)
             {
-                // Only the name is escaped; the other values come from the lookup lists or from
-                // numbers. Doubles are written with ToString, so their decimal mark follows the
-                // current culture.
-                string ndc = "('" + Esc(DenArt) + "','" + UM + "','" + DEP + "', '" + IDD + "','" + CC + "', '" + IDC +
-                            "','" + TVA + "','" + newpret.ToString() + "','" + newstoc.ToString() + "','" + newdisc.ToString() + "','" + cantdsc.ToString() +
+                // The texts are escaped; the ids and rates come from the lookup lists. Doubles are
+                // written in the invariant culture, so with a dot.
+                string ndc = "('" + Esc(DenArt) + "','" + Esc(UM) + "','" + Esc(DEP) + "', '" + IDD + "','" + Esc(CC) + "', '" + Esc(IDC) +
+                            "','" + TVA + "','" + newpret.ToString(CultureInfo.InvariantCulture) + "','" + newstoc.ToString(CultureInfo.InvariantCulture) + "','" + newdisc.ToString(CultureInfo.InvariantCulture) + "','" + cantdsc.ToString(CultureInfo.InvariantCulture) +
                             "'," + isvanz.ToString() + ","
                             + fract.ToString() + "," + exc.ToString() + "," + favr.ToString() + "," + idfirma + ")";
 
@@ -368,8 +368,8 @@ namespace zalteno.Views.Utilitare
             }
             else
             {
-                string sqlart = "UPDATE art_catalog SET denumire='" + Esc(DenArt) + "',UM='" + UM + "',departament='" + DEP + "',iddep='" + IDD + "',den_cont='" + CC + "',cod_cont='" + IDC +
-                    "',TVA='" + TVA + "',pret='" + newpret.ToString() + "',stocReal='" + newstoc.ToString() + "',discount='" + newdisc.ToString() + "',cant_disc='" + cantdsc.ToString() +
+                string sqlart = "UPDATE art_catalog SET denumire='" + Esc(DenArt) + "',UM='" + Esc(UM) + "',departament='" + Esc(DEP) + "',iddep='" + IDD + "',den_cont='" + Esc(CC) + "',cod_cont='" + Esc(IDC) +
+                    "',TVA='" + TVA + "',pret='" + newpret.ToString(CultureInfo.InvariantCulture) + "',stocReal='" + newstoc.ToString(CultureInfo.InvariantCulture) + "',discount='" + newdisc.ToString(CultureInfo.InvariantCulture) + "',cant_disc='" + cantdsc.ToString(CultureInfo.InvariantCulture) +
                     "',scos_vanare=" + isvanz.ToString() + ",fractionabil=" + fract.ToString() + ",exc_com=" + exc.ToString() + ",favorit=" + favr.ToString()
                     + " WHERE id=" + ID.ToString();
 
@@ -407,8 +407,8 @@ namespace zalteno.Views.Utilitare
         }
 
         /// <summary>
-        /// Awaited by ReadData before the rows are checked. Calling it again would throw on duplicate
-        /// keys; the DEP.Count check guards this only while departments exist.
+        /// Awaited by ReadData before the rows are checked. It runs again on each import while no
+        /// department has master 0, and then sets the same keys again.
         /// </summary>
         async Task GetNomen()
         {
@@ -416,7 +416,7 @@ namespace zalteno.Views.Utilitare
             DataTable departs = await DS.GetDataDbAsync("SELECT id,nume FROM art_dep WHERE master=0");
             foreach (DataRow dp in departs.Rows)
             {
-                DEP.Add(Int32.Parse(dp[0].ToString()), dp[1].ToString());
+                DEP[Int32.Parse(dp[0].ToString())] = dp[1].ToString();
             }
 
             DataTable nomen = await DS.GetDataDbAsync("SELECT denumire,valoare,tip FROM adm_nomenc WHERE tip IN ('UM','COTE TVA')");
@@ -424,12 +424,12 @@ namespace zalteno.Views.Utilitare
             {
                 if (dr[2].ToString().Equals("UM"))
                 {
-                    UMA.Add(nrum, dr[1].ToString());
+                    UMA[nrum] = dr[1].ToString();
                     nrum++;
                 }
                 else
                 {
-                    TVA.Add(nrvt, Double.Parse(dr[1].ToString()));
+                    TVA[nrvt] = Double.Parse(dr[1].ToString(), CultureInfo.InvariantCulture);
                     nrvt++;
                 }
             }
@@ -473,9 +473,9 @@ namespace zalteno.Views.Utilitare
                 // back afterwards.
                 IsVanzare = false;
                 IsFract = true;
-                // ImportList and the properties are changed from a worker thread here, not from
-                // the UI thread.
-                ImportList.Clear();
+                // The properties are changed from a worker thread here; ImportList, which the list
+                // shows, only on the UI thread.
+                Device.BeginInvokeOnMainThread(() => ImportList.Clear());
                 using (System.IO.StreamReader reader = new System.IO.StreamReader(file))
                 {
                     if (reader != null)
@@ -492,9 +492,9 @@ namespace zalteno.Views.Utilitare
                                 continue;
                             }
 
-                            // Prices use the current culture and no comma swap is done. A price of
+                            // Prices use the invariant culture and no comma swap is done. A price of
                             // zero or below, or one that cannot be parsed, drops the row.
-                            double.TryParse(b[6], out double pret);
+                            double.TryParse(b[6], NumberStyles.Any, CultureInfo.InvariantCulture, out double pret);
                             if (pret <= 0)
                             {
                                 line++;
@@ -513,7 +513,7 @@ namespace zalteno.Views.Utilitare
                             int dep = 1;
                             string DEN = "-";
                             string um = "BUC";
-                            double.TryParse(b[3], out double stoc);
+                            double.TryParse(b[3], NumberStyles.Any, CultureInfo.InvariantCulture, out double stoc);
                             int.TryParse(b[0], out int plu);
                             int.TryParse(b[4], out int idd);
 
@@ -525,7 +525,7 @@ namespace zalteno.Views.Utilitare
                                 DEN = DEP[idd];
                             }
                             double tva = TVA[cottva];
-                            ImportList.Add(new ArticolImp
+                            Device.BeginInvokeOnMainThread(() => ImportList.Add(new ArticolImp
                             {
                                 Denumire = b[1],
                                 Pret = pret,
@@ -539,7 +539,7 @@ namespace zalteno.Views.Utilitare
                                 CodBare2 = b.Length > 12 ? b[12] : null,
                                 CodBare3 = b.Length > 13 ? b[13] : null,
 
-                            });
+                            }));
                             line++;
                         }
                         IsBusy = false;
@@ -564,12 +564,12 @@ namespace zalteno.Views.Utilitare
                     if (art.IsCh)
                     {
                         string ART = "('" + Esc(art.Denumire) + "','" + art.Um + "','" + Esc(art.DenDep) + "', '" + art.IdDep +
-                                 "','Marfuri', '371','" + art.Tva.ToString() + "','" + art.Pret.ToString() + "','" + art.Stoc.ToString() +
+                                 "','Marfuri', '371','" + art.Tva.ToString(CultureInfo.InvariantCulture) + "','" + art.Pret.ToString(CultureInfo.InvariantCulture) + "','" + art.Stoc.ToString(CultureInfo.InvariantCulture) +
                                  "','0','0',0,0,0,0," + idfirma + ")";
 
-                        // ID is overwritten on each row, so after the import it holds the id of
-                        // the last inserted product.
-                        ID = await DS.InsertToDbAsync("INSERT INTO art_catalog (denumire,UM,departament,iddep,den_cont,cod_cont,TVA,pret,stocReal,discount,cant_disc,scos_vanare,fractionabil,exc_com,favorit,idfirma) VALUES " + ART);
+                        // Each row's id is kept here, not in the page's ID, which tells SaveArticol
+                        // whether the form holds a new product.
+                        int ID = await DS.InsertToDbAsync("INSERT INTO art_catalog (denumire,UM,departament,iddep,den_cont,cod_cont,TVA,pret,stocReal,discount,cant_disc,scos_vanare,fractionabil,exc_com,favorit,idfirma) VALUES " + ART);
                         if (ID > 0)
                         {
                             await DS.UpdateDbAsync($"UPDATE art_catalog SET iddls={ID} WHERE id={ID}");
@@ -592,7 +592,7 @@ namespace zalteno.Views.Utilitare
                         }
                     }
                 }
-                ImportList.Clear();
+                Device.BeginInvokeOnMainThread(() => ImportList.Clear());
                 IsVanzare = true;
                 IsFract = false;
                 IsBusy = false;

@@ -76,7 +76,7 @@ namespace zalteno.Views.Utilitare
         private void GetDepart()
         {
             IsBusy = true;
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {
@@ -145,12 +145,12 @@ namespace zalteno.Views.Utilitare
         void GetArticole()
         {
             IsBusy = true;
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {
                     Items.Clear();
-                    // SelectedDep is read inside the task; callers only start this when it is not
+                    // SelectedDep is read when this runs; callers only start this when it is not
                     // null.
                     DataTable articole = await DS.GetDataDbAsync($"SELECT id,denumire,pret,stocReal,UM FROM art_catalog WHERE iddep={SelectedDep.Id}");
                     foreach (DataRow dr in articole.Rows)
