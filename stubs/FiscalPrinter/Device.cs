@@ -261,7 +261,8 @@ namespace FiscalPrinter
                 case 110:
                     switch (p[0])
                     {
-                        case "0": return Date(new[] { "0" }.Concat(dayPlati.Select(F)).ToArray());
+                        // Amounts on hand by payment type: the cash one takes the day's cash in and out.
+                        case "0": return Date(new[] { "0" }.Concat(dayPlati.Select((v, i) => F(i == 0 ? v + cashIn - cashOut : v))).ToArray());
                         case "1": return Date("1", dayBonuri.ToString(IC), dayCif.ToString(IC), F(dayCifV), dayDisc.ToString(IC), F(dayDiscV), dayVoid.ToString(IC), F(dayVoidV));
                         case "2": return Date(new[] { "2", F(cashIn) }.Concat(Enumerable.Repeat(F(0), NrPlati - 1)).Concat(new[] { cashInC.ToString(IC) }).ToArray());
                         case "3": return Date(new[] { "3", F(cashOut) }.Concat(Enumerable.Repeat(F(0), NrPlati - 1)).Concat(new[] { cashOutC.ToString(IC) }).ToArray());

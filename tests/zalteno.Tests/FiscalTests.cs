@@ -168,5 +168,61 @@ namespace zalteno.Tests
             Assert.Null(DS.PRINTER);
             Assert.Contains("Nu se poate conecta la 127.0.0.1:" + port, phone.Screen());
         }
+
+        [Fact]
+        public void RefusedPasswordIsReportedAsNoAnswer()
+        {
+            using var dev = FiscalPrinter.Device.Start(0, "1234");
+            using var phone = FiscalFixture.Login(dev.Port);
+            Assert.Null(DS.PRINTER);
+            Assert.Contains("Echipamentul fiscal nu raspunde !", phone.Screen());
+        }
+
+        [Fact]
+        public void ZWithCentsIsStoredUnderADecimalComma()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            var c = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ro-RO");
+            try
+            {
+                Assert.True(phone.OnLoop(() => DS.SumeSerar(0, "12.50").Result));
+                phone.OnLoop(() => DS.ExecRaport("RAPZ").Result);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = c;
+            }
+            Assert.Equal(1, dev.LastZ);
+            Assert.Equal(12.5, Convert.ToDouble(TestApp.Query("SELECT sumeV FROM pos_inchideri").Rows[0][0]));
+        }
+
+        [Fact]
+        public void RestPaidInCashClosesWithTheReceiptNumber()
+        {
+            using var dev = FiscalFixture.StartDevice();
+            using var phone = FiscalFixture.Login(dev.Port);
+            phone.OnLoop(() =>
+            {
+                DS.PRINTER.DeschideBon(new Models.Bon());
+                DS.PRINTER.AdaugaArticol(new Models.ArticoleBon { DenumireArt = "APA", UmArt = "BUC", PretArt = 5, CantArt = 1, TvaArt = 19 });
+                DS.PRINTER.Subtotal(0, 0, 1);
+                DS.PRINTER.AddPlata(0, 0);
+            });
+            Assert.Equal(1, dev.LastReceipt);
+            Assert.Equal("1", DS.PRINTER.NRBON);
+        }
+
+        [Fact]
+        public void AlertCodeStaysAnErrorAndARepeatIsListedOnce()
+        {
+            var a = new AlerteCLass();
+            a.SetRC("2050", "Hartie");
+            Assert.True(a.ErrComExec);
+            a.CreateAlert("Rest de plata 5.00 !", TipuriAlert.Error);
+            a.CreateAlert("Rest de plata 5.00 !", TipuriAlert.Error);
+            Assert.Single(a.ListaAlerte, x => x.MesajAlerta == "Rest de plata 5.00 !");
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace zalteno.Fiscal
             b = new byte[2] { 9, 4 };
             b = base.ExecComand(b);
 
-            var status = b[0];
+            var status = b.Length > 0 ? b[0] : 0;
 
             base.Wait = 22;
         }
@@ -285,7 +285,7 @@ namespace zalteno.Fiscal
         /// <summary>
         /// Turns the two status characters into alerts. It does nothing while executaz is set or
         /// before the third attempt. The first character reports device state, and the second is
-        /// checked only when ErrConExec has been cleared.
+        /// checked only when the first reports no error ('0').
         /// </summary>
         private void ReadErrors()
         {
@@ -380,7 +380,7 @@ namespace zalteno.Fiscal
                     }
             }
 
-            if (ErrConExec)
+            if (STE[0] != 48)
             {
                 return;
             }
@@ -672,7 +672,7 @@ namespace zalteno.Fiscal
                 tPlataC = tPlataC - ToInt(RS[11]);
             }
 
-            p += "sumeC='" + tPlataC.ToString() + "',sumeV='" + tPlataV.ToString() + "',";
+            p += "sumeC='" + tPlataC.ToString() + "',sumeV='" + FormatDouble(tPlataV, 2) + "',";
 
             CustomCommand(110, "0");
             if (!ErrConExec && Size > 10)
@@ -681,21 +681,21 @@ namespace zalteno.Fiscal
                 for (int i = 1; i < 10; i++)
                 {
                     var v = ToDouble(RS[i]);
-                    if (i == 0)
+                    if (i == 1)
                     {
                         v = v - tPlataV;
                     }
-                    p += "tp" + (i - 1).ToString() + "='" + v.ToString() + "',";
+                    p += "tp" + (i - 1).ToString() + "='" + FormatDouble(v, 2) + "',";
                     tVal = tVal + v;
                 }
             }
 
             CustomCommand(110, "1");
-            if (!ErrConExec && Size > 6)
+            if (!ErrConExec && Size > 7)
             {
-                p += "bon='" + ToInt(RS[1]).ToString() + "',bonv='" + tVal.ToString() + "',";
-                p += "void='" + ToInt(RS[6]).ToString() + "',voidv='" + ToDouble(RS[7]).ToString() + "',";
-                p += "cif='" + ToInt(RS[2]).ToString() + "',cifv='" + ToDouble(RS[3]).ToString() + "',";
+                p += "bon='" + ToInt(RS[1]).ToString() + "',bonv='" + FormatDouble(tVal, 2) + "',";
+                p += "void='" + ToInt(RS[6]).ToString() + "',voidv='" + FormatDouble(ToDouble(RS[7]), 2) + "',";
+                p += "cif='" + ToInt(RS[2]).ToString() + "',cifv='" + FormatDouble(ToDouble(RS[3]), 2) + "',";
             }
 
             CustomCommand(109, "");
@@ -1019,13 +1019,13 @@ namespace zalteno.Fiscal
         }
 
         /// <summary>
-        /// Tries command 54 first. If that fails, it reads the last receipt through command 113 to
+        /// Tries command 54 first. If that succeeds, it reads the last receipt through command 113 to
         /// pick up its number.
         /// </summary>
         private void InchideFortatCuNumerar()
         {
             CustomCommand(54, "");
-            if (ErrConExec)
+            if (!ErrConExec)
             {
                 CustomCommand(113, "");
                 if (!ErrConExec && Size > 2)
@@ -1037,8 +1037,7 @@ namespace zalteno.Fiscal
         }
 
         /// <summary>
-        /// Calls itself until command 113 returns more than NRBON fields, so it only returns once
-        /// the printer answers.
+        /// Reads the number from command 113; "0" when the printer does not answer it.
         /// </summary>
         private string GetLastBonNumber()
         {
@@ -1049,7 +1048,7 @@ namespace zalteno.Fiscal
             }
             else
             {
-                return GetLastBonNumber();
+                return "0";
             }
         }
 

@@ -104,9 +104,9 @@ namespace zalteno.Services
             if (RC.Item1 == 2050 || RC.Item1 == 1065)
             {
                 // RC is reset before setting the flag because the flag's setter calls CreateAlert
-                // again, which would otherwise see the same code and recurse. "- 1" does not
-                // parse, so RC becomes 0 with an empty message and SetRC raises no alert.
-                SetRC("- 1", "");
+                // again, which would otherwise see the same code and recurse. RC becomes -1 (still
+                // an error) with an empty message, so SetRC raises no alert.
+                SetRC("-1", "");
                 SetHartieFinis = true;
                 return;
             }
@@ -114,7 +114,7 @@ namespace zalteno.Services
             if (RC.Item1 == 1544)
             {
                 // Reset first for the same reason as above.
-                SetRC("- 1", "");
+                SetRC("-1", "");
                 SetZTime = true;
                 return;
             }
@@ -123,7 +123,7 @@ namespace zalteno.Services
             {
                 if (ListaAlerte != null && ListaAlerte.Count > 0)
                 {
-                    var aAlrertaDejaCreata = ListaAlerte.Where(arg => arg.UseAlerta.Equals(what)).FirstOrDefault();
+                    var aAlrertaDejaCreata = ListaAlerte.Where(arg => arg.UseAlerta.Equals(string.IsNullOrEmpty(what) ? mesaj : what)).FirstOrDefault();
 
                     if (aAlrertaDejaCreata != null)
                         return;
@@ -137,7 +137,7 @@ namespace zalteno.Services
 
 
 
-            // The message becomes the key only after the duplicate check has run.
+            // Without a key the message is the key, as in the duplicate check above.
             if (string.IsNullOrEmpty(what))
                 what = mesaj;
 

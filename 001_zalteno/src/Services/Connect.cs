@@ -203,8 +203,8 @@ namespace zalteno.Services
             {
                 try
                 {
-                    Models.RaspunsDataClient data = JsonConvert.DeserializeObject<Models.RaspunsDataClient>(response);
-                    return true;
+                    Models.RaspunsClient data = JsonConvert.DeserializeObject<Models.RaspunsClient>(response);
+                    return !data.eroare;
                    
                 }
                 catch (Exception e) { }

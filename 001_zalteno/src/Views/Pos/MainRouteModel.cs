@@ -53,9 +53,9 @@ namespace zalteno.Views.Pos
                         IsInitiere = true;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    await DS.WriteLogFile(ex.ToString(), "EROARE INITIERE");
                 }
                 // Runs on the main thread because Shell navigation touches the UI. It runs even
                 // when setup threw or the fiscal printer did not open.
