@@ -122,6 +122,12 @@ namespace zalteno.Tests
             Assert.Contains("Parola digitala nu se potriveste cu verificarea", Alert(phone));
             phone.Answer("OK");
             Assert.Equal("0", Val("SELECT COUNT(*) FROM adm_utilizatori WHERE username='ana'"));
+
+            // a user whose account type is above the login level has no type to pick
+            phone.OnLoop(() => Shell.Current.GoToAsync("SetariUtilizator?ItemId=2"));
+            phone.Tap("Salveaza");
+            Assert.Contains("Selectati tipul contului", Alert(phone));
+            Assert.Empty(phone.Errors);
         }
 
         [Fact]
@@ -148,6 +154,10 @@ namespace zalteno.Tests
             var sync = server.Received.Where(f => f.ContainsKey("cmd")).ToList();
             Assert.Equal(2, sync.Count);
             Assert.All(sync, f => Assert.Equal("SINCRONIZEAZA", f["cmd"]));
+
+            // https is saved with its own port
+            phone.Toggle("http://");
+            Assert.Equal(443, Xamarin.Essentials.Preferences.Get("PortConect", 0));
             phone.Dispose();
         }
 
@@ -234,12 +244,31 @@ namespace zalteno.Tests
             Assert.Equal("CHI 1 Chitanta", Val("SELECT serie || ' ' || curentserie || ' ' || tipact FROM adm_serii WHERE tip='Chitante'"));
 
             PickRow(phone, "Software");
+            Assert.Contains("CHI - 1", phone.Screen());
             PickRow(phone, "Serii chitante");
             Assert.Contains("[entry Serie] CHI", phone.Screen());
             phone.Type("Numar Curent", "25");
             phone.Tap("Salveaza");
             Assert.Equal("CHI 25", Val("SELECT serie || ' ' || curentserie FROM adm_serii WHERE tip='Chitante'"));
             Assert.Equal("1", Val("SELECT COUNT(*) FROM adm_serii"));
+        }
+
+        [Fact]
+        public void FiscalDeviceIsSavedToTheFiscalRow()
+        {
+            using var phone = TestApp.Login(false, () => TestApp.Exec("UPDATE adm_echipamente SET id=5 WHERE isfisc=1"));
+            phone.OnLoop(() => Shell.Current.GoToAsync("settings"));
+            PickRow(phone, "Echipament Fiscal");
+            phone.Type("Ip Echipament", "10.0.0.5");
+            phone.Tap("Salveaza");
+            Assert.Equal("10.0.0.5", Val("SELECT ipcasa FROM adm_echipamente WHERE id=5"));
+
+            // with no fiscal row, saving adds one
+            TestApp.Exec("DELETE FROM adm_echipamente");
+            PickRow(phone, "Echipament Fiscal");
+            phone.Type("Ip Echipament", "10.0.0.6");
+            phone.Tap("Salveaza");
+            Assert.Equal("10.0.0.6", Val("SELECT ipcasa FROM adm_echipamente WHERE isfisc=1"));
         }
 
         [Fact]

@@ -253,12 +253,13 @@ namespace zalteno.Views.Settings
                 {
                     string sql = "INSERT INTO adm_servicii (denumire,cont_in,cont_ie,cont_che,cont_dif,cont_neex,inuse,aprov,consum,vandab,produs,nestocat,forinv) VALUES ";
                     sql += "('" + SqlText(DenNom) + "','" + SqlText(ContIn) + "','" + SqlText(ContIe) + "','" + SqlText(ContCh) + "','" + SqlText(ContDi) + "','" + SqlText(ContNe) + "'," + daNomAct.ToString() + "," + daApr.ToString() + "," + daCons.ToString() + "," + daVand.ToString() + "," + daProd.ToString() + "," + daStoc.ToString() + "," + daInv.ToString() + ");";
-                    await DS.InsertToDbAsync(sql);
+                    // Database errors are logged by the data layer and show here as no new id.
+                    if (await DS.InsertToDbAsync(sql) < 1) { App.Alert("Eroare", "Eroare la salvarea contului !", "OK"); return; }
                 }
                 else
                 {
                    string sql = "UPDATE adm_servicii SET denumire='"+SqlText(DenNom)+"',cont_in='"+SqlText(ContIn)+"',cont_ie='"+SqlText(ContIe)+"',cont_che='"+SqlText(ContCh)+"',cont_dif='"+SqlText(ContDi)+"',cont_neex='"+SqlText(ContNe)+"',inuse="+daNomAct.ToString()+",aprov="+daApr.ToString()+",consum="+daCons.ToString()+",vandab="+daVand.ToString()+",produs="+daProd.ToString()+",nestocat="+daStoc.ToString()+",forinv="+daInv.ToString()+" WHERE id="+itemId.ToString();
-                   await DS.UpdateDbAsync(sql);
+                   if (!await DS.UpdateDbAsync(sql)) { App.Alert("Eroare", "Eroare la salvarea contului !", "OK"); return; }
                 }
                 await Shell.Current.GoToAsync("..");
             }

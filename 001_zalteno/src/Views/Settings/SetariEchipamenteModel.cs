@@ -181,7 +181,7 @@ namespace zalteno.Views.Settings
         }
         public ObservableCollection<string> VitSer
         {
-            get => new ObservableCollection<string>() { "9600", "19200", "56200", "115200" };
+            get => new ObservableCollection<string>() { "9600", "19200", "57600", "115200" };
         }
         public int SelBlue
         {
@@ -247,13 +247,14 @@ namespace zalteno.Views.Settings
         }
         private async void SetFisc()
         {
-            this.ID = 1;
+            this.ID = 0;
             Title = "Echipament Fiscal";
-            // Only the first fiscal row is read, and ID is fixed at 1, so saving always updates
-            // that row.
+            // Only the first fiscal row is read; saving updates that row, or inserts the fiscal
+            // row when there is none.
             var dt = await DS.GetDataDbAsync("SELECT * FROM adm_echipamente WHERE isfisc=1 LIMIT 1");
             if (dt.Rows.Count == 1)
             {
+                this.ID = int.Parse(dt.Rows[0]["id"].ToString());
                 LoadRow(dt.Rows[0]);
             }
             else
@@ -295,7 +296,8 @@ namespace zalteno.Views.Settings
                     if (PrtSer.Count > 0)
                         SelSer = PrtSer.IndexOf(port);
                 }
-                SelVit = VitSer.IndexOf(baud);
+                // A row saved with the list's former 56200 shows the 57600 it was meant to be.
+                SelVit = VitSer.IndexOf(baud.Equals("56200") ? "57600" : baud);
                 if (!string.IsNullOrEmpty(port2))
                 {
                     if(PrtBlue.Count > 0)
@@ -433,9 +435,8 @@ namespace zalteno.Views.Settings
             }
             else
             {
-                // baud and port go in unquoted as integers. isfisc and modprint are fixed at 0 for
-                // inserted rows.
-                string vals = $"('{Tip}','{cnx}','{Esc(ser)}',{baud},0,0,'{mode}','{Esc(IpFisc)}','{Esc(PassFisc)}',{port},'{Esc(blue)}')";
+                // baud and port go in unquoted as integers. isfisc is 1 only for the fiscal row.
+                string vals = $"('{Tip}','{cnx}','{Esc(ser)}',{baud},{(IsFisc ? 1 : 0)},{SelPrtFisc},'{mode}','{Esc(IpFisc)}','{Esc(PassFisc)}',{port},'{Esc(blue)}')";
                  // Keeping the returned id means a second save from this screen updates the row
                  // instead of inserting again.
                  ID = await DS.InsertToDbAsync("INSERT INTO adm_echipamente (tip,conex,port,viteza,isfisc,modprint,modlucru,ipcasa,parola,portconex,portblue) VALUES " + vals);

@@ -377,8 +377,8 @@ namespace zalteno.Views.Settings
 
         /// <summary>
         /// Checks the form, writes it, then goes back one page. Any failed check shows an alert and
-        /// stays on the page. Any exception is caught here and also leaves the page open, with no
-        /// message.
+        /// stays on the page. Any exception is caught here, logged and shown, and also leaves the page
+        /// open.
         /// </summary>
         private async void SaveForm()
         {
@@ -544,9 +544,10 @@ namespace zalteno.Views.Settings
                 // The form is left only after a successful save.
                 await Shell.Current.GoToAsync("..");
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                
+                await DS.WriteLogFile(e.ToString(), "EROARE SALVARE");
+                App.Alert("Eroare", "Eroare la salvare !", "OK");
             }
         }
 

@@ -55,7 +55,11 @@ namespace zalteno.Views.Settings
             set
             {
                 if (SetProperty(ref _http, value))
+                {
+                    // The protocol's port is set first, so SetPort saves it with the protocol.
+                    Port = value ? 80 : 443;
                     SetPort();
+                }
             }
         }
         public bool BtnCon

@@ -201,7 +201,12 @@ namespace zalteno.Views.Settings
                     ImgUsr = await App.HELP.GetImage(val + ".png", "users"); IsNew = false; 
                 }
             }
-            catch (Exception e) { DS.WriteLogFile(e.ToString(), "EROARE DB"); }
+            catch (Exception e)
+            {
+                DS.WriteLogFile(e.ToString(), "EROARE DB");
+                // An existing user that failed to load is not edited: saving the empty form would add a new user.
+                if (id > 0) { App.Alert("EROARE ", "Eroare la citirea utilizatorului !"); await Shell.Current.GoToAsync(".."); }
+            }
         }
 
 
@@ -222,7 +227,8 @@ namespace zalteno.Views.Settings
         private async void SaveForm()
         {
             string quer = string.Empty; bool pswd = false; bool digipswd = false;
-            string errors = ""; UTIL.ban = IsAct ? 0 : 1; UTIL.level=LVL[ListCont[SelCont]];
+            string errors = ""; UTIL.ban = IsAct ? 0 : 1;
+            if (SelCont < 0) { errors += "Selectati tipul contului \n"; } else UTIL.level=LVL[ListCont[SelCont]];
 
             if (string.IsNullOrEmpty(Nume)) { errors += "Completati numele \n"; }
             if (string.IsNullOrEmpty(Prenume)) { errors += "Completati prenumele \n"; }

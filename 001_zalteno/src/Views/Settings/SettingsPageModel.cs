@@ -178,6 +178,8 @@ namespace zalteno.Views.Settings
                 case "SerProf":
                 case "SerNir":
                     Title = SelectedItem.Denmire;
+                    // The series are read again when software settings show after the edit.
+                    Serii = null;
 
                     await GoToPage("0");
                     break;
@@ -455,8 +457,7 @@ namespace zalteno.Views.Settings
 
             try
             {
-                // Series are loaded once per model instance. Later changes to adm_serii show up
-                // only in a new SettingsPageModel.
+                // Series are loaded once and read again after a series is opened for editing.
                 if (Serii == null)
                 {
                     Serii = new List<AdmSerii>();
@@ -474,7 +475,7 @@ namespace zalteno.Views.Settings
                         "adm_serii " +
                         "WHERE id_emitent=" + idEmitent + " AND idstatie=" + idStatie);
                     // idserie must be an integer in every row. int.Parse throws otherwise, the
-                    // catch returns, and the list is left unchanged.
+                    // catch logs it and returns, and the list is left unchanged.
                     foreach (DataRow dr in d.Rows)
                         Serii.Add(new AdmSerii
                         {
@@ -508,7 +509,8 @@ namespace zalteno.Views.Settings
                 Items.Add(new Item { RightText = "TipVanz", Denmire = "Interfata vanzare", Description = SET["interfata"] });
                 Items.Add(new Item { RightText = "InfoSoft", Denmire = "Info software", Description = "Informatii despre software" });
             }
-            catch (Exception) { return; }
+            // A failed load is not kept, so the next opening reads the series again.
+            catch (Exception ex) { Serii = null; await DS.WriteLogFile(ex.ToString(), "SetSoft"); return; }
             finally { IsBusy = false; }
         }
         private void GetInfoSoft()
