@@ -68,10 +68,12 @@ namespace zalteno.Tests
             phone.Choose("Tip Cont", 2);
             phone.Tap("Salveaza");
             Assert.Contains("Ionescu Maria", phone.Screen());
-            var u = TestApp.Query("SELECT username,level,digi_pass,salt1 FROM adm_utilizatori WHERE email='maria@magazin.ro'").Rows[0];
+            var u = TestApp.Query("SELECT id,username,level,digi_pass,salt1 FROM adm_utilizatori WHERE email='maria@magazin.ro'").Rows[0];
             Assert.Equal("maria", u["username"]);
             Assert.Equal("a", u["level"]);
-            Assert.Equal("1234", u["digi_pass"]);
+            // the PIN is kept hashed as the password is
+            string pin = DependencyService.Get<Services.IDataStore>().CreatePass("1234", Convert.ToInt32(u["id"])).Result[0];
+            Assert.Equal(pin, u["digi_pass"]);
             Assert.Equal(6, u["salt1"].ToString().Length);
 
             // the same username (any case) or e-mail is refused
@@ -93,6 +95,7 @@ namespace zalteno.Tests
             phone.Type("Prenume", "Elena");
             phone.Tap("Salveaza");
             Assert.Contains("Ionescu Elena", phone.Screen());
+            Assert.Equal(pin, Val("SELECT digi_pass FROM adm_utilizatori WHERE username='maria'"));
             phone.Dispose();
 
             // the new user logs in with her password

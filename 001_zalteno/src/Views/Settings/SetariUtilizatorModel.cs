@@ -194,9 +194,6 @@ namespace zalteno.Views.Settings
                     SerCi = r["act_serie"].ToString(); NrCi = r["act_nr"].ToString();
                     ElibCi = r["act_elib"].ToString(); DataCi = r["act_data"].ToString();
                     Tel = r["telefon"].ToString(); Ema= r["email"].ToString();
-                    if (!r["digi_pass"].ToString().Equals(string.Empty)) { DigiPass = r["digi_pass"].ToString();
-                        ChDigiPass = r["digi_pass"].ToString();
-                    }
                     SelCont = ListCont.IndexOf(r["lvlname"].ToString());
                     ImgUsr = await App.HELP.GetImage(val + ".png", "users"); IsNew = false; 
                 }
@@ -258,7 +255,7 @@ namespace zalteno.Views.Settings
                 string[] crPass = await DS.CreatePass(Pass, 0, Username);
                 if (crPass.Length != 3) { App.Alert("EROARE ", "Eroare la crearea parolei !"); return; }
                 quer = "('" + Sql(Username) + "','" + crPass[0] + "','','" + UTIL.level + "','"+Sql(App.HELP.UcFirst(Nume))+"','"+Sql(App.HELP.UcFirst(Prenume)) + "','" + Sql(SerCi.ToUpper()) + "','" + Sql(NrCi) + "','" + Sql(ElibCi) + "','" + Sql(DataCi) + "','" + Sql(Tel) + "','" + Sql(Ema) + "'," + UTIL.ban +
-                    ",'"+ Sql(DigiPass) + "','" + crPass[1]+ "','" + crPass[2] + "')";
+                    ",'','" + crPass[1]+ "','" + crPass[2] + "')";
                 UTIL.id = await DS.InsertToDbAsync("INSERT INTO adm_utilizatori (username,password,acces,level,nume,prenume,act_serie,act_nr,act_elib,act_data,telefon,email,ban,digi_pass,salt1,salt2) VALUES " + quer + ";");
             }
             else
@@ -271,7 +268,14 @@ namespace zalteno.Views.Settings
                     quer += ",password='" + crPass[0] + "',salt1='" + crPass[1] + "',salt2='" + crPass[2] + "'";
                 }
 
-                await DS.UpdateDbAsync("UPDATE adm_utilizatori SET level='" + UTIL.level + "',nume='" + Sql(App.HELP.UcFirst(Nume)) + "',prenume='" + Sql(App.HELP.UcFirst(Prenume)) + "',act_serie='" + Sql(SerCi.ToUpper()) + "',act_nr='" + Sql(NrCi) + "',act_elib='" + Sql(ElibCi) + "',act_data='" + Sql(DataCi) + "',telefon='" + Sql(Tel) + "',email='" + Sql(Ema) + "',ban=" + UTIL.ban + ",digi_pass='"+Sql(DigiPass)+"'" + quer + " WHERE id=" + UTIL.id);
+                await DS.UpdateDbAsync("UPDATE adm_utilizatori SET level='" + UTIL.level + "',nume='" + Sql(App.HELP.UcFirst(Nume)) + "',prenume='" + Sql(App.HELP.UcFirst(Prenume)) + "',act_serie='" + Sql(SerCi.ToUpper()) + "',act_nr='" + Sql(NrCi) + "',act_elib='" + Sql(ElibCi) + "',act_data='" + Sql(DataCi) + "',telefon='" + Sql(Tel) + "',email='" + Sql(Ema) + "',ban=" + UTIL.ban + quer + " WHERE id=" + UTIL.id);
+            }
+            if (digipswd)
+            {
+                // The PIN is hashed as the password is, with the user's salts; a PIN left empty keeps the stored one.
+                string[] crDigi = await DS.CreatePass(DigiPass, UTIL.id);
+                await DS.UpdateDbAsync("UPDATE adm_utilizatori SET digi_pass=$digi WHERE id=$id",
+                    new System.Collections.Generic.Dictionary<string, string> { { "$digi", crDigi[0] }, { "$id", UTIL.id.ToString() } });
             }
             if (_avatar != null)
             {
