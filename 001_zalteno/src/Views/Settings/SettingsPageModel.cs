@@ -99,7 +99,7 @@ namespace zalteno.Views.Settings
         private async Task LoadItem()
         {
             Items.Clear();
-            if (nomenccmd.Contains(OnLevel))
+            if (nomenccmd.Contains(OnLevel) || OnLevel.Equals("SetPerif"))
                 await GetFromNom();
             else if (OnLevel.Equals("SetSoft"))
                 GetSoft();
