@@ -68,10 +68,12 @@ namespace zalteno.Tests
             phone.Choose("Tip Cont", 2);
             phone.Tap("Salveaza");
             Assert.Contains("Ionescu Maria", phone.Screen());
-            var u = TestApp.Query("SELECT username,level,digi_pass,salt1 FROM adm_utilizatori WHERE email='maria@magazin.ro'").Rows[0];
+            var u = TestApp.Query("SELECT id,username,level,digi_pass,salt1 FROM adm_utilizatori WHERE email='maria@magazin.ro'").Rows[0];
             Assert.Equal("maria", u["username"]);
             Assert.Equal("a", u["level"]);
-            Assert.Equal("1234", u["digi_pass"]);
+            // the PIN is kept hashed as the password is
+            string pin = DependencyService.Get<Services.IDataStore>().CreatePass("1234", Convert.ToInt32(u["id"])).Result[0];
+            Assert.Equal(pin, u["digi_pass"]);
             Assert.Equal(6, u["salt1"].ToString().Length);
 
             // the same username (any case) or e-mail is refused
@@ -93,6 +95,7 @@ namespace zalteno.Tests
             phone.Type("Prenume", "Elena");
             phone.Tap("Salveaza");
             Assert.Contains("Ionescu Elena", phone.Screen());
+            Assert.Equal(pin, Val("SELECT digi_pass FROM adm_utilizatori WHERE username='maria'"));
             phone.Dispose();
 
             // the new user logs in with her password
@@ -122,6 +125,12 @@ namespace zalteno.Tests
             Assert.Contains("Parola digitala nu se potriveste cu verificarea", Alert(phone));
             phone.Answer("OK");
             Assert.Equal("0", Val("SELECT COUNT(*) FROM adm_utilizatori WHERE username='ana'"));
+
+            // a user whose account type is above the login level has no type to pick
+            phone.OnLoop(() => Shell.Current.GoToAsync("SetariUtilizator?ItemId=2"));
+            phone.Tap("Salveaza");
+            Assert.Contains("Selectati tipul contului", Alert(phone));
+            Assert.Empty(phone.Errors);
         }
 
         [Fact]
@@ -148,6 +157,10 @@ namespace zalteno.Tests
             var sync = server.Received.Where(f => f.ContainsKey("cmd")).ToList();
             Assert.Equal(2, sync.Count);
             Assert.All(sync, f => Assert.Equal("SINCRONIZEAZA", f["cmd"]));
+
+            // https is saved with its own port
+            phone.Toggle("http://");
+            Assert.Equal(443, Xamarin.Essentials.Preferences.Get("PortConect", 0));
             phone.Dispose();
         }
 
@@ -234,12 +247,31 @@ namespace zalteno.Tests
             Assert.Equal("CHI 1 Chitanta", Val("SELECT serie || ' ' || curentserie || ' ' || tipact FROM adm_serii WHERE tip='Chitante'"));
 
             PickRow(phone, "Software");
+            Assert.Contains("CHI - 1", phone.Screen());
             PickRow(phone, "Serii chitante");
             Assert.Contains("[entry Serie] CHI", phone.Screen());
             phone.Type("Numar Curent", "25");
             phone.Tap("Salveaza");
             Assert.Equal("CHI 25", Val("SELECT serie || ' ' || curentserie FROM adm_serii WHERE tip='Chitante'"));
             Assert.Equal("1", Val("SELECT COUNT(*) FROM adm_serii"));
+        }
+
+        [Fact]
+        public void FiscalDeviceIsSavedToTheFiscalRow()
+        {
+            using var phone = TestApp.Login(false, () => TestApp.Exec("UPDATE adm_echipamente SET id=5 WHERE isfisc=1"));
+            phone.OnLoop(() => Shell.Current.GoToAsync("settings"));
+            PickRow(phone, "Echipament Fiscal");
+            phone.Type("Ip Echipament", "10.0.0.5");
+            phone.Tap("Salveaza");
+            Assert.Equal("10.0.0.5", Val("SELECT ipcasa FROM adm_echipamente WHERE id=5"));
+
+            // with no fiscal row, saving adds one
+            TestApp.Exec("DELETE FROM adm_echipamente");
+            PickRow(phone, "Echipament Fiscal");
+            phone.Type("Ip Echipament", "10.0.0.6");
+            phone.Tap("Salveaza");
+            Assert.Equal("10.0.0.6", Val("SELECT ipcasa FROM adm_echipamente WHERE isfisc=1"));
         }
 
         [Fact]
