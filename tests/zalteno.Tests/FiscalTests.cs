@@ -43,7 +43,7 @@ namespace zalteno.Tests
             phone.Tap("Adauga");
             phone.Type("Ip Echipament", "127.0.0.1");
             phone.Tap("Salveaza");
-            phone.Pick("tblSetari", 6);
+            // Back on the peripheral list.
             phone.Pick("tblSetari", 0);
             // The editor shows the stored row.
             Assert.Contains("[entry Ip Echipament] 127.0.0.1", phone.Screen());

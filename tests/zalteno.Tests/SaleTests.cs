@@ -129,7 +129,7 @@ namespace zalteno.Tests
         [Fact]
         public void VoidWithoutTheRightNeedsTheSupervisorPin()
         {
-            using var phone = Open(false, "UPDATE adm_acces SET x=0 WHERE btn_id='BtnVoidArt'", "UPDATE adm_utilizatori SET digi_pass='1234' WHERE id=2");
+            using var phone = Open(false, "UPDATE adm_acces SET x=0 WHERE btn_id='BtnVoidArt'", "UPDATE adm_utilizatori SET digi_pass='NDA0NDJjMWE4ZDBiYzA3M2Q1MjAyZDI2MTZmYTRkM2Y=' WHERE id=2");
             Sell(phone, 0, 1);
             phone.Swipe("colectionBon", 1, "VOID");
             Assert.Contains("Pin Supervizor", phone.Screen());

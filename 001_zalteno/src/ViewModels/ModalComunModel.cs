@@ -134,8 +134,10 @@ namespace zalteno.ViewModels {
                     BackCommand.Execute("");
                 }
                 else if (Commanda.Equals("PinSuper")) {//autoizare pin supervizor
-                    DataTable tbl = await DS.GetDataDbAsync("SELECT id FROM adm_utilizatori WHERE digi_pass='" + txt.Replace("'", "''") + "' LIMIT 1");
-                    bool ok = tbl.Rows.Count == 1;
+                    DataTable tbl = await DS.GetDataDbAsync("SELECT id,digi_pass FROM adm_utilizatori WHERE digi_pass<>''");
+                    bool ok = false;
+                    foreach (DataRow r in tbl.Rows)
+                        if ((await DS.CreatePass(txt, Convert.ToInt32(r["id"])))[0] == r["digi_pass"].ToString()) ok = true;
                     if (ok == false) {
                         App.Alert("EROARE", "Pin Gresit", "OK");
                         TextTast = "";
