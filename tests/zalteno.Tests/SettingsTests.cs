@@ -262,16 +262,16 @@ namespace zalteno.Tests
             using var phone = TestApp.Login(false, () => TestApp.Exec("UPDATE adm_echipamente SET id=5 WHERE isfisc=1"));
             phone.OnLoop(() => Shell.Current.GoToAsync("settings"));
             PickRow(phone, "Echipament Fiscal");
-            phone.Type("Ip Echipament", "10.0.0.5");
+            phone.Type("Ip Echipament", "127.0.0.5");
             phone.Tap("Salveaza");
-            Assert.Equal("10.0.0.5", Val("SELECT ipcasa FROM adm_echipamente WHERE id=5"));
+            Assert.Equal("127.0.0.5", Val("SELECT ipcasa FROM adm_echipamente WHERE id=5"));
 
             // with no fiscal row, saving adds one
             TestApp.Exec("DELETE FROM adm_echipamente");
             PickRow(phone, "Echipament Fiscal");
-            phone.Type("Ip Echipament", "10.0.0.6");
+            phone.Type("Ip Echipament", "127.0.0.6");
             phone.Tap("Salveaza");
-            Assert.Equal("10.0.0.6", Val("SELECT ipcasa FROM adm_echipamente WHERE isfisc=1"));
+            Assert.Equal("127.0.0.6", Val("SELECT ipcasa FROM adm_echipamente WHERE isfisc=1"));
         }
 
         [Fact]
