@@ -136,8 +136,9 @@ namespace zalteno.ViewModels {
                 else if (Commanda.Equals("PinSuper")) {//autoizare pin supervizor
                     DataTable tbl = await DS.GetDataDbAsync("SELECT id,digi_pass FROM adm_utilizatori WHERE digi_pass<>''");
                     bool ok = false;
+                    // The PIN is stored hashed as the password is; one saved before that still reads as stored.
                     foreach (DataRow r in tbl.Rows)
-                        if ((await DS.CreatePass(txt, Convert.ToInt32(r["id"])))[0] == r["digi_pass"].ToString()) ok = true;
+                        if ((await DS.CreatePass(txt, Convert.ToInt32(r["id"])))[0] == r["digi_pass"].ToString() || txt == r["digi_pass"].ToString()) ok = true;
                     if (ok == false) {
                         App.Alert("EROARE", "Pin Gresit", "OK");
                         TextTast = "";
