@@ -9,10 +9,10 @@ namespace zalteno.Tests
 {
     public class SettingsTests
     {
-        /// <summary>Logs in and opens Settings (the flyout footer's route).</summary>
-        static Phone OpenSettings()
+        /// <summary>Logs in (after prepare, e.g. test data) and opens Settings (the flyout footer's route).</summary>
+        static Phone OpenSettings(Action prepare = null)
         {
-            var phone = TestApp.Login();
+            var phone = TestApp.Login(false, prepare);
             phone.OnLoop(() => Shell.Current.GoToAsync("settings"));
             Assert.StartsWith("== SettingsPage", phone.Screen());
             return phone;
@@ -259,8 +259,7 @@ namespace zalteno.Tests
         [Fact]
         public void FiscalDeviceIsSavedToTheFiscalRow()
         {
-            using var phone = TestApp.Login(false, () => TestApp.Exec("UPDATE adm_echipamente SET id=5 WHERE isfisc=1"));
-            phone.OnLoop(() => Shell.Current.GoToAsync("settings"));
+            using var phone = OpenSettings(() => TestApp.Exec("UPDATE adm_echipamente SET id=5 WHERE isfisc=1"));
             PickRow(phone, "Echipament Fiscal");
             phone.Type("Ip Echipament", "127.0.0.5");
             phone.Tap("Salveaza");
