@@ -11,7 +11,7 @@ namespace zalteno.Fiscal
     public class TremolPrinter : ConnectFiscal
     {
         private DataStore CNX;
-        public bool IsInt;
+        public bool IsInit;
         public FiscEchip R = new FiscEchip();
         private int CMD;
         private int Incercari;
@@ -65,8 +65,6 @@ namespace zalteno.Fiscal
 
             b = new byte[2] { 9, 4 };
             b = base.ExecComand(b);
-
-            var status = b.Length > 0 ? b[0] : 0;
 
             base.Wait = 22;
         }
@@ -124,7 +122,7 @@ namespace zalteno.Fiscal
         {
             if (!base.IsPortOpen)
             {
-                return await Task.FromResult(false);
+                return false;
             }
             CustomCommand(96, "");
             if (!ErrConExec && Size > 0)
@@ -133,7 +131,7 @@ namespace zalteno.Fiscal
             }
             else
             {
-                return await Task.FromResult(false);
+                return false;
             }
 
             CustomCommand(97, "");
@@ -164,9 +162,9 @@ namespace zalteno.Fiscal
             SetNrZ();
             ReadStatus();
 
-            IsInt = true;
+            IsInit = true;
 
-            return await Task.FromResult(IsInt);
+            return IsInit;
         }
 
         /// <summary>
@@ -178,8 +176,7 @@ namespace zalteno.Fiscal
         {
             var count = 0;
             var checksum = 0;
-            var q = data.Length + 7;
-            var b = new byte[q];
+            var b = new byte[data.Length + 7];
 
             b[count++] = 02;
             // The length byte is the data length plus 35. An empty request gives 35 (0x23), and a
@@ -604,9 +601,7 @@ namespace zalteno.Fiscal
 
             if (!ErrConExec && Size > 1)
             {
-                var td = ToInt(RS[1]) + 1;
-
-                NRZ = td.ToString();
+                NRZ = (ToInt(RS[1]) + 1).ToString();
             }
         }
 
@@ -764,13 +759,13 @@ namespace zalteno.Fiscal
 
         /// <summary>
         /// For "PD", dates come in as dd/MM/yy and are sent as ddMMyy. For "PZ", Z numbers are
-        /// padded to 4 characters. t chooses between the two command codes of each pair.
+        /// padded to 4 characters. detaliat chooses between the two command codes of each pair.
         /// </summary>
-        public void ExecRapAdv(string r, string s, string e, bool t)
+        public void ExecRapAdv(string r, string s, string e, bool detaliat)
         {
             if (r.Equals("PD"))
             {
-                if (t)
+                if (detaliat)
                 {
                     CustomCommand(122, FormatData(s, "dd/MM/yy", "ddMMyy") + ";" + FormatData(e, "dd/MM/yy", "ddMMyy"));
                 }
@@ -782,7 +777,7 @@ namespace zalteno.Fiscal
             }
             if (r.Equals("PZ"))
             {
-                if (t)
+                if (detaliat)
                 {
                     CustomCommand(120, s.PadRight(4) + ";" + e.PadRight(4));
                 }
@@ -905,8 +900,7 @@ namespace zalteno.Fiscal
             }
             else
             {
-                var m = denum.PadRight(36) + ";" + indTva + ";" + pret + "*" + cant + "," + discM + ":" + discP;
-                CustomCommand(49, m);
+                CustomCommand(49, denum.PadRight(36) + ";" + indTva + ";" + pret + "*" + cant + "," + discM + ":" + discP);
             }
 
             if (!ErrConExec)
@@ -923,8 +917,8 @@ namespace zalteno.Fiscal
         public void Subtotal(int t, double d, int print, int disp=0)
         {
             TotalBonVal = 0;
-            var dispDisc = "";
-            var printDisc = "";
+            var discP = "";
+            var discM = "";
 
             if (d > 0)
             {
@@ -932,15 +926,15 @@ namespace zalteno.Fiscal
                 if (t == 0 || t == 2)
                 {
                     //suma
-                    printDisc = ",-" + FormatDouble(d, 2);
+                    discM = ",-" + FormatDouble(d, 2);
                 }
                 else
                 {
-                    dispDisc = ":-" + FormatDouble(d, 2);
+                    discP = ":-" + FormatDouble(d, 2);
                 }
             }
 
-            CustomCommand(51, print.ToString() + ";" + disp.ToString() + dispDisc + printDisc);
+            CustomCommand(51, print.ToString() + ";" + disp.ToString() + discP + discM);
             if (!ErrConExec)
             {
                 if(Size > 0)
@@ -1028,7 +1022,7 @@ namespace zalteno.Fiscal
             if (!ErrConExec)
             {
                 CustomCommand(113, "");
-                if (!ErrConExec && Size > 2)
+                if (!ErrConExec && Size > (int)BONF.MAXBONF)
                 {
                     NRBON = GetLastBonNumber();
                     IsCloseItems = false;
