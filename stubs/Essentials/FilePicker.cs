@@ -2,25 +2,11 @@
 // picker) is the function that the host sets in PlatformPick; it answers with a file path, or null
 // when the user cancels.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    public class DevicePlatform
-    {
-        public static DevicePlatform Android { get; } = new DevicePlatform();
-        public static DevicePlatform iOS { get; } = new DevicePlatform();
-        public static DevicePlatform UWP { get; } = new DevicePlatform();
-        public static DevicePlatform macOS { get; } = new DevicePlatform();
-    }
-
-    public class FilePickerFileType
-    {
-        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes) { }
-    }
-
     public class PickOptions
     {
         public string PickerTitle { get; set; }

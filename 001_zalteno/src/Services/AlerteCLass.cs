@@ -123,9 +123,9 @@ namespace zalteno.Services
             {
                 if (ListaAlerte != null && ListaAlerte.Count > 0)
                 {
-                    var aAlrertaDejaCreata = ListaAlerte.Where(arg => arg.UseAlerta.Equals(string.IsNullOrEmpty(what) ? mesaj : what)).FirstOrDefault();
+                    var alertaDejaCreata = ListaAlerte.Where(arg => arg.UseAlerta.Equals(string.IsNullOrEmpty(what) ? mesaj : what)).FirstOrDefault();
 
-                    if (aAlrertaDejaCreata != null)
+                    if (alertaDejaCreata != null)
                         return;
                 }
 
@@ -217,7 +217,7 @@ namespace zalteno.Services
         {
         }
 
-        public void RemoveAlert(int pos)
+        public void RemoveAlert(int uid)
         {
             try
             {
@@ -226,7 +226,7 @@ namespace zalteno.Services
 
                 foreach (var alert in ListaAlerte)
                 {
-                    if(alert.Uid == pos)
+                    if(alert.Uid == uid)
                     {
                         ListaAlerte.Remove(alert);
                         // Leaving right after Remove keeps the enumerator from advancing over a
@@ -239,22 +239,22 @@ namespace zalteno.Services
             {
                 // On failure the removal is retried on the main thread.
                 Device.BeginInvokeOnMainThread(() => {
-                    RemoveAlert(pos);
+                    RemoveAlert(uid);
                 });
             }
 
         }
 
-        public void SetRC(string i, string v)
+        public void SetRC(string cod, string mesaj)
         {
             int res;
             // A value that does not parse leaves res at 0, which counts as success.
-            Int32.TryParse(i, out res);
-            RC = new Tuple<int, string>(res, v);
+            Int32.TryParse(cod, out res);
+            RC = new Tuple<int, string>(res, mesaj);
 
             // Any nonzero code raises a Danger alert, unless the message is empty.
             if(res != 0)
-                this.CreateAlert(v, TipuriAlert.Danger);
+                this.CreateAlert(mesaj, TipuriAlert.Danger);
         }
 
         public void RemoveAlert(string what)

@@ -221,12 +221,12 @@ namespace zalteno.Services
         /// Voids a line of the open receipt: the line stays (isvoid 2) and its negative copy
         /// (isvoid 1) is added, so the receipt's total drops by the line's value.
         /// </summary>
-        public async Task<bool> VoidArticolBon(int idart)
+        public async Task<bool> VoidArticolBon(int idartbon)
         {
             var bon = await GetBonDeschis();
             if (bon == null)
                 return false;
-            var pars = P("$id", idart, "$idbon", bon.IdBon);
+            var pars = P("$id", idartbon, "$idbon", bon.IdBon);
             int id = DB.InsertToDb("INSERT INTO pos_bon_art (idbon,idart,denumire,codart,um,pretfaratva,pretvanzare,cant,tva,valftva,valtva,valtotal,tipdisc,discount,disc_val,disc_proc,pret_catalog,isvoid,iddep,imgart) " +
                 "SELECT idbon,idart,denumire,codart,um,pretfaratva,pretvanzare,-cant,tva,-valftva,-valtva,-valtotal,tipdisc,discount,-disc_val,disc_proc,pret_catalog,1,iddep,imgart FROM pos_bon_art WHERE id=$id AND idbon=$idbon AND isvoid=0", pars);
             if (id < 1)
@@ -239,12 +239,12 @@ namespace zalteno.Services
         /// <summary>
         /// Sets a line's quantity; 0 or less takes the line off the receipt.
         /// </summary>
-        public async Task<bool> CantArticolBon(int idart, double ca)
+        public async Task<bool> CantArticolBon(int idartbon, double ca)
         {
             var bon = await GetBonDeschis();
             if (bon == null)
                 return false;
-            var pars = P("$id", idart, "$idbon", bon.IdBon);
+            var pars = P("$id", idartbon, "$idbon", bon.IdBon);
             DataTable dt = DB.GetDataDb("SELECT * FROM pos_bon_art WHERE id=$id AND idbon=$idbon AND isvoid=0", pars);
             if (dt.Rows.Count != 1)
                 return false;

@@ -97,7 +97,7 @@ namespace zalteno.Services
 
         public Task<bool> GetLogin(string pass, Item util) => Task.FromResult(DB.GetLogin(pass, util));
 
-        public Task<string[]> CreatePass(string pass, int id, string una = null) => Task.FromResult(DB.CreatePass(pass, id, una));
+        public Task<string[]> CreatePass(string pass, int id, string username = null) => Task.FromResult(DB.CreatePass(pass, id, username));
 
         public Task WriteLogFile(string txt, string tip)
         {

@@ -43,8 +43,8 @@ namespace zalteno.Services
             {
                 await this.CreateDb();
             }
-            await this.UpdateDb();
-            GetDbLenght();
+            await this.UpgradeDb();
+            SetDbSize();
         }
 
         private async Task CreateDb()
@@ -298,12 +298,12 @@ namespace zalteno.Services
 
 
         }
-        private async Task UpdateDb()
+        private async Task UpgradeDb()
         {
-            DataTable tblproducts = await GetDataDbAsync("SELECT dbversion FROM pos_set WHERE id=1");
-            if (tblproducts.Rows.Count == 1)
+            DataTable tblver = await GetDataDbAsync("SELECT dbversion FROM pos_set WHERE id=1");
+            if (tblver.Rows.Count == 1)
             {
-                int.TryParse(tblproducts.Rows[0][0].ToString(), out DBVERSION);
+                int.TryParse(tblver.Rows[0][0].ToString(), out DBVERSION);
             }
             if (DBVERSION == 132)
             {
@@ -364,15 +364,6 @@ namespace zalteno.Services
             try
             {
 
-            var pickerOptions = new Dictionary<DevicePlatform, IEnumerable<string>>
-                {
-                    { DevicePlatform.iOS, new[] { ".db" } }, // or general UTType values
-                    { DevicePlatform.Android, new[] { "aplication/db" } },
-                    { DevicePlatform.UWP, new[] { ".db" } },
-                    { DevicePlatform.macOS, new[] { "db" } }
-                };
-            var filetype = new FilePickerFileType(pickerOptions);
-
             var result = await FilePicker.PickAsync(new PickOptions
                 {
                     PickerTitle = "Selectati un Backup"
@@ -392,9 +383,9 @@ namespace zalteno.Services
                         App.Alert("EROARE", "baza de date incorecta !", "OK");
                         return;
                     }
-                    int drow;
-                    int.TryParse(filename[1].Split('@')[0],out drow);
-                    if(drow<DBVERSION)
+                    int bkver;
+                    int.TryParse(filename[1].Split('@')[0],out bkver);
+                    if(bkver<DBVERSION)
                     {
                         App.Alert("EROARE", "Backupul selectat este o versiune inferioara bazei curente !", "OK");
                         return;
@@ -417,7 +408,7 @@ namespace zalteno.Services
 
         }
 
-        private void GetDbLenght()
+        private void SetDbSize()
         {
             string[] sizes = { "B", "KB", "MB", "GB", "TB" };
             double len = new FileInfo(PATHDB).Length;
@@ -602,8 +593,7 @@ namespace zalteno.Services
                 {
                     SqliteCommand cmd = connection.CreateCommand();
                     cmd.CommandText = quer;
-                    SqliteDataReader rdr = cmd.ExecuteReader();
-                    dataTable.Load(rdr);
+                    dataTable.Load(cmd.ExecuteReader());
                 }
                 catch (Exception ex)
                 {
@@ -683,8 +673,7 @@ namespace zalteno.Services
                 {
                     SqliteCommand cmd = connection.CreateCommand();
                     cmd.CommandText = quer;
-                    SqliteDataReader rdr = await cmd.ExecuteReaderAsync();
-                    dataTable.Load(rdr);
+                    dataTable.Load(await cmd.ExecuteReaderAsync());
                 }
                 catch (Exception ex)
                 {
@@ -777,7 +766,7 @@ namespace zalteno.Services
             }
         }
 
-        public string[] CreatePass(string pass, int id, string una = null)
+        public string[] CreatePass(string pass, int id, string username = null)
         {
             string[] vals = new string[3];
             vals[1] = RandomString(6);
@@ -790,19 +779,19 @@ namespace zalteno.Services
                 if (tbldata.Rows.Count == 1)
                 {
                     DataRow item = tbldata.Rows[0];
-                    una = item["username"].ToString();
+                    username = item["username"].ToString();
                     vals[1] = item["salt1"].ToString();
                     vals[2] = item["salt2"].ToString();
                 }
             }
 
-            if (una == null)
+            if (username == null)
             {
                 App.Alert("Eroare", "Lipsa Nume Utilizator", "OK");
                 return vals;
             }
 
-            vals[0] = Convert.ToBase64String(Encoding.UTF8.GetBytes(Md5pass(vals[1] + HashedPass.Substring(16) + vals[2] + HashedPass.Remove(16, 16) + una)));
+            vals[0] = Convert.ToBase64String(Encoding.UTF8.GetBytes(Md5pass(vals[1] + HashedPass.Substring(16) + vals[2] + HashedPass.Remove(16, 16) + username)));
 
             return vals;
         }
@@ -856,7 +845,7 @@ namespace zalteno.Services
                 App.Alert("EROARE", "Nu aveti drepturi pentru reinitializarea bazei de date !", "OK");
             }
 
-            return await Task.FromResult(true);
+            return true;
         }
 
 

@@ -93,11 +93,11 @@ namespace zalteno.Services
         }
 
         /// <summary>
-        /// Takes (get) or picks a photo and keeps it as fold/name; null when none was chosen.
+        /// Takes (take true) or picks a photo and keeps it as fold/name; null when none was chosen.
         /// </summary>
-        public async Task<string> GetPoza(string name, string fold, bool get = true)
+        public async Task<string> GetPoza(string name, string fold, bool take = true)
         {
-            FileResult foto = get ? await MediaPicker.CapturePhotoAsync() : await MediaPicker.PickPhotoAsync();
+            FileResult foto = take ? await MediaPicker.CapturePhotoAsync() : await MediaPicker.PickPhotoAsync();
             if (foto == null)
                 return null;
             return DependencyService.Get<IAccessFile>().CreateFile(name, fold, foto.FullPath);

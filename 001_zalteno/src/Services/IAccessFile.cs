@@ -6,8 +6,8 @@ namespace zalteno.Services
         /// Implementations create the file under the given directory and return a string, so
         /// callers should check the result rather than assume the write succeeded.
         /// </summary>
-        string CreateFile(string FileName, string Direectory, string Text);
-        string CreateTxt(string FileName, string Direectory, string Text);
+        string CreateFile(string FileName, string Folder, string SourcePath);
+        string CreateTxt(string FileName, string Folder, string Text);
         string GetAbsPath(string fold, string file);
     }
 }

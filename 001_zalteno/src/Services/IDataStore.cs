@@ -86,11 +86,11 @@ namespace zalteno.Services
         /// <summary>
         /// Avoid articol bon
         /// </summary>
-        Task<bool> VoidArticolBon(int idart);
+        Task<bool> VoidArticolBon(int idartbon);
         /// <summary>
         /// Sterge complet articol din bon
         /// </summary>
-        Task<bool> CantArticolBon(int idart, double ca);
+        Task<bool> CantArticolBon(int idartbon, double ca);
         /// <summary>
         /// Adauga detali pentru plata bon
         /// </summary>
@@ -138,7 +138,7 @@ namespace zalteno.Services
         /// <summary>
         /// Creeaza nou parola
         /// </summary>
-        Task<string[]> CreatePass(string pass, int id,string una=null);
+        Task<string[]> CreatePass(string pass, int id,string username=null);
         /// <summary>
         /// Write txt file log
         /// </summary>

@@ -34,7 +34,7 @@ namespace zalteno.Services
         bool ValidateEmail(string email);
         string UcFirst(string s);
         string FormatData(string da, string pf, string po);
-        Task<string> GetPoza(string name,string fold, bool get = true);
+        Task<string> GetPoza(string name,string fold, bool take = true);
         Task<string> GetImage(string name, string fold);
         /// <summary>
         /// cif is optional, so a serial can be checked without a company code.

@@ -177,7 +177,7 @@ namespace zalteno.ViewModels
         }
 
         private string _password = "";
-        public string Passsword
+        public string Password
         {
             get => _password;
             set
@@ -333,7 +333,7 @@ namespace zalteno.ViewModels
                         if (string.IsNullOrEmpty(img))
                             img = "user_default.png";
                         
-                        Item uploadUtilizator = new Item
+                        Item utilizator = new Item
                         {
                             Id = int.Parse(dr["id"].ToString()),
                             Denmire = dr["nume"].ToString() + " " + dr["prenume"],
@@ -342,7 +342,7 @@ namespace zalteno.ViewModels
                             RightText = dr["password"].ToString()
                         };
 
-                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Utilizatori.Add(uploadUtilizator));
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Utilizatori.Add(utilizator));
                     }
                     await HELP.ChSerial(LicentaKey);
                     // IsLicenta is set only when TimeLicenta returns false; it is never reset
@@ -391,7 +391,7 @@ namespace zalteno.ViewModels
                 // On a correct password the selection is used first for the UserLogat message
                 // (the user is loaded before the sale screen is built for it) and the
                 // navigation, then cleared with the password.
-                if (await DS.GetLogin(Passsword, SelectedItem))
+                if (await DS.GetLogin(Password, SelectedItem))
                 {
                     bool shellShown = App.IsProgram;
                     if (!shellShown)
@@ -408,12 +408,12 @@ namespace zalteno.ViewModels
                     
                     ShowList = true;
                     SelectedItem = null;
-                    Passsword = "";
+                    Password = "";
                 }
                 else
                 {
                     // Password is cleared on failure so the user retypes it.
-                    Passsword = "";
+                    Password = "";
                     App.Alert("Eroare", "Parola Incorecta !");
                 }
             }
@@ -426,7 +426,7 @@ namespace zalteno.ViewModels
                 {
                     ShowList = true;
                     SelectedItem = null;
-                    Passsword = "";
+                    Password = "";
                 }
                 else
                 {

@@ -61,7 +61,7 @@ namespace zalteno.Views.Home
             set { SetProperty(ref _username, value); }
         }
 
-        public string Passsword
+        public string Password
         {
             get { return _password; }
             set { SetProperty(ref _password, value); }
@@ -208,7 +208,7 @@ namespace zalteno.Views.Home
         {
             // SelectedItem is passed as it is; when nothing is selected it is null, and the
             // message below would then read Id from null.
-            bool isAuth = await DS.GetLogin(Passsword, SelectedItem);
+            bool isAuth = await DS.GetLogin(Password, SelectedItem);
 
             if (isAuth)
             {
