@@ -67,7 +67,7 @@ namespace zalteno.ViewModels
         private void SetData()
         {
             if (Commanda.Equals("Clienti")) { IsIst = false; Title = "CATALOG CLIENTI"; GetClienti(); }
-            else if (Commanda.Equals("Furnizori")) { IsIst = false; Title = "CATALOG FURNIZORI"; GetFunizori(); }
+            else if (Commanda.Equals("Furnizori")) { IsIst = false; Title = "CATALOG FURNIZORI"; GetFurnizori(); }
             else if (Commanda.Equals("Facturi")) { Title = "Facturi"; GetFacturi(); }
             else if (Commanda.Equals("Receptii")) { Title = "Receptii"; GetReceptii(); }
             else if (Commanda.Equals("Inventar")) { Title = "Inventare"; GetInventar(); }
@@ -100,7 +100,7 @@ namespace zalteno.ViewModels
             });
         }
 
-        private void GetFunizori()
+        private void GetFurnizori()
         {
             IsBusy = true;
             Task.Run(async () =>

@@ -16,7 +16,7 @@ namespace zalteno.ViewModels {
         private string _itemId;
         private string _command;
         private string _btRo = ".";
-        private string _sumaplata = "";
+        private string _textTast = "";
         private string _denSoc = "";
         private bool _chDisc = true;
         private bool _isDisc;
@@ -48,7 +48,7 @@ namespace zalteno.ViewModels {
         }
 
         public string RO { get => _btRo; set => SetProperty(ref _btRo, value); }
-        public string TextTast { get => _sumaplata; set => SetProperty(ref _sumaplata, value); }
+        public string TextTast { get => _textTast; set => SetProperty(ref _textTast, value); }
         public string DenSoc { get => _denSoc; set => SetProperty(ref _denSoc, value); }
         public bool ChDisc { get => _chDisc; set => SetProperty(ref _chDisc, value); }
         public bool IsDisc { get => _isDisc; set => SetProperty(ref _isDisc, value); }

@@ -299,10 +299,10 @@ namespace zalteno.ViewModels
         /// The keypad builds SumaPlata as text. "C" clears it, "SH" toggles the extra payment keys,
         /// "Fact" does nothing, and any other key is appended.
         /// </summary>
-        void TastClick(string uid)
+        void TastClick(string tasta)
         {
             var cSuma = this.SumaPlata;
-            if (uid.Equals("."))
+            if (tasta.Equals("."))
             {
                 // A point is accepted once and never as the first character, so "0.5" can be typed
                 // but ".5" cannot.
@@ -310,12 +310,12 @@ namespace zalteno.ViewModels
                 this.SumaPlata += ".";
                 return;
             }
-            if (uid.Equals("C"))
+            if (tasta.Equals("C"))
             {
                 this.SumaPlata = "";
                 return;
             }
-            if (uid.Equals("SH"))
+            if (tasta.Equals("SH"))
             {
                 foreach(var t in PlatiBon)
                 {
@@ -323,8 +323,8 @@ namespace zalteno.ViewModels
                 }
                 return;
             }
-            if (uid.Equals("Fact")) return;
-            this.SumaPlata += uid;
+            if (tasta.Equals("Fact")) return;
+            this.SumaPlata += tasta;
         }
         /// <summary>
         /// Posts one amount on one payment key and marks the key used and disabled. Key 9 is the
@@ -543,8 +543,7 @@ namespace zalteno.ViewModels
         async void OnArtSelected(Item item)
         {
             if (item == null) return;
-            var s = await DS.AddArticolBon(item.Id);
-            if (s)
+            if (await DS.AddArticolBon(item.Id))
             {
                 if (SelectedBon == null)
                 {
@@ -580,9 +579,7 @@ namespace zalteno.ViewModels
                     GoToPage("PinSuper");
                     return;
                 }
-                var sel = id;
-                var ree = await App.AlertMsg("", "Voidati articolul ?", "DA", "NU");
-                ConfVoid(sel, ree);
+                ConfVoid(id, await App.AlertMsg("", "Voidati articolul ?", "DA", "NU"));
             }
             catch (Exception x)
             {
@@ -596,8 +593,7 @@ namespace zalteno.ViewModels
             {
                 // The receipt is closed with code 2. The pending marker is cleared and the screen
                 // reloaded only when this succeeds.
-                var s = await DS.InchideBon(2);
-                if (s)
+                if (await DS.InchideBon(2))
                 {
                     this.CurentVoid = 0;                    
                     await GetFromDS();
@@ -613,8 +609,7 @@ namespace zalteno.ViewModels
             if (!accept) return;
 
             // The lines are reloaded from the store after the void, not edited in place.
-            var ss = await DS.VoidArticolBon(id);                
-            if (ss && SelectedBon != null)
+            if (await DS.VoidArticolBon(id) && SelectedBon != null)
             {
                 this.SelectedBon.Articole = await DS.GetArticole();
                 GetArticoleBon(false);
@@ -640,8 +635,7 @@ namespace zalteno.ViewModels
             this.RestPlata = TotalBon;
             // The payments and the receipt discount go together: SelectedBon is the store's open receipt.
             await DS.AnuleazaPlatiBon();
-            var ssd = await DS.GetTastatura();
-            foreach (var t in ssd)
+            foreach (var t in await DS.GetTastatura())
             {
                 t.SetIsplata = false;
                 t.SetPlata = 0;

@@ -51,11 +51,10 @@ namespace zalteno.ViewModels
 			await DS.LoginUser(IdUser);
 
 			string lastName = await DS.GetItemAsync("USR", "nume");
-			string avatar = null;
-			string item = await DS.GetItemAsync("USR", "prenume");
-			UserName = lastName + " " + item;
+			string firstName = await DS.GetItemAsync("USR", "prenume");
+			UserName = lastName + " " + firstName;
 
-			avatar = await DS.GetItemAsync("USR", "avatar");
+			string avatar = await DS.GetItemAsync("USR", "avatar");
 			// An empty or missing avatar shows user_default.png, also after a previous user's avatar.
 			if (!string.IsNullOrEmpty(avatar))
 			{
@@ -63,11 +62,9 @@ namespace zalteno.ViewModels
 			}
 			else HeaderImage = "user_default.png";
 
-			item = await DS.GetItemAsync("SOC", "denumire");
-			SocName = item;
+			SocName = await DS.GetItemAsync("SOC", "denumire");
 
-			item = await DS.GetItemAsync("SOC", "numegest");
-			GestName = item;
+			GestName = await DS.GetItemAsync("SOC", "numegest");
 		}
 	}
 }

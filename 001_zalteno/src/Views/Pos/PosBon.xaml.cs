@@ -21,8 +21,8 @@ namespace zalteno.Views.Pos
             _vm.Picker = pickerLiv;
             departments.ItemTemplate = CreateItemTemplate();
             articles.ItemTemplate = new DataTemplate(() => LoadDataTemplate(null));
-            ColectionPlati.ItemTemplate = new DataTemplate(() => new cc { root = this }.LoadDataTemplate());
-            listaPlati.ItemTemplate = new DataTemplate(() => new cb { root = this }.LoadDataTemplate());
+            ColectionPlati.ItemTemplate = new DataTemplate(() => new PaymentButtonTemplate { root = this }.LoadDataTemplate());
+            listaPlati.ItemTemplate = new DataTemplate(() => new PaymentSummaryTemplate { root = this }.LoadDataTemplate());
             ColectionAlerte.ItemTemplate = AlerteTemplate;
         }
 
@@ -346,22 +346,19 @@ namespace zalteno.Views.Pos
 			});
 		}
 
-        private sealed class cb
+        private sealed class PaymentSummaryTemplate
         {
-            internal object[] parentValues;
             internal PosBon root;
-            public cb() { }
             /// <summary>
-            /// Builds one payment row: day in the left half, amount in the right half.
+            /// Builds one payment row: name in the left half, amount in the right half.
             /// </summary>
             internal object LoadDataTemplate ()
             {
-                var __resource__2 = new Grid { Padding = new Thickness(0), Margin = new Thickness(0) };
+                var outerGrid = new Grid { Padding = new Thickness(0), Margin = new Thickness(0) };
                 // Each template instance gets its own name scope, so names inside one row never
                 // clash with another row or the page.
-                var parentScope = new NameScope(){};
-                NameScope.SetNameScope(__resource__2, parentScope);
-                var __resource__1 = new Grid {
+                NameScope.SetNameScope(outerGrid, new NameScope());
+                var rowGrid = new Grid {
                     ColumnDefinitions = {
                         new ColumnDefinition { Width = GridLength.Star },
                         new ColumnDefinition { Width = GridLength.Star }
@@ -372,56 +369,53 @@ namespace zalteno.Views.Pos
                 ;
                 // Row visibility follows SetIsplata; with TwoWay, a change to IsVisible on the
                 // grid is also written back to the item.
-                __resource__1.SetBinding (Grid.IsVisibleProperty, new Binding ("SetIsplata", BindingMode.TwoWay));
-                var __resource__3 = new Label {
+                rowGrid.SetBinding (Grid.IsVisibleProperty, new Binding ("SetIsplata", BindingMode.TwoWay));
+                var nameLabel = new Label {
                     HorizontalTextAlignment = TextAlignment.Start,
                     FontSize = 20
                 };
-                Grid.SetColumn(__resource__3, 0);
-                __resource__3.SetBinding (Label.TextProperty, new Binding ("Den"));
-                var __resource__5 = new Label {
+                Grid.SetColumn(nameLabel, 0);
+                nameLabel.SetBinding (Label.TextProperty, new Binding ("Den"));
+                var amountLabel = new Label {
                     HorizontalTextAlignment = TextAlignment.End,
                     FontSize = 20
                 };
-                Grid.SetColumn(__resource__5, 1);
+                Grid.SetColumn(amountLabel, 1);
                 // Two fixed decimals, so 12.5 shows as "12.50".
-                __resource__5.SetBinding (Label.TextProperty, new Binding ("SetPlata", stringFormat: "{0:0.00}"));
-                __resource__1.Children.Add(__resource__3);
-                __resource__1.Children.Add(__resource__5);
-                __resource__2.Children.Add(__resource__1);
+                amountLabel.SetBinding (Label.TextProperty, new Binding ("SetPlata", stringFormat: "{0:0.00}"));
+                rowGrid.Children.Add(nameLabel);
+                rowGrid.Children.Add(amountLabel);
+                outerGrid.Children.Add(rowGrid);
 
-                return __resource__2;
+                return outerGrid;
             }
         }
-        private sealed class cc
+        private sealed class PaymentButtonTemplate
         {
-            internal object[] parentValues;
             internal PosBon root;
-            public cc() { }
             internal object LoadDataTemplate ()
             {
-                var __resource__4 = new Grid { Padding = new Thickness(0), Margin = new Thickness(0) };
-                var parentScope = new NameScope(){};
-                NameScope.SetNameScope(__resource__4, parentScope);
-                var __resource__7 = new Button ()
+                var outerGrid = new Grid { Padding = new Thickness(0), Margin = new Thickness(0) };
+                NameScope.SetNameScope(outerGrid, new NameScope());
+                var paymentButton = new Button ()
                 {
                     Style = FindStyle("BtnTast"),
                     FontSize = 14,
                     Margin = new Thickness(2, 0, 0, 6)
                 };
-                __resource__7.SetBinding(Button.IsEnabledProperty, new Binding ("Enabled"));
-                __resource__7.SetBinding(Button.IsVisibleProperty, new Binding ("Vis"));
-                __resource__7.SetBinding(Button.TextProperty, new Binding ("Den"));
+                paymentButton.SetBinding(Button.IsEnabledProperty, new Binding ("Enabled"));
+                paymentButton.SetBinding(Button.IsVisibleProperty, new Binding ("Vis"));
+                paymentButton.SetBinding(Button.TextProperty, new Binding ("Den"));
                 // The command is looked up on the element named "ColectionPlati" in the page, not
                 // on the row item, so every button reaches the page's BtnPlataClick; if that name
                 // is absent from the page, the source is null and the button has no command.
-                __resource__7.SetBinding(Button.CommandProperty, new Binding ("BindingContext.BtnPlataClick", source: root.FindByName<Element>("ColectionPlati")));
+                paymentButton.SetBinding(Button.CommandProperty, new Binding ("BindingContext.BtnPlataClick", source: root.FindByName<Element>("ColectionPlati")));
                 // The row's Uid goes along as the command parameter, so the handler learns which
                 // payment type was pressed.
-                __resource__7.SetBinding(Button.CommandParameterProperty, new Binding ("Uid"));
-                __resource__4.Children.Add(__resource__7);
+                paymentButton.SetBinding(Button.CommandParameterProperty, new Binding ("Uid"));
+                outerGrid.Children.Add(paymentButton);
 
-                return __resource__4;
+                return outerGrid;
             }
 
             private Style FindStyle(string key)
@@ -432,12 +426,6 @@ namespace zalteno.Views.Pos
                     return (Style)value;
                 return (Style)Application.Current.Resources[key];
             }
-        }
-        private sealed partial class cd
-        {
-            internal object[] parentValues;
-            internal PosBon root;
-            public cd() { }
         }
     }
 }

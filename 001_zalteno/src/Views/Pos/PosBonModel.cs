@@ -14,7 +14,7 @@ namespace zalteno.Views.Pos
         {
             
 
-            ShowPage = new Command<string>(TogelPage);
+            ShowPage = new Command<string>(TogglePage);
             BonCmd = new Command<string>(ExecBonCmd);
             IsBon = true; 
         }
@@ -24,9 +24,9 @@ namespace zalteno.Views.Pos
         /// to the receipt and the data reloaded. Any other command text is ignored, and a null text
         /// throws.
         /// </summary>
-        async void ExecBonCmd(string obj)
+        async void ExecBonCmd(string cmd)
         {
-            if (obj.Equals("AnulezBon"))
+            if (cmd.Equals("AnulezBon"))
             {
                 if (await DS.InchideBon(2))
                 {
@@ -35,7 +35,7 @@ namespace zalteno.Views.Pos
                 }
             }
             else
-            if (obj.Equals("InchidBon"))
+            if (cmd.Equals("InchidBon"))
             {
                 if (await DS.InchideBon(1))
                 {
@@ -45,7 +45,7 @@ namespace zalteno.Views.Pos
             }
         }
 
-        void TogelPage(string show)
+        void TogglePage(string show)
         {
             // The checks are independent, so one call sets at most one flag; unknown names change
             // nothing.

@@ -11,10 +11,10 @@ namespace zalteno.Views.Pos
         {
             BonCmd = new Command<string>(ExecBonCmd);
         }
-        async void ExecBonCmd(string obj)
+        async void ExecBonCmd(string cmd)
         {
             // Equals is called on the parameter itself, so a null parameter throws here.
-            if (obj.Equals("AnulezBon"))
+            if (cmd.Equals("AnulezBon"))
             {
                 // While on payment entry, this button goes back to the sale view instead of
                 // cancelling, and its caption is reset to the cancel text.
@@ -39,7 +39,7 @@ namespace zalteno.Views.Pos
                     AnulareBon(await App.AlertMsg("", "Stergeti Bonul ?", "DA", "NU"));
                 }
             }
-            else if (obj.Equals("InchidBon"))
+            else if (cmd.Equals("InchidBon"))
             {
                 if (IsPlata)
                 {

@@ -31,8 +31,7 @@ namespace zalteno.Views.Pos
             // GetParcate runs as async void from the constructor, so its exceptions are not
             // observed by the caller.
             Bonuri.Clear();
-            var tm = await DS.GetBonuri();
-            foreach (var bon in tm)
+            foreach (var bon in await DS.GetBonuri())
             {
                 // Only receipts with status 3 are listed, the same status InchideBon(3) gives a
                 // parked receipt.
@@ -42,23 +41,23 @@ namespace zalteno.Views.Pos
 
         async void GoBackWithAlert(int id, string cmd)
         {
-            var dd = false;
+            var ok = false;
             switch (cmd)
             {
                 case "ParkBon":
-                    dd = await DS.InchideBon(3);
+                    ok = await DS.InchideBon(3);
                     break;
                 case "ReOpen":
-                    dd = await DS.OptiuniParcre(id, 0);
+                    ok = await DS.OptiuniParcre(id, 0);
                     break;
                 case "DelBon":
-                    dd = await DS.OptiuniParcre(id, 2);
+                    ok = await DS.OptiuniParcre(id, 2);
                     break;
             }
 
             // The order screen is notified and the page closes only after the data call reports
             // success.
-            if (dd)
+            if (ok)
             {
                 MessagingCenter.Send<object, string>(this, "AddComandModal", "Parcare");
 
