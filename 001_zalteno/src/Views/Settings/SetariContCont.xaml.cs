@@ -40,19 +40,19 @@ namespace zalteno.Views.Settings
 
         private string _contIn = "";
         private string _contIe = "";
-        private string _ontCh = "";
+        private string _contCh = "";
         private string _contDi = "";
         private string _contNe = "";
-        private string _passfisc = "";
+        private string _denNom = "";
         public string DenNom
         {
           get
           {
-            return _passfisc;
+            return _denNom;
           }
           set
           {
-            SetProperty(ref _passfisc, value);
+            SetProperty(ref _denNom, value);
           }
         }
         public string ContIn
@@ -81,11 +81,11 @@ namespace zalteno.Views.Settings
         {
           get
           {
-            return _ontCh;
+            return _contCh;
           }
           set
           {
-            SetProperty(ref _ontCh, value);
+            SetProperty(ref _contCh, value);
           }
         }
         public string ContDi

@@ -136,14 +136,14 @@ namespace zalteno.Views.Settings
                 if (_selcnx == value)
                     return;
                 SetProperty(ref _selcnx, value);
-                // Index values follow the order of TicCnx: 0 WIFI, 1 BLUETHOOT, 2 SERIAL. Any
+                // Index values follow the order of TipCnx: 0 WIFI, 1 BLUETHOOT, 2 SERIAL. Any
                 // other value changes no connection flag.
                 if (value == 0) IsWifi = true;
                 else if (value == 1) IsBlue = true;
                 else if (value ==2) IsSerial = true;
             }
         }
-        public ObservableCollection<string> TicCnx
+        public ObservableCollection<string> TipCnx
         {
             // A new collection is built on each read, so lookups here rely on IndexOf by string
             // value, not on instance identity.
@@ -275,13 +275,13 @@ namespace zalteno.Views.Settings
         {
             {
                 string port = dr["port"].ToString();
-                string port2 = dr["portblue"].ToString();
+                string portBlue = dr["portblue"].ToString();
                 string baud = dr["viteza"].ToString();
                 string access = dr["conex"].ToString();
                 // IndexOf returns -1 for a stored name that is not in the list. SelEch then holds
                 // -1 and SetEchOpt is not called with it.
                 SelEch = TipEch.IndexOf(dr["tip"].ToString());
-                SelCnx = TicCnx.IndexOf(access);
+                SelCnx = TipCnx.IndexOf(access);
                 IpFisc = dr["ipcasa"].ToString();
                 PortFisc = dr["portconex"].ToString();
                 // int.Parse throws on an empty or non-numeric portconex. A stored 0 means no port,
@@ -298,10 +298,10 @@ namespace zalteno.Views.Settings
                 }
                 // A row saved with the list's former 56200 shows the 57600 it was meant to be.
                 SelVit = VitSer.IndexOf(baud.Equals("56200") ? "57600" : baud);
-                if (!string.IsNullOrEmpty(port2))
+                if (!string.IsNullOrEmpty(portBlue))
                 {
                     if(PrtBlue.Count > 0)
-                        SelBlue = PrtBlue.IndexOf(port2);
+                        SelBlue = PrtBlue.IndexOf(portBlue);
                 }
                 // modprint holds the index into TipPrtFisc, where 0 is line by line and 1 is at
                 // end of receipt.
@@ -350,7 +350,7 @@ namespace zalteno.Views.Settings
             // SelEch, SelCnx and SelVit must hold valid indexes here, otherwise the list indexers
             // throw.
             string Tip=TipEch[SelEch];
-            string cnx = TicCnx[SelCnx];
+            string cnx = TipCnx[SelCnx];
             string ser = "";
             string blue = "";
             string mode = "";

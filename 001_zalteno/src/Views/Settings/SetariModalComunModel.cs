@@ -29,7 +29,7 @@ namespace zalteno.Views.Settings
         /// Defaults used until LoadItem replaces them with the company id, POS number and
         /// management id read from storage.
         /// </summary>
-        private string idscoc = "1";
+        private string idsoc = "1";
         private string nrpos = "1";
         private string idgest = "1";
         /// <summary>
@@ -59,9 +59,9 @@ namespace zalteno.Views.Settings
 
         private bool _isVal = true;
         private bool _enabledVal = true;
-        private string _passfisc = "";
+        private string _valnom = "";
         private string _dennom = "";
-        private string _imgInst = "noimage.png";
+        private string _imgDep = "noimage.png";
         private string _serEnd;
         private string _serCur;
 
@@ -160,8 +160,8 @@ namespace zalteno.Views.Settings
 
         public string ValNom
         {
-            get => _passfisc;
-            set => SetProperty(ref _passfisc, value);
+            get => _valnom;
+            set => SetProperty(ref _valnom, value);
         }
 
         public string SerEnd
@@ -178,8 +178,8 @@ namespace zalteno.Views.Settings
 
         public string ImgDep
         {
-            get => _imgInst;
-            set => SetProperty(ref _imgInst, value);
+            get => _imgDep;
+            set => SetProperty(ref _imgDep, value);
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace zalteno.Views.Settings
 
         private async void LoadItem(string cmd)
         {
-            idscoc = await DS.GetItemAsync("SOC", "id");
+            idsoc = await DS.GetItemAsync("SOC", "id");
             nrpos = await DS.GetItemAsync("SET", "nrpos");
             idgest = await DS.GetItemAsync("SOC", "idgest");
 
@@ -293,11 +293,11 @@ namespace zalteno.Views.Settings
                         Items.Clear();
                         // For access rights, the value is a single letter that names a column in
                         // adm_acces. char.Parse throws unless the value is exactly one character.
-                        char let = char.Parse(ValNom);
+                        char.Parse(ValNom);
                         // The fifth selected column, dd[4], is that letter's column. Its "1" marks
                         // the right as granted for this entry.
-                        var natcenc = await DS.GetDataDbAsync("SELECT id,nume,info,activ," + Col(ValNom) + " FROM adm_acces WHERE tip='x'");
-                        foreach (DataRow dd in natcenc.Rows)
+                        var acces = await DS.GetDataDbAsync("SELECT id,nume,info,activ," + Col(ValNom) + " FROM adm_acces WHERE tip='x'");
+                        foreach (DataRow dd in acces.Rows)
                         {
                             bool isav = dd[4].ToString().Equals("1");
                             Items.Add(new Item { Id = int.Parse(dd["id"].ToString()), Denmire = dd[1].ToString(), Description = dd["info"].ToString(), IsVisible = true, IsToggled = isav });
@@ -327,7 +327,7 @@ namespace zalteno.Views.Settings
         {
             try
             {
-                DataTable dt = await DS.GetDataDbAsync("SELECT * FROM adm_serii WHERE tip='" + tpdoc + "' AND id_emitent=" + idscoc + " AND idstatie=" + nrpos);
+                DataTable dt = await DS.GetDataDbAsync("SELECT * FROM adm_serii WHERE tip='" + tpdoc + "' AND id_emitent=" + idsoc + " AND idstatie=" + nrpos);
                 if (dt.Rows.Count > 0)
                 {
                     DataRow dr = dt.Rows[0];
@@ -402,8 +402,7 @@ namespace zalteno.Views.Settings
                         {
                             // The department's disabled flag is stored as 1 when the switch is
                             // off.
-                            int id = await DS.InsertToDbAsync("INSERT INTO art_dep (nume,master,disabled,idfirma) VALUES ('" + Esc(DenNom.ToUpper()) + "',0," + (!IsNomAct ? 1 : 0) + "," + idscoc + ")");
-                            ID = id;
+                            ID = await DS.InsertToDbAsync("INSERT INTO art_dep (nume,master,disabled,idfirma) VALUES ('" + Esc(DenNom.ToUpper()) + "',0," + (!IsNomAct ? 1 : 0) + "," + idsoc + ")");
                             if (ID > 0)
                             {
                                 // The picture chosen before the insert is copied to the new id's
@@ -433,8 +432,7 @@ namespace zalteno.Views.Settings
                         }
                         if (ID < 1)
                         {
-                            int id = await DS.InsertToDbAsync("INSERT INTO adm_terti (nume,prefix,activ,idfirma) VALUES ('" + Esc(DenNom.ToUpper()) + "','" + Esc(ValNom.ToUpper()) + "'," + (IsNomAct ? 1 : 0) + "," + idscoc + ");");
-                            ID = id;
+                            ID = await DS.InsertToDbAsync("INSERT INTO adm_terti (nume,prefix,activ,idfirma) VALUES ('" + Esc(DenNom.ToUpper()) + "','" + Esc(ValNom.ToUpper()) + "'," + (IsNomAct ? 1 : 0) + "," + idsoc + ");");
                         }
                         else
                             await DS.UpdateDbAsync("UPDATE adm_terti SET nume='" + Esc(DenNom.ToUpper()) + "',prefix='" + Esc(ValNom.ToUpper()) + "',activ=" + (IsNomAct ? 1 : 0) + " WHERE id=" + ID);
@@ -469,8 +467,7 @@ namespace zalteno.Views.Settings
                             {
                                 // Name and value are stored in upper case. The same applies to
                                 // adm_terti and art_dep names.
-                                int id = await DS.InsertToDbAsync("INSERT INTO adm_nomenc (denumire,valoare,disabled,is_opt,id_firma,tip) VALUES ('" + Esc(DenNom.ToUpper()) + "','" + Esc(ValNom.ToUpper()) + "'," + (!IsNomAct ? 1 : 0) +"," + (IsActPos ? 1 : 0) + "," + idscoc + ",'" + (Commanda.Equals("NomCont") ? "CONTURI" : "UM") + "');");
-                                ID = id;
+                                ID = await DS.InsertToDbAsync("INSERT INTO adm_nomenc (denumire,valoare,disabled,is_opt,id_firma,tip) VALUES ('" + Esc(DenNom.ToUpper()) + "','" + Esc(ValNom.ToUpper()) + "'," + (!IsNomAct ? 1 : 0) +"," + (IsActPos ? 1 : 0) + "," + idsoc + ",'" + (Commanda.Equals("NomCont") ? "CONTURI" : "UM") + "');");
                             }
                             else
                                 await DS.UpdateDbAsync("UPDATE adm_nomenc SET denumire='" + Esc(Commanda.Equals("NomPlata") ? DenNom : DenNom.ToUpper()) + "',valoare='" + Esc(ValNom.ToUpper()) + "',disabled=" + (!IsNomAct ? 1 : 0) + ",is_opt=" + (IsActPos ? 1 : 0) + " WHERE id=" + ID);
@@ -489,8 +486,8 @@ namespace zalteno.Views.Settings
                     int.TryParse(SerCur, out crt);
                     // The series prefix is checked after ReplaceNumb. Its accepted length is 3 to
                     // 6 characters inclusive.
-                    string sol = App.HELP.ReplaceNumb(DenNom, false);
-                    if (string.IsNullOrEmpty(sol) || sol.Length < 3 || sol.Length > 6)
+                    string serie = App.HELP.ReplaceNumb(DenNom, false);
+                    if (string.IsNullOrEmpty(serie) || serie.Length < 3 || serie.Length > 6)
                     {
                         ms += "Completati seria (LIERE MIN 2 MAX 6) \n";
                     }
@@ -525,17 +522,17 @@ namespace zalteno.Views.Settings
                         {
                             tip = "Serie Nir";
                         }
-                        string signal = "("+ idscoc + ",'" + Esc(sol.ToUpper()) + "'," +
+                        string vals = "("+ idsoc + ",'" + Esc(serie.ToUpper()) + "'," +
                             "'"+tip+"'," +
                             "'" + Esc(ValNom) + "','" + Esc(SerEnd) + "','" + Esc(SerCur) + "'," +
                             idgest + "," + nrpos + ", 1,'"+tpdoc+"')";
                         // A new series is stored with status 1, tied to the management id and POS
                         // number read at load.
-                        await DS.InsertToDbAsync("INSERT INTO adm_serii (id_emitent,serie,tipact,startserie,endserie,curentserie,idgest,idstatie,status,tip) VALUES "+ signal + ";");
+                        await DS.InsertToDbAsync("INSERT INTO adm_serii (id_emitent,serie,tipact,startserie,endserie,curentserie,idgest,idstatie,status,tip) VALUES "+ vals + ";");
                     }
                     else
                     {
-                        await DS.UpdateDbAsync("UPDATE adm_serii SET serie='" + Esc(sol.ToUpper()) +
+                        await DS.UpdateDbAsync("UPDATE adm_serii SET serie='" + Esc(serie.ToUpper()) +
                             "',startserie='" + Esc(ValNom) + "',endserie='" + Esc(SerEnd) + "',curentserie='" + Esc(SerCur) + "' " +
                             "WHERE idserie=" + ID);
                     }

@@ -179,7 +179,6 @@ namespace zalteno.Views.Settings
         {
             // CheckClient is called without awaiting anything, so the command finishes right away.
             App.CON.CheckClient("SINCRONIZEAZA", string.Empty, true);
-            await Task.FromResult(true);
         }
         #endregion 
     }

@@ -208,8 +208,7 @@ namespace zalteno.Views.Settings
             // The call is not awaited, so navigating back does not wait for the write to finish.
             DS.SetItems("SOC", SOC);
 
-            await Task.FromResult(true);
-            ((Shell)Shell.Current).SendBackButtonPressed();
+            Shell.Current.SendBackButtonPressed();
         }
 
 

@@ -125,8 +125,6 @@ namespace zalteno.Views.Settings
                 OnLevel = "SetNom";
             else if (OnLevel.Equals("InfoSoft"))
                 OnLevel = "SetSoft";
-            else if (OnLevel.Equals("InfoSoft"))
-                OnLevel = "SetSoft";
             else
                 OnLevel = "";
             // GoBack only changes OnLevel. The reload picks the list to show.
@@ -334,7 +332,7 @@ namespace zalteno.Views.Settings
                     DataTable dt = await DS.GetDataDbAsync("SELECT id,tip,model,modlucru FROM adm_echipamente WHERE isfisc=0");
                     foreach (DataRow dr in dt.Rows)
                     {
-                        string nr = "";
+                        string numeDep = "";
                         bool isdep = false;
                         // modlucru holds department ids separated by commas. Each matching id adds
                         // that department's name plus " ," to the row's description.
@@ -345,11 +343,11 @@ namespace zalteno.Views.Settings
                             foreach (KeyValuePair<string, string> item in Depart)
                             {
                                 if (s.Contains(item.Key))
-                                    nr += item.Value + " ,";
+                                    numeDep += item.Value + " ,";
                             }
                         }
 
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["tip"].ToString() + " " + dr["model"].ToString(), Description = nr, IsTextVisible = isdep });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["tip"].ToString() + " " + dr["model"].ToString(), Description = numeDep, IsTextVisible = isdep });
                     }
                     return;
                 }
