@@ -10,18 +10,18 @@ namespace zalteno.Droid.Services
 {
     public class AccessFileImplement : IAccessFile
     {
-        public string CreateFile(string FileName, string Direectory, string Text)
+        public string CreateFile(string FileName, string Folder, string SourcePath)
         {
 
-            string absp = this.GetAbsPath(Direectory, FileName);
+            string absp = this.GetAbsPath(Folder, FileName);
             if (absp == null)
                 return null;
             else
             {
-                // Text is read as a source file path, not as content; it is read before an
-                // existing file is deleted, so a missing source throws and the old file stays. A
-                // null path from GetAbsPath means storage failed and the user was already alerted.
-                byte[] sursa = System.IO.File.ReadAllBytes(Text);
+                // The source file is read before an existing file is deleted, so a missing source
+                // throws and the old file stays. A null path from GetAbsPath means storage failed
+                // and the user was already alerted.
+                byte[] sursa = System.IO.File.ReadAllBytes(SourcePath);
                 if (System.IO.File.Exists(absp))
                 {
                     System.IO.File.Delete(absp);
@@ -34,10 +34,10 @@ namespace zalteno.Droid.Services
             }
 
         }
-        public string CreateTxt(string FileName, string Direectory, string Text)
+        public string CreateTxt(string FileName, string Folder, string Text)
         {
 
-            string absp = this.GetAbsPath(Direectory, FileName);
+            string absp = this.GetAbsPath(Folder, FileName);
             if (absp == null)
                 return null;
             else
