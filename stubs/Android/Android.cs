@@ -1,4 +1,4 @@
-// Stand-in for the Android API that 002_zaltenoDroid calls: external storage is the profile
+// Stand-in for the Android API that zalteno.Droid calls: external storage is the profile
 // folder (.NET's ApplicationData folder) of the stand-in phone; views take what is set on them and draw nothing.
 using System;
 
