@@ -76,10 +76,10 @@ namespace zalteno.Tests
 
             Assert.Contains("0: Paine | Stoc : 2.000 BUC | Pret : 3.50", phone.Screen());
             Assert.DoesNotContain("Apa", phone.Screen());
-            Assert.Equal(ArticolePath("1.png"), Rows(phone).First(r => r.Denmire == "Paine").Imagine);
+            Assert.Equal(ArticolePath("1.png"), Rows(phone).First(r => r.Denumire == "Paine").Imagine);
             phone.Pick("list", 0);
             phone.Tap("Inapoi");
-            Assert.Single(Rows(phone), r => r.Denmire == "Paine");
+            Assert.Single(Rows(phone), r => r.Denumire == "Paine");
 
             phone.Tap("BAUTURI");
             Assert.Contains("0: Apa | Stoc : 6.000 L | Pret : 4.00", phone.Screen());
@@ -198,7 +198,7 @@ namespace zalteno.Tests
 
             string id = Scalar("SELECT id FROM art_catalog");
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(ArticolePath(id + ".png")));
-            Assert.Equal(ArticolePath(id + ".png"), Rows(phone).First(r => r.Denmire == "Cafea").Imagine);
+            Assert.Equal(ArticolePath(id + ".png"), Rows(phone).First(r => r.Denumire == "Cafea").Imagine);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace zalteno.Models
     public class Item
     {
         public int Id { get; set; }
-        public string Denmire { get; set; }
+        public string Denumire { get; set; }
         public string Description { get; set; }
         public string LeftText { get; set; }
         public string RightText { get; set; }

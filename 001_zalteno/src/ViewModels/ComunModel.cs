@@ -91,7 +91,7 @@ namespace zalteno.ViewModels
                         {
                             string cod = rs["cod"].ToString();
                             if (rs["istva"].ToString().Equals("1")) { cod = "RO" + cod; }
-                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = rs["nume"].ToString(), Description = rs["adresa"].ToString() + ", " + rs["oras"].ToString() + ", " + rs["judet"].ToString(), LeftText = "CIF : " + cod, RightText = "SOLD : " + HELP.FormatDouble(rs["sold"].ToString(), 2) });
+                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denumire = rs["nume"].ToString(), Description = rs["adresa"].ToString() + ", " + rs["oras"].ToString() + ", " + rs["judet"].ToString(), LeftText = "CIF : " + cod, RightText = "SOLD : " + HELP.FormatDouble(rs["sold"].ToString(), 2) });
                         }
                     }
                 }
@@ -118,7 +118,7 @@ namespace zalteno.ViewModels
                         {
                             string cod = rs["cod"].ToString();
                             if (rs["istva"].ToString().Equals("1")) { cod = "RO" + cod; }
-                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = rs["nume"].ToString(), Description = rs["adresa"].ToString() + ", " + rs["oras"].ToString() + ", " + rs["judet"].ToString(), LeftText = "CIF : " + cod, RightText = "SOLD : " + HELP.FormatDouble(rs["sold"].ToString(), 2) });
+                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denumire = rs["nume"].ToString(), Description = rs["adresa"].ToString() + ", " + rs["oras"].ToString() + ", " + rs["judet"].ToString(), LeftText = "CIF : " + cod, RightText = "SOLD : " + HELP.FormatDouble(rs["sold"].ToString(), 2) });
                         }
                     }
                 }
@@ -160,7 +160,7 @@ namespace zalteno.ViewModels
                                 }
                                 catch (Exception) { }
                             }
-                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = rs["denumire"].ToString(), Description = Descriere, LeftText = LocLucru, RightText = "VALOARE : " + HELP.FormatDouble(rs["valtot"].ToString(), 2), Imagine = Adresa, IsVisible = true });
+                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denumire = rs["denumire"].ToString(), Description = Descriere, LeftText = LocLucru, RightText = "VALOARE : " + HELP.FormatDouble(rs["valtot"].ToString(), 2), Imagine = Adresa, IsVisible = true });
                         }
                     }
                 }
@@ -202,7 +202,7 @@ namespace zalteno.ViewModels
                                 }
                                 catch (Exception) { }
                             }
-                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = rs["denumire"].ToString(), Description = Descriere, LeftText = LocLucru, RightText = "VALOARE : " + HELP.FormatDouble(rs["valtot"].ToString(), 2), Imagine = Adresa, IsVisible = true });
+                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denumire = rs["denumire"].ToString(), Description = Descriere, LeftText = LocLucru, RightText = "VALOARE : " + HELP.FormatDouble(rs["valtot"].ToString(), 2), Imagine = Adresa, IsVisible = true });
                         }
                     }
                 }
@@ -237,7 +237,7 @@ namespace zalteno.ViewModels
                             {
                                 data = "INCHIS LA DATA : " + App.HELP.FormatData(rs["dataInch"].ToString(), "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy");
                             }
-                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = Descriere, Description = data });
+                            Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denumire = Descriere, Description = data });
                         }
                     }
                 }

@@ -70,7 +70,7 @@ namespace zalteno.ViewModels
                     DataTable reader = await DS.GetDataDbAsync("SELECT id,denumire,stocReal AS param1,pret AS param2 FROM art_catalog WHERE denumire LIKE'%"+cautare+"%'");
                     foreach (DataRow rs in reader.Rows)
                     {
-                        Items.Add(new Item() { Id = int.Parse(rs["id"].ToString()), Denmire =rs["denumire"].ToString() ,LeftText=  "STOC : "+HELP.FormatDouble(rs["param1"].ToString(),3),RightText= "PRET : " + HELP.FormatDouble(rs["param2"].ToString(),2),IsVisible=true,IsTextVisible=false});
+                        Items.Add(new Item() { Id = int.Parse(rs["id"].ToString()), Denumire =rs["denumire"].ToString() ,LeftText=  "STOC : "+HELP.FormatDouble(rs["param1"].ToString(),3),RightText= "PRET : " + HELP.FormatDouble(rs["param2"].ToString(),2),IsVisible=true,IsTextVisible=false});
                     }
                 }
                 else if (Commanda.Equals("Clienti") || Commanda.Equals("ClientAdd"))
@@ -81,7 +81,7 @@ namespace zalteno.ViewModels
                     {
                         string cod = rs["cod"].ToString();
                         if (rs["istva"].ToString().Equals("1")) { cod = "RO" + cod; }
-                        Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = rs["nume"].ToString(), Description=rs["adresa"].ToString()+", "+rs["oras"].ToString()+", "+rs["judet"].ToString() ,LeftText="CIF : "+cod, RightText = "SOLD : "+HELP.FormatDouble(rs["sold"].ToString(),2) });
+                        Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denumire = rs["nume"].ToString(), Description=rs["adresa"].ToString()+", "+rs["oras"].ToString()+", "+rs["judet"].ToString() ,LeftText="CIF : "+cod, RightText = "SOLD : "+HELP.FormatDouble(rs["sold"].ToString(),2) });
                     }
                 }
                 else if (Commanda.Equals("Furnizori") || Commanda.Equals("FurnizorAdd"))
@@ -92,7 +92,7 @@ namespace zalteno.ViewModels
                     {
                         string cod = rs["cod"].ToString();
                         if (rs["istva"].ToString().Equals("1")) { cod = "RO" + cod; }
-                        Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denmire = rs["nume"].ToString(), Description = rs["adresa"].ToString() + ", " + rs["oras"].ToString() + ", " + rs["judet"].ToString(), LeftText = "CIF : " + cod, RightText = "SOLD : " + HELP.FormatDouble(rs["sold"].ToString(), 2) });
+                        Items.Add(new Item() { Id = int.Parse(rs[0].ToString()), Denumire = rs["nume"].ToString(), Description = rs["adresa"].ToString() + ", " + rs["oras"].ToString() + ", " + rs["judet"].ToString(), LeftText = "CIF : " + cod, RightText = "SOLD : " + HELP.FormatDouble(rs["sold"].ToString(), 2) });
                     }
                 }
                     

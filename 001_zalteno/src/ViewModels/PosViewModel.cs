@@ -128,7 +128,7 @@ namespace zalteno.ViewModels
                     this.Livratori.Clear();
                     foreach (DataRow drt in terti.Rows)
                     {
-                        this.Livratori.Add(new Item { Id = int.Parse(drt[0].ToString()), Denmire = drt[1].ToString() });
+                        this.Livratori.Add(new Item { Id = int.Parse(drt[0].ToString()), Denumire = drt[1].ToString() });
                     }
                 }
                 //APARATE
@@ -261,7 +261,7 @@ namespace zalteno.ViewModels
                 {
                     Id = id,
                     Imagine = img,
-                    Denmire = r["nume"].ToString()
+                    Denumire = r["nume"].ToString()
                 });
             }
             lock (this.Depart)
@@ -289,7 +289,7 @@ namespace zalteno.ViewModels
                 {
                     Id = id,
                     Imagine = img,
-                    Denmire = r["denumire"].ToString(),
+                    Denumire = r["denumire"].ToString(),
                     LeftText = this.HELP.FormatDouble(r["pret"].ToString(), 2),
                     RightText = this.HELP.FormatDouble(r["stocReal"].ToString(), 3)
                 });
@@ -668,9 +668,9 @@ namespace zalteno.ViewModels
         async void OnSelectedPiker()
         {
             if (SelectedPiker == null) return;
-            await DS.AddLivratorBon(SelectedPiker.Id, SelectedPiker.Denmire);
+            await DS.AddLivratorBon(SelectedPiker.Id, SelectedPiker.Denumire);
             Picker.Unfocus();
-            ALERT.CreateAlert("Livratorul " + SelectedPiker.Denmire + " A fost adugat pe bon !", TipuriAlert.Info, "");
+            ALERT.CreateAlert("Livratorul " + SelectedPiker.Denumire + " A fost adugat pe bon !", TipuriAlert.Info, "");
         }
         protected void ShowLivratori()
         {

@@ -268,7 +268,7 @@ namespace zalteno.ViewModels
                 return;
             // INCHIDE CELELALTE DIVURI PENTRU ACCESUL IN LISTA UTILIZATORI
             Level = item.Description;
-            Username = item.Denmire;
+            Username = item.Denumire;
             ShowUser = true;
         }
 
@@ -336,7 +336,7 @@ namespace zalteno.ViewModels
                         Item utilizator = new Item
                         {
                             Id = int.Parse(dr["id"].ToString()),
-                            Denmire = dr["nume"].ToString() + " " + dr["prenume"],
+                            Denumire = dr["nume"].ToString() + " " + dr["prenume"],
                             Description = dr["level"].ToString(),
                             Imagine = img,
                             RightText = dr["password"].ToString()

@@ -109,7 +109,7 @@ namespace zalteno.Views
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.Center
                 };
-                nameLabel.SetBinding(Label.TextProperty, "Denmire");
+                nameLabel.SetBinding(Label.TextProperty, "Denumire");
                 Grid.SetRow(nameLabel, 1);
                 grid.Children.Add(nameLabel);
 

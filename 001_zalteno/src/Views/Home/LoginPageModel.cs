@@ -172,7 +172,7 @@ namespace zalteno.Views.Home
                             Item i = new Item
                             {
                                 Id = Int32.Parse(item["id"].ToString()),
-                                Denmire = item["nume"].ToString() + " " + item["prenume"].ToString(),
+                                Denumire = item["nume"].ToString() + " " + item["prenume"].ToString(),
                                 Description = r,
                                 Imagine = avatar,
                                 RightText = item["password"].ToString()
@@ -236,7 +236,7 @@ namespace zalteno.Views.Home
             }
 
             Level = item.Description;
-            Username = item.Denmire;
+            Username = item.Denumire;
             ShowList = false;
             ShowUser = true;
         }

@@ -145,7 +145,7 @@ namespace zalteno.Views.Pos
                 HorizontalTextAlignment = TextAlignment.Center,
                 Style = (Style)Application.Current.Resources["ColectionLabelHead"]
             };
-            headLabel.SetBinding(Label.TextProperty, "Denmire");
+            headLabel.SetBinding(Label.TextProperty, "Denumire");
 
             var leftLabel = new Label
             {
@@ -248,7 +248,7 @@ namespace zalteno.Views.Pos
 
 		/// <summary>
 		/// Each item is a root grid holding a card, a round image frame and a name label bound to
-		/// "Imagine" and "Denmire".
+		/// "Imagine" and "Denumire".
 		/// </summary>
 		private DataTemplate CreateItemTemplate()
 		{
@@ -287,7 +287,7 @@ namespace zalteno.Views.Pos
 					TextColor = ResourceColor("White")
 				};
 				Grid.SetRow(nameLabel, 1);
-				nameLabel.SetBinding(Label.TextProperty, "Denmire");
+				nameLabel.SetBinding(Label.TextProperty, "Denumire");
 
 				var contentGrid = new Grid
 				{

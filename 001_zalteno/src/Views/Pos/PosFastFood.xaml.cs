@@ -90,7 +90,7 @@ namespace zalteno.Views.Pos
                         VerticalOptions = LayoutOptions.Start,
                         TextColor = (Color)App.Current.Resources["White"]
                     };
-                    lblDenumire.SetBinding(Label.TextProperty, "Denmire");
+                    lblDenumire.SetBinding(Label.TextProperty, "Denumire");
                     // The name spans both columns in the star row and sits at its top, so the
                     // caption and value rows stay pinned to the bottom 40 units.
                     gInfo.Children.Add(lblDenumire, 0, 2, 0, 1);

@@ -90,7 +90,7 @@ namespace zalteno.Views.Pos
                 FontAttributes = FontAttributes.Bold,
                 TextColor = FindColor("White")
             };
-            nameLabel.SetBinding(Label.TextProperty, "Denmire");
+            nameLabel.SetBinding(Label.TextProperty, "Denumire");
             Grid.SetRow(nameLabel, 0);
             details.Children.Add(nameLabel);
 

@@ -300,7 +300,7 @@ namespace zalteno.Views.Settings
                         foreach (DataRow dd in acces.Rows)
                         {
                             bool isav = dd[4].ToString().Equals("1");
-                            Items.Add(new Item { Id = int.Parse(dd["id"].ToString()), Denmire = dd[1].ToString(), Description = dd["info"].ToString(), IsVisible = true, IsToggled = isav });
+                            Items.Add(new Item { Id = int.Parse(dd["id"].ToString()), Denumire = dd[1].ToString(), Description = dd["info"].ToString(), IsVisible = true, IsToggled = isav });
                         }
                     }
                 }

@@ -169,13 +169,13 @@ namespace zalteno.Views.Settings
                     await GetFromNom();
                     // Title is set after the load, so it reflects the tapped row even though
                     // GetFromNom does not set a title.
-                    Title = SelectedItem.Denmire;
+                    Title = SelectedItem.Denumire;
                     break;
                 case "SerFact":
                 case "SerChit":
                 case "SerProf":
                 case "SerNir":
-                    Title = SelectedItem.Denmire;
+                    Title = SelectedItem.Denumire;
                     // The series are read again when software settings show after the edit.
                     Serii = null;
 
@@ -202,7 +202,7 @@ namespace zalteno.Views.Settings
                 case "ResetDb":
                 case "BackupDb":
                 case "ReinstalDb":
-                    Title = SelectedItem.Denmire;
+                    Title = SelectedItem.Denumire;
                     // After the maintenance call, OnLevel stays on the database menu, so the next
                     // reload shows it again.
                     OnLevel = "SetDb";
@@ -216,7 +216,7 @@ namespace zalteno.Views.Settings
                     // Keeps the terminal menu as the level, so GoToPage routes to the terminal
                     // page. The row's display name is passed as ItemId.
                     OnLevel = "SetBanc";
-                    await GoToPage(SelectedItem.Denmire);
+                    await GoToPage(SelectedItem.Denumire);
                     break;
                 case "TipVanz":
                 case "SetColArt":
@@ -250,7 +250,7 @@ namespace zalteno.Views.Settings
                     {
                         // disabled "0" means active, so the toggle is on for enabled departments.
                         // Suppliers and accounts below use a 1 flag instead.
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["nume"].ToString(), IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["nume"].ToString(), IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
                     }
                     return;
                 }
@@ -260,7 +260,7 @@ namespace zalteno.Views.Settings
                     DataTable dt = await DS.GetDataDbAsync("SELECT id,nume,activ FROM adm_terti");
                     foreach (DataRow dr in dt.Rows)
                     {
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["nume"].ToString(), IsToggled = dr["activ"].ToString().Equals("1"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["nume"].ToString(), IsToggled = dr["activ"].ToString().Equals("1"), IsVisible = true, IsTextVisible = false });
                     }
                     return;
                 }
@@ -270,7 +270,7 @@ namespace zalteno.Views.Settings
                     DataTable dt = await DS.GetDataDbAsync("SELECT id,denumire,inuse FROM adm_servicii");
                     foreach (DataRow dr in dt.Rows)
                     {
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["denumire"].ToString(), IsToggled = dr["inuse"].ToString().Equals("1"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["denumire"].ToString(), IsToggled = dr["inuse"].ToString().Equals("1"), IsVisible = true, IsTextVisible = false });
                     }
                     return;
                 }
@@ -280,7 +280,7 @@ namespace zalteno.Views.Settings
                     DataTable dt = await DS.GetDataDbAsync("SELECT id,denumire,disabled FROM adm_nomenc WHERE tip='UM'");
                     foreach (DataRow dr in dt.Rows)
                     {
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["denumire"].ToString(), IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["denumire"].ToString(), IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
                     }
                     return;
                 }
@@ -291,7 +291,7 @@ namespace zalteno.Views.Settings
                     DataTable dt = await DS.GetDataDbAsync("SELECT id,valoare,is_opt FROM adm_nomenc WHERE tip='TIPPLATIPOS'");
                     foreach (DataRow dr in dt.Rows)
                     {
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["valoare"].ToString(), IsToggled = dr["is_opt"].ToString().Equals("1"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["valoare"].ToString(), IsToggled = dr["is_opt"].ToString().Equals("1"), IsVisible = true, IsTextVisible = false });
                     }
                     return;
                 }
@@ -301,7 +301,7 @@ namespace zalteno.Views.Settings
                     foreach (DataRow dr in dt.Rows)
                     {
                         // For example, denumire "A" and valoare "19" show as "COTA TVA A( 19 )".
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = "COTA TVA " + dr["denumire"].ToString() + "( " + dr["valoare"].ToString() + " )", IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = "COTA TVA " + dr["denumire"].ToString() + "( " + dr["valoare"].ToString() + " )", IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
                     }
                     return;
                 }
@@ -311,7 +311,7 @@ namespace zalteno.Views.Settings
                     DataTable dt = await DS.GetDataDbAsync("SELECT id,denumire,disabled FROM adm_nomenc WHERE tip='CONTURI'");
                     foreach (DataRow dr in dt.Rows)
                     {
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["denumire"].ToString(), IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["denumire"].ToString(), IsToggled = dr["disabled"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
                     }
                     return;
                 }
@@ -347,7 +347,7 @@ namespace zalteno.Views.Settings
                             }
                         }
 
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["tip"].ToString() + " " + dr["model"].ToString(), Description = numeDep, IsTextVisible = isdep });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["tip"].ToString() + " " + dr["model"].ToString(), Description = numeDep, IsTextVisible = isdep });
                     }
                     return;
                 }
@@ -372,7 +372,7 @@ namespace zalteno.Views.Settings
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
-                        Items.Add(new Item { RightText = dr["id"].ToString(), Denmire = dr["nume"].ToString() + " " + dr["prenume"].ToString(), IsToggled = dr["ban"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
+                        Items.Add(new Item { RightText = dr["id"].ToString(), Denumire = dr["nume"].ToString() + " " + dr["prenume"].ToString(), IsToggled = dr["ban"].ToString().Equals("0"), IsVisible = true, IsTextVisible = false });
                     }
                 }
             }
@@ -390,14 +390,14 @@ namespace zalteno.Views.Settings
             try
             {
                 Items.Clear();
-                Items.Add(new Item { RightText = "DepArt", Denmire = "Departamente", Description = "Administrarea departamentelor de articole" });
-                Items.Add(new Item { RightText = "UmArt", Denmire = "Unitati de masura", Description = "Administrarea Unitatilor de masura" });
-                Items.Add(new Item { RightText = "AdmUtil", Denmire = "Utilizatori", Description = "Administrarea Utilizatorilor" });
-                Items.Add(new Item { RightText = "AdmLiv", Denmire = "Livratori", Description = "Administrarea Livratorilor" });
-                Items.Add(new Item { RightText = "ContCont", Denmire = "Conturi contabile", Description = "Administrarea Conturilor contabile" });
-                Items.Add(new Item { RightText = "NomPlata", Denmire = "Forme incasare POS", Description = "Administrarea formrlor de plata" });
-                Items.Add(new Item { RightText = "NomTva", Denmire = "Cote de tva", Description = "Administrarea Cotelor de tva" });
-                Items.Add(new Item { RightText = "NomCont", Denmire = "Conturi Utilizatori", Description = "Administrarea Drepturiilor Utilizatorilor" });
+                Items.Add(new Item { RightText = "DepArt", Denumire = "Departamente", Description = "Administrarea departamentelor de articole" });
+                Items.Add(new Item { RightText = "UmArt", Denumire = "Unitati de masura", Description = "Administrarea Unitatilor de masura" });
+                Items.Add(new Item { RightText = "AdmUtil", Denumire = "Utilizatori", Description = "Administrarea Utilizatorilor" });
+                Items.Add(new Item { RightText = "AdmLiv", Denumire = "Livratori", Description = "Administrarea Livratorilor" });
+                Items.Add(new Item { RightText = "ContCont", Denumire = "Conturi contabile", Description = "Administrarea Conturilor contabile" });
+                Items.Add(new Item { RightText = "NomPlata", Denumire = "Forme incasare POS", Description = "Administrarea formrlor de plata" });
+                Items.Add(new Item { RightText = "NomTva", Denumire = "Cote de tva", Description = "Administrarea Cotelor de tva" });
+                Items.Add(new Item { RightText = "NomCont", Denumire = "Conturi Utilizatori", Description = "Administrarea Drepturiilor Utilizatorilor" });
 
             }
             catch (Exception) { return; }
@@ -413,12 +413,12 @@ namespace zalteno.Views.Settings
             try
             {
                 Items.Clear();
-                Items.Add(new Item { RightText = "ReinstalDb", Denmire = "Restaurare Baza de date", Description = "Restaurare ultima salvare disponibila conform setariilor. ATENTIE SE POT PIERDE DATE." });
-                Items.Add(new Item { RightText = "BackupDb", Denmire = "Backup Baza de date", Description = "Efectuare backup baza de date." });
-                Items.Add(new Item { RightText = "ResetDb", Denmire = "Reinitiaza Baza de Date", Description = "Stergerea Bazei de Date curenta si instalarea unei baze goale. ATENTIE SE POT PIERDE DATE." });
+                Items.Add(new Item { RightText = "ReinstalDb", Denumire = "Restaurare Baza de date", Description = "Restaurare ultima salvare disponibila conform setariilor. ATENTIE SE POT PIERDE DATE." });
+                Items.Add(new Item { RightText = "BackupDb", Denumire = "Backup Baza de date", Description = "Efectuare backup baza de date." });
+                Items.Add(new Item { RightText = "ResetDb", Denumire = "Reinitiaza Baza de Date", Description = "Stergerea Bazei de Date curenta si instalarea unei baze goale. ATENTIE SE POT PIERDE DATE." });
                 // Blank RightText makes this row informational. Its empty code becomes OnLevel
                 // when tapped.
-                Items.Add(new Item { RightText = "", Denmire = "Dimensiune baza de date", Description = zalteno.Services.Database.GetDBSize.ToString() });
+                Items.Add(new Item { RightText = "", Denumire = "Dimensiune baza de date", Description = zalteno.Services.Database.GetDBSize.ToString() });
             }
             catch (Exception) { return; }
             finally { IsBusy = false; }
@@ -433,9 +433,9 @@ namespace zalteno.Views.Settings
             try
             {
                 Items.Clear();
-                Items.Add(new Item { RightText = "SmartPay", Denmire = "Smart Pay", Description="Plata cu cardul se va procesa prin SmartPay Transilvania" ,IsVisible=true,IsToggled=false});
-                Items.Add(new Item { RightText = "DatecsPay", Denmire = "Datecs Pay", Description="Plata cu cardul se va procesa prin Datecs Pay" , IsVisible = true, IsToggled = false });
-                Items.Add(new Item { RightText = "VivaWallet", Denmire = "Viva Wallet", Description="Plata cu cardul se va procesa prin Viva Wallet" , IsVisible = true, IsToggled = false });
+                Items.Add(new Item { RightText = "SmartPay", Denumire = "Smart Pay", Description="Plata cu cardul se va procesa prin SmartPay Transilvania" ,IsVisible=true,IsToggled=false});
+                Items.Add(new Item { RightText = "DatecsPay", Denumire = "Datecs Pay", Description="Plata cu cardul se va procesa prin Datecs Pay" , IsVisible = true, IsToggled = false });
+                Items.Add(new Item { RightText = "VivaWallet", Denumire = "Viva Wallet", Description="Plata cu cardul se va procesa prin Viva Wallet" , IsVisible = true, IsToggled = false });
             }
             catch (Exception) { return; }
             finally { IsBusy = false; }
@@ -499,13 +499,13 @@ namespace zalteno.Views.Settings
                         SN = i.serie + " - " + i.curentserie;
                 }
                 Items.Clear();
-                Items.Add(new Item { RightText = "SerFact", Denmire = "Serii facturi", Description = SF });
-                Items.Add(new Item { RightText = "SerChit", Denmire = "Serii chitante", Description = SC });
-                Items.Add(new Item { RightText = "SerProf", Denmire = "Serii proforme", Description = SP });
-                Items.Add(new Item { RightText = "SerNir", Denmire = "Serii receptii", Description = SN });
-                Items.Add(new Item { RightText = "SetColArt", Denmire = "Coloane afisare articole grid", Description = SET["nrrand"] });
-                Items.Add(new Item { RightText = "TipVanz", Denmire = "Interfata vanzare", Description = SET["interfata"] });
-                Items.Add(new Item { RightText = "InfoSoft", Denmire = "Info software", Description = "Informatii despre software" });
+                Items.Add(new Item { RightText = "SerFact", Denumire = "Serii facturi", Description = SF });
+                Items.Add(new Item { RightText = "SerChit", Denumire = "Serii chitante", Description = SC });
+                Items.Add(new Item { RightText = "SerProf", Denumire = "Serii proforme", Description = SP });
+                Items.Add(new Item { RightText = "SerNir", Denumire = "Serii receptii", Description = SN });
+                Items.Add(new Item { RightText = "SetColArt", Denumire = "Coloane afisare articole grid", Description = SET["nrrand"] });
+                Items.Add(new Item { RightText = "TipVanz", Denumire = "Interfata vanzare", Description = SET["interfata"] });
+                Items.Add(new Item { RightText = "InfoSoft", Denumire = "Info software", Description = "Informatii despre software" });
             }
             // A failed load is not kept, so the next opening reads the series again.
             catch (Exception ex) { Serii = null; await DS.WriteLogFile(ex.ToString(), "SetSoft"); return; }
@@ -523,16 +523,16 @@ namespace zalteno.Views.Settings
                 Items.Clear();
                 // Keys read from SET must exist, or the indexer throws and the catch leaves the
                 // list as already cleared and partly filled.
-                Items.Add(new Item { RightText = "", Denmire = "Versiune Soft", Description = SET["version"] });
+                Items.Add(new Item { RightText = "", Denumire = "Versiune Soft", Description = SET["version"] });
 
-                Items.Add(new Item { RightText = "", Denmire = "Versiune Baza de date", Description = SET["dbversion"] });
-                Items.Add(new Item { RightText = "", Denmire = "Versiune api back end", Description = "1.0.33" });
-                Items.Add(new Item { RightText = "", Denmire = "Identificator sistem", Description = SET["identif"] });
-                Items.Add(new Item { RightText = "", Denmire = "Cheie Licenta", Description = SET["licenta"] });
+                Items.Add(new Item { RightText = "", Denumire = "Versiune Baza de date", Description = SET["dbversion"] });
+                Items.Add(new Item { RightText = "", Denumire = "Versiune api back end", Description = "1.0.33" });
+                Items.Add(new Item { RightText = "", Denumire = "Identificator sistem", Description = SET["identif"] });
+                Items.Add(new Item { RightText = "", Denumire = "Cheie Licenta", Description = SET["licenta"] });
                 // Licence type defaults to "Demo" and the expiry date to empty text when the
                 // preferences were never stored.
-                Items.Add(new Item { RightText = "", Denmire = "Tip Licenta", Description = Preferences.Get("TipLicenta", "Demo") });
-                Items.Add(new Item { RightText = "", Denmire = "Data expirare licenta", Description = Preferences.Get("DataLicenta", "") });
+                Items.Add(new Item { RightText = "", Denumire = "Tip Licenta", Description = Preferences.Get("TipLicenta", "Demo") });
+                Items.Add(new Item { RightText = "", Denumire = "Data expirare licenta", Description = Preferences.Get("DataLicenta", "") });
             }
             catch (Exception) { return; }
             finally { IsBusy = false; }
@@ -547,14 +547,14 @@ namespace zalteno.Views.Settings
             try
             {
                 Items.Clear();
-                Items.Add(new Item { RightText = "SetFisc", Denmire = "Echipament Fiscal", Description = "Configurari echipament fiscal" });
-                Items.Add(new Item { RightText = "SetSoc", Denmire = "Setari Firma", Description = "Configurari informatii firma" });
-                Items.Add(new Item { RightText = "SetDb", Denmire = "Setari baza de date", Description = "Configurari Backup si Baza de date" });
-                Items.Add(new Item { RightText = "SetServ", Denmire = "Setari Server", Description = "Transmiterea si receptionarea datelor intre terminal si servarul principal" });
-                Items.Add(new Item { RightText = "SetNom", Denmire = "Nomenclatoare", Description = "Adaugare/Editare nomenclatoare" });
-                Items.Add(new Item { RightText = "SetBanc", Denmire = "Terminal bancar", Description= "Setari terminalul bancar.\nPlata cu cardul se va procesa automat prin optiunea aleasa" });
-                Items.Add(new Item { RightText = "SetPerif", Denmire = "Periferice", Description = "Configurari Echipament periferice" });
-                Items.Add(new Item { RightText = "SetSoft", Denmire = "Software", Description = "Informatii Software" });
+                Items.Add(new Item { RightText = "SetFisc", Denumire = "Echipament Fiscal", Description = "Configurari echipament fiscal" });
+                Items.Add(new Item { RightText = "SetSoc", Denumire = "Setari Firma", Description = "Configurari informatii firma" });
+                Items.Add(new Item { RightText = "SetDb", Denumire = "Setari baza de date", Description = "Configurari Backup si Baza de date" });
+                Items.Add(new Item { RightText = "SetServ", Denumire = "Setari Server", Description = "Transmiterea si receptionarea datelor intre terminal si servarul principal" });
+                Items.Add(new Item { RightText = "SetNom", Denumire = "Nomenclatoare", Description = "Adaugare/Editare nomenclatoare" });
+                Items.Add(new Item { RightText = "SetBanc", Denumire = "Terminal bancar", Description= "Setari terminalul bancar.\nPlata cu cardul se va procesa automat prin optiunea aleasa" });
+                Items.Add(new Item { RightText = "SetPerif", Denumire = "Periferice", Description = "Configurari Echipament periferice" });
+                Items.Add(new Item { RightText = "SetSoft", Denumire = "Software", Description = "Informatii Software" });
 
 
             }

@@ -23,7 +23,7 @@ namespace zalteno.Views.Utilitare
     {
         /// <summary>
         /// Pairs each lookup text with its database key: LeftText holds the kind ("UM", "COTE TVA",
-        /// "DEP" or "CC"), Denmire the shown text, and RightText the key that SaveArticol writes
+        /// "DEP" or "CC"), Denumire the shown text, and RightText the key that SaveArticol writes
         /// back.
         /// </summary>
         private List<Item> ITM;
@@ -207,7 +207,7 @@ namespace zalteno.Views.Utilitare
                     {
                         CoteTva.Add(VAL);
                     }
-                    ITM.Add(new Item() { LeftText = TIP, Denmire = VAL, RightText = n["id"].ToString() });
+                    ITM.Add(new Item() { LeftText = TIP, Denumire = VAL, RightText = n["id"].ToString() });
                 }
             }
             DataTable departs = await DS.GetDataDbAsync($"SELECT id,nume FROM art_dep WHERE disabled=0 AND idfirma={idfirma}");
@@ -217,7 +217,7 @@ namespace zalteno.Views.Utilitare
                 {
                     string N = ds["nume"].ToString();
                     DepArt.Add(N);
-                    ITM.Add(new Item() { LeftText = "DEP", Denmire = N, RightText = ds["id"].ToString() });
+                    ITM.Add(new Item() { LeftText = "DEP", Denumire = N, RightText = ds["id"].ToString() });
                 }
             }
 
@@ -228,7 +228,7 @@ namespace zalteno.Views.Utilitare
                 {
                     string N = ds["denumire"].ToString();
                     ContCont.Add(N);
-                    ITM.Add(new Item() { LeftText = "CC", Denmire = N, RightText = ds["cont_in"].ToString() });
+                    ITM.Add(new Item() { LeftText = "CC", Denumire = N, RightText = ds["cont_in"].ToString() });
                 }
             }
         }
@@ -336,8 +336,8 @@ namespace zalteno.Views.Utilitare
             string CC = ContCont[SelCont];
             // The department and account keys are found again by their shown text. With duplicate
             // names the first match wins, and FirstOrDefault would be null if no match exists.
-            string IDD = ITM.Where(arg => arg.Denmire.Equals(DEP) && arg.LeftText.Equals("DEP")).FirstOrDefault().RightText;
-            string IDC = ITM.Where(arg => arg.Denmire.Equals(CC) && arg.LeftText.Equals("CC")).FirstOrDefault().RightText;
+            string IDD = ITM.Where(arg => arg.Denumire.Equals(DEP) && arg.LeftText.Equals("DEP")).FirstOrDefault().RightText;
+            string IDC = ITM.Where(arg => arg.Denumire.Equals(CC) && arg.LeftText.Equals("CC")).FirstOrDefault().RightText;
 
             if (ID < 1)
             {

@@ -94,7 +94,7 @@ namespace zalteno.Views.Utilitare
                             Depart.Add(new Item()
                             {
                                 Id = int.Parse(ID),
-                                Denmire = dr["nume"].ToString(),
+                                Denumire = dr["nume"].ToString(),
                                 Imagine = img
                             });
                         }catch(Exception)
@@ -164,7 +164,7 @@ namespace zalteno.Views.Utilitare
                         Item it = new Item()
                         {
                             Id = int.Parse(ID),
-                            Denmire = dr["denumire"].ToString(),
+                            Denumire = dr["denumire"].ToString(),
                             Imagine = IMG,
                             RightText = lt,
                             LeftText = rt
