@@ -43,7 +43,7 @@ namespace zalteno.Views.Home
         string _una = "";
         string _upr = "";
         string _upa = "";
-        string _uvp = "";
+        string _upv = "";
 
         /// <summary>
         /// An empty value marks the tax ID as changed, so the next move to step 2 tries the online
@@ -69,7 +69,7 @@ namespace zalteno.Views.Home
         public string Una { get => _una; set => SetProperty(ref _una, value); }
         public string Upr { get => _upr; set => SetProperty(ref _upr, value); }
         public string Upa { get => _upa; set => SetProperty(ref _upa, value); }
-        public string Upv { get => _uvp; set => SetProperty(ref _uvp, value); }
+        public string Upv { get => _upv; set => SetProperty(ref _upv, value); }
 
         public ICommand NextCommand { get; set; }
 

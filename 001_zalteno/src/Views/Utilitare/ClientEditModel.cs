@@ -55,7 +55,7 @@ namespace zalteno.Views.Utilitare
             int.TryParse(ItemId, out ID);
             // Any value other than "Furnizori" keeps the customer table and title.
             if (Commanda.Equals("Furnizori")) { Title = "Furnizor"; Tbl = "furn_catalog"; }
-            var t = Task.Run(async () => {
+            Task.Run(async () => {
                 try
                 {
                     IsBusy = true;

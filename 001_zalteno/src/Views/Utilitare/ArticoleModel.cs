@@ -159,15 +159,15 @@ namespace zalteno.Views.Utilitare
                         string IMG = await App.HELP.GetImage(ID + ".png", "articole");
                         // Stock is shown with 3 decimals and price with the default. LeftText
                         // holds stock and RightText holds price.
-                        string rt = "Stoc : " + App.HELP.FormatDouble(dr["stocReal"].ToString(), 3) + " " + dr["UM"].ToString();
-                        string lt = "Pret : " + App.HELP.FormatDouble(dr["pret"].ToString());
+                        string stoc = "Stoc : " + App.HELP.FormatDouble(dr["stocReal"].ToString(), 3) + " " + dr["UM"].ToString();
+                        string pret = "Pret : " + App.HELP.FormatDouble(dr["pret"].ToString());
                         Item it = new Item()
                         {
                             Id = int.Parse(ID),
                             Denumire = dr["denumire"].ToString(),
                             Imagine = IMG,
-                            RightText = lt,
-                            LeftText = rt
+                            RightText = pret,
+                            LeftText = stoc
                         };
                         Items.Add(it);
                     }

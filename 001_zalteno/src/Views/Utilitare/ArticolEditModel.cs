@@ -53,9 +53,9 @@ namespace zalteno.Views.Utilitare
         /// <summary>
         /// Numeric fields are kept as text for entry binding and parsed only on save.
         /// </summary>
-        private string _pretArt = "1.00", _stocArt = "0.000", _discArt = "0.00", _canDisc = "0.000", _codBare = "", _denArt;
-        private bool _isActiv = true;
-        private bool _isFract, _isCom, _isFav;
+        private string _pretArt = "1.00", _stocArt = "0.000", _discArt = "0.00", _cantDisc = "0.000", _codBare = "", _denArt;
+        private bool _isVanzare = true;
+        private bool _isFract, _exCom, _isFav;
         private int _selDep = -1, _selUm = -1, _selCont = -1, _selTva = -1;
 
         public ICommand SaveCommand { get; set; }
@@ -70,8 +70,8 @@ namespace zalteno.Views.Utilitare
 
         public bool IsVanzare
         {
-            get { return _isActiv; }
-            set { SetProperty(ref _isActiv, value); }
+            get { return _isVanzare; }
+            set { SetProperty(ref _isVanzare, value); }
         }
 
         public bool IsFract
@@ -82,8 +82,8 @@ namespace zalteno.Views.Utilitare
 
         public bool ExCom
         {
-            get { return _isCom; }
-            set { SetProperty(ref _isCom, value); }
+            get { return _exCom; }
+            set { SetProperty(ref _exCom, value); }
         }
 
         public bool IsFav
@@ -118,8 +118,8 @@ namespace zalteno.Views.Utilitare
 
         public string CantDisc
         {
-            get { return _canDisc; }
-            set { SetProperty(ref _canDisc, value); }
+            get { return _cantDisc; }
+            set { SetProperty(ref _cantDisc, value); }
         }
 
         public string CodBare
