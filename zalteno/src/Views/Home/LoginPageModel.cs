@@ -124,11 +124,11 @@ namespace zalteno.Views.Home
                         IdenTificator = setari.Rows[0]["identif"].ToString();
                         LicentaKey = setari.Rows[0]["licenta"].ToString();
                     }
-                    DataTable r = await DS.GetDataDbAsync("SELECT denumire,cui FROM adm_societate WHERE id=1");
+                    DataTable societate = await DS.GetDataDbAsync("SELECT denumire,cui FROM adm_societate WHERE id=1");
 
-                    if (r.Rows.Count == 1)
+                    if (societate.Rows.Count == 1)
                     {
-                        Client = r.Rows[0]["denumire"].ToString() + "\nCIF: " + r.Rows[0]["cui"].ToString();
+                        Client = societate.Rows[0]["denumire"].ToString() + "\nCIF: " + societate.Rows[0]["cui"].ToString();
                     }
                     // A role value listed twice in adm_nomenc keeps its last name.
                     Levels = new Dictionary<string, string>();
@@ -154,7 +154,7 @@ namespace zalteno.Views.Home
 
                     foreach (DataRow item in users.Rows)
                     {
-                        string r = item["level"].ToString();
+                        string nivel = item["level"].ToString();
                         string avatar = item["avatar"].ToString();
                         if (string.IsNullOrEmpty(avatar))
                         {
@@ -163,9 +163,9 @@ namespace zalteno.Views.Home
 
                         // Users whose level has no enabled role in Levels are left out of the
                         // list, so they can't be picked at this screen.
-                        if (Levels.ContainsKey(r))
+                        if (Levels.ContainsKey(nivel))
                         {
-                            r = Levels[r];
+                            nivel = Levels[nivel];
 
                             // A non-numeric id makes Int32.Parse throw, the catch below logs
                             // it, and the list ends with the users added before that row.
@@ -173,7 +173,7 @@ namespace zalteno.Views.Home
                             {
                                 Id = Int32.Parse(item["id"].ToString()),
                                 Denumire = item["nume"].ToString() + " " + item["prenume"].ToString(),
-                                Description = r,
+                                Description = nivel,
                                 Imagine = avatar,
                                 RightText = item["password"].ToString()
                             };

@@ -17,7 +17,7 @@ namespace zalteno.Views.Utilitare
         /// </summary>
         private double OpenY = Device.RuntimePlatform == Device.Android ? (20):(60);
         private double lastPanY;
-        private Boolean isBackdropTapEnabled = false;
+        private Boolean isDrawerOpen = false;
 
         public ArticolEdit()
         {
@@ -59,7 +59,7 @@ namespace zalteno.Views.Utilitare
 
         private async Task OpenDrawer()
         {
-            isBackdropTapEnabled = true;
+            isDrawerOpen = true;
 
             await Task.WhenAll(
                 BottomToolbar.TranslateTo(0, OpenY, _duration, Easing.SinIn));
@@ -67,7 +67,7 @@ namespace zalteno.Views.Utilitare
 
         private async Task CloseDrawer()
         {
-            isBackdropTapEnabled = false;
+            isDrawerOpen = false;
 
             // 210 matches the XAML TranslationY, ten more than the 200 frame height, so the panel
             // sits fully below the screen.
@@ -78,7 +78,7 @@ namespace zalteno.Views.Utilitare
         private async void ShowOptiuniImagine(object sender, EventArgs e)
         {
             // Tapping the image while the panel is already open does nothing.
-            if (!isBackdropTapEnabled)
+            if (!isDrawerOpen)
             {
                 await OpenDrawer();
             }

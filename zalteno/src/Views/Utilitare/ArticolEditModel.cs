@@ -567,27 +567,25 @@ namespace zalteno.Views.Utilitare
                                  "','Marfuri', '371','" + art.Tva.ToString(CultureInfo.InvariantCulture) + "','" + art.Pret.ToString(CultureInfo.InvariantCulture) + "','" + art.Stoc.ToString(CultureInfo.InvariantCulture) +
                                  "','0','0',0,0,0,0," + idfirma + ")";
 
-                        // Each row's id is kept here, not in the page's ID, which tells SaveArticol
-                        // whether the form holds a new product.
-                        int ID = await DS.InsertToDbAsync("INSERT INTO art_catalog (denumire,UM,departament,iddep,den_cont,cod_cont,TVA,pret,stocReal,discount,cant_disc,scos_vanare,fractionabil,exc_com,favorit,idfirma) VALUES " + ART);
-                        if (ID > 0)
+                        int idart = await DS.InsertToDbAsync("INSERT INTO art_catalog (denumire,UM,departament,iddep,den_cont,cod_cont,TVA,pret,stocReal,discount,cant_disc,scos_vanare,fractionabil,exc_com,favorit,idfirma) VALUES " + ART);
+                        if (idart > 0)
                         {
-                            await DS.UpdateDbAsync($"UPDATE art_catalog SET iddls={ID} WHERE id={ID}");
+                            await DS.UpdateDbAsync($"UPDATE art_catalog SET iddls={idart} WHERE id={idart}");
                             if (!string.IsNullOrEmpty(art.CodBare1))
                             {
-                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + ID + ",'EXTERN','" + Esc(art.CodBare1) + "'," + idfirma + "," + ID + ");");
+                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + idart + ",'EXTERN','" + Esc(art.CodBare1) + "'," + idfirma + "," + idart + ");");
                             }
                             if (!string.IsNullOrEmpty(art.CodBare2))
                             {
-                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + ID + ",'EXTERN','" + Esc(art.CodBare2) + "'," + idfirma + "," + ID + ");");
+                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + idart + ",'EXTERN','" + Esc(art.CodBare2) + "'," + idfirma + "," + idart + ");");
                             }
                             if (!string.IsNullOrEmpty(art.CodBare3))
                             {
-                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + ID + ",'EXTERN','" + Esc(art.CodBare3) + "'," + idfirma + "," + ID + ");");
+                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + idart + ",'EXTERN','" + Esc(art.CodBare3) + "'," + idfirma + "," + idart + ");");
                             }
                             if (art.Plu > 0)
                             {
-                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + ID + ",'PLU','" + art.Plu.ToString() + "'," + idfirma + "," + ID + ");");
+                                await DS.InsertToDbAsync("INSERT INTO art_coduri (artnr,tip_cod,cod,idfirma,iddls) VALUES (" + idart + ",'PLU','" + art.Plu.ToString() + "'," + idfirma + "," + idart + ");");
                             }
                         }
                     }
